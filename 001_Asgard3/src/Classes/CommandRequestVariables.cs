@@ -1,0 +1,22 @@
+using Asgard3.Core.BattleNetClient;
+using Asgard3.Core.Plugin;
+
+namespace Asgard3.Classes
+{
+    public class CommandRequestVariables
+    {
+        public CommandRequestVariables(string command, UserItem useritem, string message,
+            CommandLocation commandLocation)
+        {
+            Command = command;
+            Useritem = useritem;
+            Message = message;
+            CommandLocation = commandLocation;
+        }
+
+        public string Command { get; set; }
+        public UserItem Useritem { get; set; }
+        public string Message { get; set; }
+        public CommandLocation CommandLocation { get; set; }
+    }
+}

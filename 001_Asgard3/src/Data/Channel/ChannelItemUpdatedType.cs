@@ -1,0 +1,8 @@
+namespace Asgard3.Data.Channel
+{
+    public enum ChannelItemUpdatedType
+    {
+        Add = 1,
+        Update = 2
+    }
+}

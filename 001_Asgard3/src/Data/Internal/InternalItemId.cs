@@ -1,0 +1,8 @@
+namespace Asgard3.Data.Internal
+{
+    public enum InternalItemId
+    {
+        Message = 0,
+        About = 1
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using System.Threading;
+using Asgard3.Core.BattleNetClient;
+
+namespace Asgard3.Core.XML
+{
+    /// <summary>
+    /// Base item for FileManager's queue. The base Save does nothing.
+    /// </summary>
+    public class FileItem
+    {
+        public FileItem()
+        {
+        }
+
+        public virtual void Save()
+        {
+        }
+    }
+
+    public static class FileManager
+    {
+        public static Queue<FileItem> Files = new Queue<FileItem>();
+        public static bool IsProcessing { get; set; }
+
+        /// <summary>
+        /// A worker is started only when none is running. A running worker picks up items added
+        /// later.
+        /// </summary>
+        public static void Enqueue(FileItem item)
+        {
+            Files.Enqueue(item);
+            if (!IsProcessing)
+                ThreadPool.QueueUserWorkItem(new WaitCallback(Process));
+        }
+
+        /// <summary>
+        /// Saves one item per call and recurses until the queue is empty, then clears IsProcessing.
+        /// </summary>
+        public static void Process(Object arg)
+        {
+            if (Files.Count == 0)
+            {
+                IsProcessing = false;
+                return;
+            }
+            IsProcessing = true;
+            FileItem fi = Files.Dequeue();
+            fi.Save();
+            Process(null);
+        }
+    }
+}
