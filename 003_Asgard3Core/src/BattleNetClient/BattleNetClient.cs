@@ -216,6 +216,7 @@ namespace Asgard3.Core.BattleNetClient
          REALM = 0x03,
          SOV = 0x04,
          PROXY = 0x05,
+         Core = 0x06,
      }
 
 
@@ -232,7 +233,10 @@ namespace Asgard3.Core.BattleNetClient
          Connected = 0x02,
          Disconnected = 0x03,
          Error = 0x04,
-         Bind = 0x05
+         Bind = 0x05,
+         Timeout = 0x06,
+         LoggedOn = 0x07,
+         LogonFailure = 0x08
      }
 
      /// <summary>

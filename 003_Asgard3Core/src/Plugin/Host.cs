@@ -27,13 +27,16 @@ namespace Asgard3.Core.Plugin
         Whisper = 0x04,
         DoNotWhisper = 0x08,
         Force = 0x10,
+        Botnet = 0x20,
+        Telnet = 0x40,
     }
 
     public enum FormatUserNameType
     {
         Show_Realm_Always,
         Show_Realm_Normal,
-        Hide_Realm_Always
+        Hide_Realm_Always,
+        StrippedContains
     }
 
     public interface IHost

@@ -20,7 +20,12 @@ namespace Asgard3.Core.XML
          Hashes,
          Plugin,
          Style,
-         Debug
+         Debug,
+         Other,
+         Critical,
+         Manual,
+         Optional,
+         Patch
      }
 
 }
