@@ -20,7 +20,7 @@ namespace BattleNetServer
         public List<ulong> Keys = new List<ulong>();
         public Channel Channel;
 
-        private static readonly Dictionary<byte, int> RequiredStage = new Dictionary<byte, int>
+        internal static readonly Dictionary<byte, int> RequiredStage = new Dictionary<byte, int>
         {
             { 0x00, 0 }, { 0x25, 0 }, { 0x50, 0 }, { 0x51, 1 }, { 0x3A, 2 }, { 0x3D, 2 }, { 0x52, 2 }, { 0x53, 2 }, { 0x54, 2 },
             { 0x0A, 3 }, { 0x0B, 4 }, { 0x0C, 4 }, { 0x0E, 4 }, { 0x10, 4 }

@@ -15,7 +15,7 @@ namespace BattleNetServer
     }
 
     /// <summary>Accounts, channels and chat commands. Use every member while holding Sync.</summary>
-    internal sealed class Chat
+    internal sealed partial class Chat
     {
         private const uint EidShowUser = 0x01, EidJoin = 0x02, EidLeave = 0x03, EidWhisper = 0x04, EidTalk = 0x05,
             EidChannel = 0x07, EidUserFlags = 0x09, EidWhisperSent = 0x0A, EidChannelFull = 0x0D, EidNoChannel = 0x0E,
@@ -35,7 +35,30 @@ namespace BattleNetServer
         public readonly object Sync = new object();
         public readonly List<BncsClient> Clients = new List<BncsClient>();
 
-        public Chat(Server server) => this.server = server;
+        /// <summary>Handlers that the feature files (partial Chat) register for further BNCS messages.</summary>
+        internal readonly Dictionary<byte, Action<BncsClient, PacketReader>> Handlers = new Dictionary<byte, Action<BncsClient, PacketReader>>();
+
+        /// <summary>Raised when a client enters chat, and when it disconnects.</summary>
+        internal event Action<BncsClient> EnteredChat, Disconnected;
+
+        public Chat(Server server)
+        {
+            this.server = server;
+            RegisterSocial();
+            RegisterRealm();
+            RegisterAccount();
+        }
+
+        partial void RegisterSocial();
+        partial void RegisterRealm();
+        partial void RegisterAccount();
+
+        /// <summary>Registers a handler for a BNCS message that needs the given logon stage (see BncsClient).</summary>
+        internal void On(byte id, int stage, Action<BncsClient, PacketReader> handler)
+        {
+            BncsClient.RequiredStage[id] = stage;
+            Handlers[id] = handler;
+        }
 
         public string FindAccount(string name) => accounts.TryGetValue(name, out string account) ? account : null;
 
@@ -82,11 +105,16 @@ namespace BattleNetServer
         /// <summary>SID_ENTERCHAT, SID_GETCHANNELLIST, SID_JOINCHANNEL, SID_CHATCOMMAND and SID_LEAVECHAT.</summary>
         public void Handle(BncsClient client, byte id, PacketReader r)
         {
-            if (id == 0x0A)
+            if (Handlers.TryGetValue(id, out Action<BncsClient, PacketReader> handler))
+            {
+                handler(client, r);
+            }
+            else if (id == 0x0A)
             {
                 r.String(); // the name the client asks for is not used
                 EnterChat(client, r.String());
                 client.Send(0x0A, new PacketWriter().String(client.UniqueName).String(client.Statstring).String(client.AccountName));
+                EnteredChat?.Invoke(client);
             }
             else if (id == 0x0B)
             {
@@ -176,6 +204,7 @@ namespace BattleNetServer
             {
                 Leave(client);
                 Clients.Remove(client); // frees its unique name and its keys
+                Disconnected?.Invoke(client);
             }
         }
 
@@ -296,13 +325,13 @@ namespace BattleNetServer
             }
         }
 
-        private void Info(BncsClient to, string text) => Event(to, EidInfo, 0, 0, "", text);
-        private void Error(BncsClient to, string text) => Event(to, EidError, 0, 0, "", text);
+        internal void Info(BncsClient to, string text) => Event(to, EidInfo, 0, 0, "", text);
+        internal void Error(BncsClient to, string text) => Event(to, EidError, 0, 0, "", text);
 
-        private void Event(BncsClient to, uint eventId, BncsClient about, string text) =>
+        internal void Event(BncsClient to, uint eventId, BncsClient about, string text) =>
             Event(to, eventId, about.Flags, about.Ping, about.UniqueName, text);
 
-        private void Event(BncsClient to, uint eventId, uint flags, uint ping, string user, string text)
+        internal void Event(BncsClient to, uint eventId, uint flags, uint ping, string user, string text)
         {
             server.AddLog(string.Format("EID 0x{0:X2} to {1}: {2}{3}", eventId, to.Name, user.Length > 0 ? user + ": " : "", text));
             to.Send(0x0F, new PacketWriter().UInt32(eventId).UInt32(flags).UInt32(ping).UInt32(0)

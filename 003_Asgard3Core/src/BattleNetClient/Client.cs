@@ -15,7 +15,7 @@ namespace Asgard3.Core.BattleNetClient
     /// the channel it is in and the events the programs and plugins listen to. Every event is
     /// raised on the client's own receive thread.
     /// </summary>
-    public class BattleNetClient
+    public partial class BattleNetClient
     {
         #region Delegates and events
         public delegate void DelegateHandleBattleNetChatEvents(BattleNetChatEventID evt, params object[] o);
@@ -160,12 +160,11 @@ namespace Asgard3.Core.BattleNetClient
 
         private void Run()
         {
-            var client = new TcpClient();
-            _bncs = client;
+            TcpClient client = null;
             try
             {
                 PassSocketEvent(ServiceType.BNET, SocketEvent.Connecting, string.Format("Connecting to {0}:{1}...", Settings.bnet_server, Settings.bnet_port));
-                client.Connect(Settings.bnet_server, Settings.bnet_port);
+                _bncs = client = OpenConnection(Settings.bnet_server, Settings.bnet_port, ServiceType.BNET);
                 IsConnected = true;
                 ConnectedTime = DateTime.Now;
                 ConnectedBnetRemoteEndpoint = client.Client.RemoteEndPoint;
@@ -197,14 +196,26 @@ namespace Asgard3.Core.BattleNetClient
             }
             catch (Exception ex)
             {
-                if (_bncs != client)
+                if (client != null && _bncs != client)
                     return;
                 PassSocketEvent(ServiceType.BNET, SocketEvent.Error, ex.Message);
                 Disconnect();
             }
         }
 
-        private static byte[] ReadExactly(Stream stream, int count)
+        /// <summary>
+        /// Opens a TCP connection to the host, through the profile's proxy when it has one.
+        /// </summary>
+        internal TcpClient OpenConnection(string host, int port, ServiceType service)
+        {
+            if (Settings.UseProxy)
+                return ConnectThroughProxy(host, port, service);
+            var client = new TcpClient();
+            client.Connect(host, port);
+            return client;
+        }
+
+        internal static byte[] ReadExactly(Stream stream, int count)
         {
             var data = new byte[count];
             for (int read = 0; read < count;)
@@ -306,16 +317,19 @@ namespace Asgard3.Core.BattleNetClient
 
         /// <summary>
         /// Sends one request to the BNLS server and waits for its answer with the same id; the
-        /// BNLS connection is opened on first use and kept until Disconnect.
+        /// BNLS connection is opened on first use and kept until Disconnect. With local hashes
+        /// the same requests are answered here.
         /// </summary>
         internal DataReader BnlsRequest(BnlsPacketID id, DataBuffer data)
         {
+            if (Settings.connectiontype == ConnectionType.Hashes || Settings.connectiontype == ConnectionType.EMNet)
+                return LocalHashes.Answer(this, id, data);
             lock (_bnlsLock)
             {
                 if (_bnls == null)
                 {
                     PassSocketEvent(ServiceType.BNLS, SocketEvent.Connecting, string.Format("Connecting to {0}:{1}...", Settings.bnls_server, Settings.bnls_port));
-                    _bnls = new TcpClient(Settings.bnls_server, Settings.bnls_port);
+                    _bnls = OpenConnection(Settings.bnls_server, Settings.bnls_port, ServiceType.BNLS);
                     PassSocketEvent(ServiceType.BNLS, SocketEvent.Connected, "Connected to " + _bnls.Client.RemoteEndPoint);
                 }
                 var packet = new DataBuffer();

@@ -11,7 +11,7 @@ namespace Asgard3.Core.BattleNetClient
     /// The BNCS messages of the logon (version check, CD keys, account) and of chat. The hashing
     /// the logon needs is asked of the BNLS server.
     /// </summary>
-    internal class ParseBNCS
+    internal partial class ParseBNCS
     {
         BattleNetClient con;
         Dictionary<BattleNetPacketID, ParseCallback> BNCS = new Dictionary<BattleNetPacketID, ParseCallback>();
@@ -34,7 +34,16 @@ namespace Asgard3.Core.BattleNetClient
             BNCS.Add(BattleNetPacketID.SID_AUTH_ACCOUNTCREATE, Handle_0x52);
             BNCS.Add(BattleNetPacketID.SID_ENTERCHAT, Handle_0x0A);
             BNCS.Add(BattleNetPacketID.SID_CHATEVENT, Handle_0x0F);
+            RegisterSocial();
+            RegisterRealm();
         }
+
+        /// <summary>
+        /// The feature files (partial ParseBNCS) add their handlers to BNCS here.
+        /// </summary>
+        partial void RegisterSocial();
+        partial void RegisterRealm();
+        partial void EnteredChatSocial();
 
         /// <summary>
         /// Swaps in a handler for a message id and returns the one it replaced, or null.
@@ -310,10 +319,8 @@ namespace Asgard3.Core.BattleNetClient
             {
                 case 0:
                     con.PassLogonEvent(BattleNetLoginEventID.LoginSuccess, con.Settings.username);
-                    var o = new DataBuffer();
-                    o.InsertCString(con.Settings.username);
-                    o.InsertCString("");
-                    con.SendBnetPacket(BattleNetPacketID.SID_ENTERCHAT, o);
+                    if (!StartRealmLogon())
+                        SendEnterChat("");
                     return;
                 case 1:
                     AccountMissing();
@@ -326,6 +333,17 @@ namespace Asgard3.Core.BattleNetClient
                     break;
             }
             con.LogonFinished(false);
+        }
+
+        /// <summary>
+        /// Enters chat with the statstring (a realm character's, or empty).
+        /// </summary>
+        internal void SendEnterChat(string statstring)
+        {
+            var o = new DataBuffer();
+            o.InsertCString(con.Settings.username);
+            o.InsertCString(statstring);
+            con.SendBnetPacket(BattleNetPacketID.SID_ENTERCHAT, o);
         }
 
         void Handle_0x3A(DataReader dr)
@@ -376,6 +394,7 @@ namespace Asgard3.Core.BattleNetClient
             o.InsertInt32(string.IsNullOrEmpty(home) ? 1 : 2);
             o.InsertCString(string.IsNullOrEmpty(home) ? "Asgard3" : home);
             con.SendBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, o);
+            EnteredChatSocial();
         }
         #endregion
 
