@@ -14,7 +14,7 @@ namespace BattleNetServer
         private uint pingCookie;
         private string pendingNlsAccount;
 
-        public string ProductCode = "", AccountName, UniqueName, Statstring = "", KeyOwner = "";
+        public string ProductCode = "", AccountName, UniqueName, Statstring = "", KeyOwner = "", PendingChange;
         public bool AuthInfoDone, AuthChecked, LoggedOn, InChat;
         public uint VersionByte, Flags, Ping;
         public List<ulong> Keys = new List<ulong>();
@@ -84,6 +84,10 @@ namespace BattleNetServer
                         Logon(pendingNlsAccount);
                     }
                     Send(0x54, new PacketWriter().UInt32(pendingNlsAccount != null ? 0u : 2u).Bytes(Util.RandomBytes(20)).String(""));
+                    if (pendingNlsAccount != null)
+                    {
+                        Server.Chat.RaiseLoggedOn(this);
+                    }
                     break;
                 case 0x3D:
                 case 0x52:
@@ -162,6 +166,10 @@ namespace BattleNetServer
                 Logon(account);
             }
             Send(0x3A, new PacketWriter().UInt32(status).String(account == null ? "Account does not exist." : ""));
+            if (account != null)
+            {
+                Server.Chat.RaiseLoggedOn(this);
+            }
         }
 
         private void Logon(string account)

@@ -52,6 +52,15 @@ namespace BattleNetServer
                     return VersionByte(r.UInt32());
                 case 0x1A:
                     return VersionCheckEx2(r);
+                case 0x7D: // BNLS_WARDEN: 0 seeds the session, 1 answers a packet with a hash of it
+                    byte command = r.Byte();
+                    uint cookie = r.UInt32();
+                    if (command == 0)
+                    {
+                        return new PacketWriter().Byte(0).UInt32(cookie).Byte(0).UInt16(0);
+                    }
+                    byte[] answer = Util.Sha1(r.Bytes(r.UInt16()));
+                    return new PacketWriter().Byte(1).UInt32(cookie).Byte(0).UInt16((ushort)answer.Length).Bytes(answer);
                 default:
                     Server.AddLog(string.Format("BNLS 0x{0:X2} unknown, ignored", id));
                     return null;

@@ -39,7 +39,9 @@ namespace BattleNetServer
         internal readonly Dictionary<byte, Action<BncsClient, PacketReader>> Handlers = new Dictionary<byte, Action<BncsClient, PacketReader>>();
 
         /// <summary>Raised when a client enters chat, and when it disconnects.</summary>
-        internal event Action<BncsClient> EnteredChat, Disconnected;
+        internal event Action<BncsClient> LoggedOn, EnteredChat, Disconnected;
+
+        internal void RaiseLoggedOn(BncsClient client) => LoggedOn?.Invoke(client);
 
         public Chat(Server server)
         {

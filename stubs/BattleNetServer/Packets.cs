@@ -17,6 +17,7 @@ namespace BattleNetServer
             return this;
         }
 
+        public PacketWriter UInt16(ushort value) => Bytes(BitConverter.GetBytes(value));
         public PacketWriter UInt32(uint value) => Bytes(BitConverter.GetBytes(value));
         public PacketWriter UInt64(ulong value) => Bytes(BitConverter.GetBytes(value));
         public PacketWriter String(string value) => Bytes(Encoding.ASCII.GetBytes(value ?? "")).Byte(0);
@@ -37,6 +38,7 @@ namespace BattleNetServer
         public PacketReader(byte[] data) => this.data = data;
 
         public byte Byte() => Bytes(1)[0];
+        public ushort UInt16() => BitConverter.ToUInt16(Bytes(2), 0);
         public uint UInt32() => BitConverter.ToUInt32(Bytes(4), 0);
         public ulong UInt64() => BitConverter.ToUInt64(Bytes(8), 0);
 

@@ -1,6 +1,7 @@
 // Stand-in for the Battle.net servers (BNCS, BNLS) for tests and tries; no hash is verified.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -34,6 +35,9 @@ namespace BattleNetServer
 
         /// <summary>Also print each log line to stdout (default true).</summary>
         public bool WriteToConsole { get; set; } = true;
+
+        /// <summary>Send a SID_WARDEN request to each client that logs on (the -warden option).</summary>
+        public bool Warden { get; set; }
 
         internal Chat Chat { get; }
 
@@ -123,9 +127,11 @@ namespace BattleNetServer
 
         public static void Main(string[] args)
         {
+            bool warden = args.Contains("-warden");
+            args = args.Where(a => a != "-warden").ToArray();
             int bncsPort = args.Length > 0 ? int.Parse(args[0]) : 6112;
             int bnlsPort = args.Length > 1 ? int.Parse(args[1]) : 9367;
-            var server = new Server(bncsPort, bnlsPort);
+            var server = new Server(bncsPort, bnlsPort) { Warden = warden };
             server.Start();
             Console.WriteLine("READY");
             Console.Out.Flush();

@@ -141,7 +141,7 @@ namespace Asgard3.Tests
                 ivan.Client.EnqueueMessage("/ban judy spam");
                 ivan.WaitFor("InformationEvent : judy was banned by ivan (spam).");
                 ivan.WaitFor("Leave judy: ");
-                Assert.Equal(1, ivan.Client.UserList.UsersInChannel.Count);
+                Assert.Single(ivan.Client.UserList.UsersInChannel);
             }
         }
     }

@@ -59,6 +59,7 @@ namespace Asgard3.Core.BattleNetClient
         SID_READUSERDATA = 0x26,
         SID_WRITEUSERDATA = 0x27,
         SID_LOGONRESPONSE = 0x29,
+        SID_CHANGEPASSWORD = 0x31,
         SID_CREATEACCOUNT = 0x2A,
         SID_CDKEY2 = 0x36,
         SID_LOGONRESPONSE2 = 0x3A,
@@ -121,6 +122,8 @@ namespace Asgard3.Core.BattleNetClient
         AccountCreateFailed,
         PasswordChanged,
         PasswordChangeFailed,
+        PasswordReset,
+        EmailRegistered,
         LoginSuccess,
         EnteredChat,
     }

@@ -74,6 +74,11 @@ namespace Asgard3.Core.BattleNetClient
         public IWarden WardenHandler { get; set; }
 
         /// <summary>
+        /// The channel the bot last asked to join; a channel it lands in otherwise was forced on it.
+        /// </summary>
+        internal string RequestedChannel { get; set; }
+
+        /// <summary>
         /// The channel's users; it is the list the profile saves, so both see the same users.
         /// </summary>
         public UserDatabase UserList
@@ -126,6 +131,14 @@ namespace Asgard3.Core.BattleNetClient
                 // SID_NULL every minute keeps the connection alive.
                 if (IsConnected && ++_timerTicks % 60 == 0)
                     SendBnetPacket(BattleNetPacketID.SID_NULL, new DataBuffer());
+                if (Settings.Idle && CurrentChannel != null && DateTime.Now - LastTalkTime >= TimeSpan.FromMinutes(Settings.IdleTime))
+                {
+                    // Counted as talk at once, so a queue holding it does not get it again.
+                    LastTalkTime = DateTime.Now;
+                    EnqueueMessage(Settings.IdleType == AntiIdleType.Uptime
+                        ? string.Format("{0} (uptime {1})", Settings.IdleMessage, (DateTime.Now - ConnectedTime).ToReadableString())
+                        : Settings.IdleMessage);
+                }
             };
         }
 
@@ -168,6 +181,7 @@ namespace Asgard3.Core.BattleNetClient
                 IsConnected = true;
                 ConnectedTime = DateTime.Now;
                 ConnectedBnetRemoteEndpoint = client.Client.RemoteEndPoint;
+                LastTalkTime = DateTime.Now;
                 _timerTicks = 0;
                 MyTimer.Start();
                 PassSocketEvent(ServiceType.BNET, SocketEvent.Connected, "Connected to " + ConnectedBnetRemoteEndpoint);
@@ -210,9 +224,17 @@ namespace Asgard3.Core.BattleNetClient
         {
             if (Settings.UseProxy)
                 return ConnectThroughProxy(host, port, service);
-            var client = new TcpClient();
+            var client = NewTcpClient();
             client.Connect(host, port);
             return client;
+        }
+
+        /// <summary>
+        /// A socket bound to the profile's LocalIP when one is set.
+        /// </summary>
+        internal TcpClient NewTcpClient()
+        {
+            return string.IsNullOrEmpty(Settings.LocalIP) ? new TcpClient() : new TcpClient(new IPEndPoint(IPAddress.Parse(Settings.LocalIP), 0));
         }
 
         internal static byte[] ReadExactly(Stream stream, int count)
@@ -254,6 +276,9 @@ namespace Asgard3.Core.BattleNetClient
         {
             var db = new DataBuffer();
             db.InsertCString(message);
+            string[] words = message.Split(new[] { ' ' }, 2);
+            if (words.Length == 2 && (words[0] == "/join" || words[0] == "/j"))
+                RequestedChannel = words[1];
             SendBnetPacket(BattleNetPacketID.SID_CHATCOMMAND, db);
             LastTalkTime = DateTime.Now;
             HandleMessageSentToBnet?.Invoke(message);

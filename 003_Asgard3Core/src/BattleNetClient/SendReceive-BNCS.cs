@@ -18,7 +18,9 @@ namespace Asgard3.Core.BattleNetClient
 
         int serverToken;
         int clientToken;
+        int wardenSeed;
         bool triedCreate;
+        bool wardenReady;
 
         public ParseBNCS(BattleNetClient con)
         {
@@ -34,6 +36,11 @@ namespace Asgard3.Core.BattleNetClient
             BNCS.Add(BattleNetPacketID.SID_AUTH_ACCOUNTCREATE, Handle_0x52);
             BNCS.Add(BattleNetPacketID.SID_ENTERCHAT, Handle_0x0A);
             BNCS.Add(BattleNetPacketID.SID_CHATEVENT, Handle_0x0F);
+            BNCS.Add(BattleNetPacketID.SID_CHANGEPASSWORD, dr => PasswordChangeResult(dr.ReadInt32() != 0));
+            BNCS.Add(BattleNetPacketID.SID_AUTH_ACCOUNTCHANGE, Handle_0x55);
+            BNCS.Add(BattleNetPacketID.SID_AUTH_ACCOUNTCHANGEPROOF, dr => PasswordChangeResult(dr.ReadInt32() == 0));
+            BNCS.Add(BattleNetPacketID.SID_SETEMAIL, Handle_0x59);
+            BNCS.Add(BattleNetPacketID.SID_WARDEN, Handle_0x5E);
             RegisterSocial();
             RegisterRealm();
         }
@@ -188,6 +195,9 @@ namespace Asgard3.Core.BattleNetClient
                 clientToken = cd.ReadInt32();
                 keyData.InsertByteArray(cd.ReadByteArray(36));
             }
+            // The first key's public value seeds the warden.
+            if (cdkeys.Count > 0)
+                wardenSeed = BitConverter.ToInt32(keyData.GetData(), 8);
 
             o.InsertInt32(clientToken);
             o.InsertInt32(version);
@@ -209,7 +219,12 @@ namespace Asgard3.Core.BattleNetClient
                 case 0x000:
                     con.PassLogonEvent(BattleNetLoginEventID.VersionCheckPassed, info);
                     triedCreate = false;
-                    SendAccountLogon();
+                    if (con.Settings.ResetPassword)
+                        SendPasswordReset();
+                    if (con.Settings.ChangePassword && !string.IsNullOrEmpty(con.Settings.NewPassword))
+                        SendPasswordChange();
+                    else
+                        SendAccountLogon();
                     return;
                 case 0x100:
                 case 0x101:
@@ -243,18 +258,146 @@ namespace Asgard3.Core.BattleNetClient
             }
             o.InsertInt32(clientToken);
             o.InsertInt32(serverToken);
-            o.InsertByteArray(HashPassword(true));
+            o.InsertByteArray(HashPassword(con.Settings.password, true));
             o.InsertCString(con.Settings.username);
             con.SendBnetPacket(BattleNetPacketID.SID_LOGONRESPONSE2, o);
+        }
+
+        /// <summary>
+        /// Asks the server to mail a new password to the profile's address; asked once.
+        /// </summary>
+        void SendPasswordReset()
+        {
+            var o = new DataBuffer();
+            o.InsertCString(con.Settings.username);
+            o.InsertCString(con.Settings.email);
+            con.SendBnetPacket(BattleNetPacketID.SID_RESETPASSWORD, o);
+            con.Settings.ResetPassword = false;
+            con.PassLogonEvent(BattleNetLoginEventID.PasswordReset, con.Settings.email);
+            con.PassSaveEvent();
+        }
+
+        /// <summary>
+        /// Changes the password to NewPassword in place of the logon; the logon follows with the
+        /// new one.
+        /// </summary>
+        void SendPasswordChange()
+        {
+            var o = new DataBuffer();
+            if (IsNls)
+            {
+                var req = new DataBuffer();
+                req.InsertCString(con.Settings.username);
+                req.InsertCString(con.Settings.password);
+                req.InsertCString(con.Settings.NewPassword);
+                o.InsertByteArray(con.BnlsRequest(BnlsPacketID.BNLS_CHANGECHALLENGE, req).ReadByteArray(32));
+                o.InsertCString(con.Settings.username);
+                con.SendBnetPacket(BattleNetPacketID.SID_AUTH_ACCOUNTCHANGE, o);
+                return;
+            }
+            o.InsertInt32(clientToken);
+            o.InsertInt32(serverToken);
+            o.InsertByteArray(HashPassword(con.Settings.password, true));
+            o.InsertByteArray(HashPassword(con.Settings.NewPassword, false));
+            o.InsertCString(con.Settings.username);
+            con.SendBnetPacket(BattleNetPacketID.SID_CHANGEPASSWORD, o);
+        }
+
+        void Handle_0x55(DataReader dr)
+        {
+            if (dr.ReadInt32() != 0)
+            {
+                PasswordChangeResult(false);
+                return;
+            }
+            var req = new DataBuffer();
+            req.InsertByteArray(dr.ReadByteArray(64));  // salt and server key
+            var o = new DataBuffer();
+            o.InsertByteArray(con.BnlsRequest(BnlsPacketID.BNLS_CHANGEPROOF, req).ReadByteArray(84));
+            con.SendBnetPacket(BattleNetPacketID.SID_AUTH_ACCOUNTCHANGEPROOF, o);
+        }
+
+        /// <summary>
+        /// A changed password goes into the profile, which the program is asked to save, and the
+        /// logon goes on with it.
+        /// </summary>
+        void PasswordChangeResult(bool changed)
+        {
+            if (!changed)
+            {
+                con.PassLogonEvent(BattleNetLoginEventID.PasswordChangeFailed, con.Settings.username);
+                con.LogonFinished(false);
+                return;
+            }
+            con.Settings.password = con.Settings.NewPassword;
+            con.Settings.ChangePassword = false;
+            con.PassLogonEvent(BattleNetLoginEventID.PasswordChanged, con.Settings.username);
+            con.PassSaveEvent();
+            SendAccountLogon();
+        }
+
+        /// <summary>
+        /// The server asks for an e-mail address; the profile's is registered when it has one.
+        /// </summary>
+        void Handle_0x59(DataReader dr)
+        {
+            if (string.IsNullOrEmpty(con.Settings.email))
+                return;
+            var o = new DataBuffer();
+            o.InsertCString(con.Settings.email);
+            con.SendBnetPacket(BattleNetPacketID.SID_SETEMAIL, o);
+            con.PassLogonEvent(BattleNetLoginEventID.EmailRegistered, con.Settings.email);
+        }
+
+        /// <summary>
+        /// Warden requests go to the BNLS server's warden service, or to WardenHandler with
+        /// Internal; BNLS's answers go back to the server.
+        /// </summary>
+        void Handle_0x5E(DataReader dr)
+        {
+            byte[] data = dr.ReadByteArray(dr.Length - dr.Position);
+            if (con.Settings.warden == WardenType.Internal)
+            {
+                if (con.WardenHandler == null)
+                    return;
+                if (!wardenReady)
+                    wardenReady = con.WardenHandler.Initialize(wardenSeed);
+                if (wardenReady)
+                    con.WardenHandler.ProcessData(data);
+                return;
+            }
+            var req = new DataBuffer();
+            if (!wardenReady)
+            {
+                req.InsertByte(0);              // seed the session
+                req.InsertInt32(serverToken);
+                req.InsertInt32((int)ConnectionFunctions.ConvertGameToProductValue(con.Settings.client));
+                req.InsertInt16(4);
+                req.InsertInt32(wardenSeed);
+                con.BnlsRequest(BnlsPacketID.BNLS_Warden, req);
+                wardenReady = true;
+                req = new DataBuffer();
+            }
+            req.InsertByte(1);                  // handle a packet
+            req.InsertInt32(serverToken);
+            req.InsertInt16((short)data.Length);
+            req.InsertByteArray(data);
+            var answer = con.BnlsRequest(BnlsPacketID.BNLS_Warden, req);
+            answer.Seek(5);
+            if (answer.ReadByte() != 0)
+                return;
+            var o = new DataBuffer();
+            o.InsertByteArray(answer.ReadByteArray(answer.ReadInt16()));
+            con.SendBnetPacket(BattleNetPacketID.SID_WARDEN, o);
         }
 
         /// <summary>
         /// The old-style password hash: single for account creation, double (with both tokens)
         /// for the logon.
         /// </summary>
-        byte[] HashPassword(bool twice)
+        byte[] HashPassword(string text, bool twice)
         {
-            byte[] password = Encoding.ASCII.GetBytes((con.Settings.password ?? "").ToLower());
+            byte[] password = Encoding.ASCII.GetBytes((text ?? "").ToLower());
             var req = new DataBuffer();
             req.InsertInt32(password.Length);
             req.InsertInt32(twice ? 2 : 0);
@@ -296,7 +439,7 @@ namespace Asgard3.Core.BattleNetClient
                 con.SendBnetPacket(BattleNetPacketID.SID_AUTH_ACCOUNTCREATE, o);
                 return;
             }
-            o.InsertByteArray(HashPassword(false));
+            o.InsertByteArray(HashPassword(con.Settings.password, false));
             o.InsertCString(con.Settings.username);
             con.SendBnetPacket(BattleNetPacketID.SID_CREATEACCOUNT2, o);
         }
@@ -388,17 +531,23 @@ namespace Asgard3.Core.BattleNetClient
             con.EnteredChat(dr.ReadCString());
             con.PassLogonEvent(BattleNetLoginEventID.EnteredChat, con.UniqueUserName);
             con.LogonFinished(true);
-            var o = new DataBuffer();
             string home = con.Settings.homechannel;
             // Without a home channel the server places the bot in its product's channel.
-            o.InsertInt32(string.IsNullOrEmpty(home) ? 1 : 2);
-            o.InsertCString(string.IsNullOrEmpty(home) ? "Asgard3" : home);
-            con.SendBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, o);
+            JoinChannel(string.IsNullOrEmpty(home) ? 1 : 2, string.IsNullOrEmpty(home) ? "Asgard3" : home);
             EnteredChatSocial();
         }
         #endregion
 
         #region Chat
+        void JoinChannel(int flags, string channel)
+        {
+            var o = new DataBuffer();
+            o.InsertInt32(flags);
+            o.InsertCString(channel);
+            con.RequestedChannel = channel;
+            con.SendBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, o);
+        }
+
         /// <summary>
         /// Every chat event carries o[0] the UserItem, o[1] the message, o[2] whether the user is
         /// filtered and o[3] the text; a whisper sent carries the BattleNetFormatUser, and a
@@ -455,8 +604,13 @@ namespace Asgard3.Core.BattleNetClient
                     con.PassChatEvent(evt, user, text, false, text);
                     break;
                 case BattleNetChatEventID.ChannelJoined:
+                    string home = con.Settings.homechannel, left = con.CurrentChannel;
                     con.JoinedChannel(text);
                     con.PassChatEvent(evt, null, (BattleNetChannelFlags)flags, false, text);
+                    // Kicked or moved out of the home channel: back to it.
+                    if (con.Settings.AutoRejoin && string.Equals(left, home, StringComparison.OrdinalIgnoreCase)
+                        && !string.Equals(text, con.RequestedChannel, StringComparison.OrdinalIgnoreCase))
+                        JoinChannel(2, home);
                     break;
                 default:
                     con.PassChatEvent(evt, null, text, false, text);
