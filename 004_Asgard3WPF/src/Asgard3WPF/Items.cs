@@ -15,7 +15,6 @@ using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Plugin;
 using Asgard3.Core.Database;
-using Asgard3.Core.Diagnostics;
 using Asgard3.Core.XML;
 
 
@@ -38,7 +37,6 @@ namespace Asgard3WPF
         public ObservableCollection<ChannelItem> Channel = new ChannelDatabase().Items;
 
         public UserDatabaseList UserDB;
-        public WardenProcess Warden;
 
         public string CurrentState;
         public string LastUser = "#"; //used to prevent US stacking in the user list
@@ -87,14 +85,14 @@ namespace Asgard3WPF
         void client_HandleSocketEvent(ServiceType sck, SocketEvent sckEvent, string user, string message)
         {
             // On a Battle.net disconnect the warden handler is dropped unless the game is WarCraft
-            // III, Frozen Throne, StarCraft or Brood War and the warden type is SCWARDEN. Only
+            // III, Frozen Throne, StarCraft or Brood War and the warden type is Internal. Only
             // that combination keeps its handler across reconnects.
-            if (sckEvent == SocketEvent.Disconnected && sck == ServiceType.BATTLENET)
-                if(!( (set.ConnectionSettings.client == BattleNetGame.WARCRAFT3 ||
-                set.ConnectionSettings.client == BattleNetGame.WARCRAFTFT ||
-                 set.ConnectionSettings.client == BattleNetGame.STARCRAFT ||
-                 set.ConnectionSettings.client == BattleNetGame.STARCRAFT_SCBW)&&
-                set.ConnectionSettings.warden == WardenType.SCWARDEN))
+            if (sckEvent == SocketEvent.Disconnected && sck == ServiceType.BNET)
+                if(!( (set.ConnectionSettings.client == BattleNetGame.WAR3 ||
+                set.ConnectionSettings.client == BattleNetGame.W3XP ||
+                 set.ConnectionSettings.client == BattleNetGame.STAR ||
+                 set.ConnectionSettings.client == BattleNetGame.SEXP)&&
+                set.ConnectionSettings.warden == WardenType.Internal))
                     client.WardenHandler = null;
 
             Action a = () =>
@@ -116,21 +114,21 @@ namespace Asgard3WPF
                 sv = new Server(set.ConnectionSettings.bnet_server, set.ConnectionSettings.bnet_server, "@Custom", "@Custom3", "Server");
 
             // WarCraft III clients treat the WAR3 tag as their own realm tag and all other clients
-            // use the legacy tag. ServerTag1 is the tag FORMATED appends.
-            if (set.ConnectionSettings.client == BattleNetGame.WARCRAFT3 ||
-                set.ConnectionSettings.client == BattleNetGame.WARCRAFTFT)
+            // use the legacy tag. ServerTag1 is the tag Show_Realm_Always appends.
+            if (set.ConnectionSettings.client == BattleNetGame.WAR3 ||
+                set.ConnectionSettings.client == BattleNetGame.W3XP)
             {
                 set.ServerTag1 = sv.WAR3Tag;
                 set.ServerTag2 = sv.LegacyTag;
 
-                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.FORMATED);
+                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
             else
             {
                 set.ServerTag1 = sv.LegacyTag;
                 set.ServerTag2 = sv.WAR3Tag;
 
-                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.FORMATED);
+                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
 
             Chat.Add(new ChatItem() { message = "Bot Loaded... " + Items.FormattedUsername });
@@ -177,11 +175,11 @@ namespace Asgard3WPF
             {
                 switch(evt)
                 {
-                    case BattleNetChatEventID.WHISPER:
+                    case BattleNetChatEventID.Whisper:
                         // Only whispers check the argument count. The other cases cast o[0], o[1]
                         // or o[3] directly, and a shorter array throws inside the dispatched
                         // action.
-                        if (o.Length != 3)
+                        if (o.Length < 3)
                             return;
 
                         UserItem user = (UserItem)o[0];
@@ -195,7 +193,7 @@ namespace Asgard3WPF
                             Chat.Add(new ChatItem() { message = (string)o[1], user = user.User.Name });
                         }
                     break;
-                    case BattleNetChatEventID.EMOTE:
+                    case BattleNetChatEventID.Emote:
                        user = (UserItem)o[0];
                        message = (string)o[1];
                        isTheBot = (bool)o[2];
@@ -205,19 +203,19 @@ namespace Asgard3WPF
                             Chat.Add(new ChatItem() { message = "<"+(string)o[1]+">", user = user.User.Name });
                         }
                     break;
-                    case BattleNetChatEventID.TALK:
+                    case BattleNetChatEventID.Talk:
 
                         user = (UserItem)o[0];
                         Chat.Add(new ChatItem() { message = (string)o[1], user = "From: " + user.User.Name });
 
                     break;
-                    case BattleNetChatEventID.WHISPERSENT:
+                    case BattleNetChatEventID.WhisperSent:
                         
                         BattleNetFormatUser u = (BattleNetFormatUser)o[0];
 
                         Chat.Add(new ChatItem() { message = (string)o[1], user = "To: " + u.Name });
                         break;
-                    case BattleNetChatEventID.CHNLINFO:
+                    case BattleNetChatEventID.ChannelJoined:
 
                         // For channel info, o[3] holds the channel name and o[1] holds the channel
                         // flags.
@@ -232,7 +230,7 @@ namespace Asgard3WPF
                     break;
 
 
-                    case BattleNetChatEventID.USERLEAVE:
+                    case BattleNetChatEventID.Leave:
                         user = (UserItem)o[0];
 
                         foreach (ChannelItem chItem in Channel)
@@ -248,7 +246,7 @@ namespace Asgard3WPF
                         }
 
                     break;
-                    case BattleNetChatEventID.UPDATE:
+                    case BattleNetChatEventID.UserFlags:
 
                         user = (UserItem)o[0];
 
@@ -272,8 +270,8 @@ namespace Asgard3WPF
                         
 
                     break;
-                    case BattleNetChatEventID.USERJOIN:
-                    case BattleNetChatEventID.USERFLAGS:
+                    case BattleNetChatEventID.Join:
+                    case BattleNetChatEventID.ShowUser:
 
                         user = (UserItem)o[0];
                         
@@ -299,23 +297,13 @@ namespace Asgard3WPF
                             Channel.Add(new ChannelItem() { username = FormatUserName(user.User.Name, set.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
                         
                     break;
-                    case BattleNetChatEventID.CHANNELFULL:
-                    case BattleNetChatEventID.CHANNELDOESNOTEXIST:
-                    case BattleNetChatEventID.CHANNELISRESTRICTED:
-                    case BattleNetChatEventID.INFO:
-                    case BattleNetChatEventID.ERROR:
+                    case BattleNetChatEventID.ChannelFull:
+                    case BattleNetChatEventID.ChannelDoesNotExist:
+                    case BattleNetChatEventID.ChannelRestricted:
+                    case BattleNetChatEventID.InformationEvent:
+                    case BattleNetChatEventID.ErrorEvent:
 
-                    case BattleNetChatEventID.BROADCAST:
-
-                    case BattleNetChatEventID.CHANNEL:
-
-                    case BattleNetChatEventID.JOIN:
-
-                    case BattleNetChatEventID.LEAVE:
-
-                    case BattleNetChatEventID.SQUELCH:
-
-                    case BattleNetChatEventID.UNSQUELCH:
+                    case BattleNetChatEventID.Broadcast:
 
                     default:
                         // Every listed case falls through to here and expects the text in o[3].
@@ -346,7 +334,7 @@ namespace Asgard3WPF
 
             switch (format)
             {
-                case FormatUserNameType.EXCLUDE:
+                case FormatUserNameType.Hide_Realm_Always:
 
                     if (username_Low.EndsWith(Server1Low))
                         return username.Substring(0, username.Length - Server1Low.Length);
@@ -355,7 +343,7 @@ namespace Asgard3WPF
                     else
                         break;
                 
-                case FormatUserNameType.FORMATED:
+                case FormatUserNameType.Show_Realm_Always:
                     if (!username_Low.EndsWith(Server1Low) && !username_Low.EndsWith(Server2Low))
                         return username + this.set.ServerTag1;
                     else
@@ -363,7 +351,7 @@ namespace Asgard3WPF
     
                 // The name is cut by the length of ServerTag1 from the end whenever the tag
                 // appears anywhere in the name.
-                case FormatUserNameType.ONLYNAME:
+                case FormatUserNameType.StrippedContains:
                     if (username_Low.Contains(Server1Low))
                         return username.Substring(0, username.Length - Server1Low.Length);
                     else
@@ -414,7 +402,7 @@ namespace Asgard3WPF
                 // The GATEWAY flag overrides the measured ping. Otherwise 0 shows Zero, 1 to 199
                 // shows one bar, each further 100 adds a bar (350 gives three bars), 600 or more
                 // gives six, and a negative ping also shows six.
-                if (this.flags.HasFlag(BattleNetUserFlags.GATEWAY))
+                if (this.flags.HasFlag(BattleNetUserFlags.No_UDP_Support))
                         return FormalPing.NoUDP;
 
                 if(ping == 0)
@@ -443,11 +431,11 @@ namespace Asgard3WPF
             {
                 // Status flags take precedence over the stored client code, checked in the order
                 // BLIZZREP, OPERATOR, IGNORED.
-                if (this.flags.HasFlag(BattleNetUserFlags.BLIZZREP))
+                if (this.flags.HasFlag(BattleNetUserFlags.Blizzard_Representative))
                     return "BREP";
-                else if (this.flags.HasFlag(BattleNetUserFlags.OPERATOR))
+                else if (this.flags.HasFlag(BattleNetUserFlags.Channel_Operator))
                     return "CHOP";
-                else if (this.flags.HasFlag(BattleNetUserFlags.IGNORED))
+                else if (this.flags.HasFlag(BattleNetUserFlags.Squelched))
                     return "IGNR";
                 else
                     return this._client;

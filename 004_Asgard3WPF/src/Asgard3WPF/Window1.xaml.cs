@@ -16,8 +16,6 @@ using Asgard3.Core;
 using Asgard3.Core.Database;
 using Asgard3WPF;
 using MBNCSUtil;
-using Asgard3.Core.Net;
-using Asgard3.Core.Bncs;
 
 namespace Asgard3WPF
 {
@@ -164,7 +162,7 @@ namespace Asgard3WPF
 
             textBox1.KeyDown += new KeyEventHandler(textBox1_KeyDown);
 
-            foreach (var o in Functions.LoadProfiles())
+            foreach (var o in Functions.LoadProfiles() ?? new List<Asgard3.Core.XML.ProfileDatabase>())
             {
                 Bot.Add(new BotProfile(this, o));
             }
@@ -239,7 +237,7 @@ namespace Asgard3WPF
 
         private void textBox1_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && Selected != null)
             {
                 // Marking Return handled keeps the TextBox from processing it further.
                 e.Handled = true;
@@ -269,7 +267,7 @@ namespace Asgard3WPF
         private void bProfile()
         {
             // Steps back with wrap-around. With 3 profiles, index 0 goes to 2, and 2 goes to 1.
-            if(comboBox1.SelectedIndex != 0)
+            if(comboBox1.SelectedIndex > 0)
             {
                 comboBox1.SelectedIndex--;
             }
@@ -295,12 +293,12 @@ namespace Asgard3WPF
 
         private void ConnectProfile()
         {
-            Selected.Connect();
+            Selected?.Connect();
         }
 
         private void DisconnectProfile()
         {
-            Selected.client.Disconnect();
+            Selected?.client.Disconnect();
         }
 
         private void PageUpCommand_Click(object sender, RoutedEventArgs e)
