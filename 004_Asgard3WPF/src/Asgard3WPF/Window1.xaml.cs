@@ -16,8 +16,6 @@ using Asgard3.Core;
 using Asgard3.Core.Database;
 using Asgard3WPF;
 using MBNCSUtil;
-using Asgard3.Core.Net;
-using Asgard3.Core.Bncs;
 
 namespace Asgard3WPF
 {
@@ -164,7 +162,7 @@ namespace Asgard3WPF
 
             textBox1.KeyDown += new KeyEventHandler(textBox1_KeyDown);
 
-            foreach (var o in Functions.LoadProfiles())
+            foreach (var o in Functions.LoadProfiles() ?? new List<Asgard3.Core.XML.ProfileDatabase>())
             {
                 Bot.Add(new BotProfile(this, o));
             }
