@@ -1,4 +1,4 @@
-// Stand-in for the Battle.net servers (BNCS, BNLS) for tests and tries; no hash is verified.
+// Stand-in for the Battle.net servers (BNCS, BNLS, realm/MCP) for tests and tries; no hash is verified.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -8,26 +8,29 @@ using System.Threading;
 namespace BattleNetServer
 {
     /// <summary>
-    /// Runs the BNCS chat server and the BNLS server on 127.0.0.1, in-process or from Main.
-    /// Port 0 picks a free port; BncsPort/BnlsPort hold the real ports after Start.
+    /// Runs the BNCS chat server, the BNLS server and the realm (MCP) server on 127.0.0.1, in-process or from Main.
+    /// Port 0 picks a free port; BncsPort/BnlsPort/McpPort hold the real ports after Start.
     /// </summary>
     public sealed class Server
     {
         private readonly List<Socket> connections = new List<Socket>();
         private TcpListener bncsListener;
         private TcpListener bnlsListener;
+        private TcpListener mcpListener;
         private Timer keepAliveTimer;
 
-        public Server(int bncsPort = 6112, int bnlsPort = 9367)
+        public Server(int bncsPort = 6112, int bnlsPort = 9367, int mcpPort = 6113)
         {
             BncsPort = bncsPort;
             BnlsPort = bnlsPort;
+            McpPort = mcpPort;
             Chat = new Chat(this);
         }
 
         /// <summary>The listening ports (the chosen ones after Start when 0 was asked for).</summary>
         public int BncsPort { get; private set; }
         public int BnlsPort { get; private set; }
+        public int McpPort { get; private set; }
 
         /// <summary>What the server received and sent; lock the list while reading it, or use GetLog.</summary>
         public List<string> Log { get; } = new List<string>();
@@ -48,12 +51,14 @@ namespace BattleNetServer
 
         public void Start()
         {
-            bncsListener = Listen(BncsPort, true);
-            bnlsListener = Listen(BnlsPort, false);
+            bncsListener = Listen(BncsPort, socket => new BncsClient(this, socket));
+            bnlsListener = Listen(BnlsPort, socket => new BnlsConnection(this, socket));
+            mcpListener = Listen(McpPort, socket => new RealmConnection(this, socket));
             BncsPort = ((IPEndPoint)bncsListener.LocalEndpoint).Port;
             BnlsPort = ((IPEndPoint)bnlsListener.LocalEndpoint).Port;
+            McpPort = ((IPEndPoint)mcpListener.LocalEndpoint).Port;
             keepAliveTimer = new Timer(state => Chat.SendKeepAlive(), null, 60000, 60000);
-            AddLog("LISTEN BNCS 127.0.0.1:" + BncsPort + " BNLS 127.0.0.1:" + BnlsPort);
+            AddLog("LISTEN BNCS 127.0.0.1:" + BncsPort + " BNLS 127.0.0.1:" + BnlsPort + " MCP 127.0.0.1:" + McpPort);
         }
 
         public void Stop()
@@ -61,6 +66,7 @@ namespace BattleNetServer
             keepAliveTimer?.Dispose();
             bncsListener?.Stop();
             bnlsListener?.Stop();
+            mcpListener?.Stop();
             lock (connections)
             {
                 connections.ForEach(socket => socket.Close());
@@ -82,15 +88,15 @@ namespace BattleNetServer
         }
 
         /// <summary>Listens on the port and serves each connection on its own thread.</summary>
-        private TcpListener Listen(int port, bool bncs)
+        private TcpListener Listen(int port, Func<Socket, Connection> serve)
         {
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            StartThread(() => AcceptLoop(listener, bncs));
+            StartThread(() => AcceptLoop(listener, serve));
             return listener;
         }
 
-        private void AcceptLoop(TcpListener listener, bool bncs)
+        private void AcceptLoop(TcpListener listener, Func<Socket, Connection> serve)
         {
             try
             {
@@ -105,7 +111,7 @@ namespace BattleNetServer
                     }
                     StartThread(() =>
                     {
-                        (bncs ? (Connection)new BncsClient(this, socket) : new BnlsConnection(this, socket)).Run();
+                        serve(socket).Run();
                         lock (connections)
                         {
                             connections.Remove(socket);
@@ -125,7 +131,8 @@ namespace BattleNetServer
         {
             int bncsPort = args.Length > 0 ? int.Parse(args[0]) : 6112;
             int bnlsPort = args.Length > 1 ? int.Parse(args[1]) : 9367;
-            var server = new Server(bncsPort, bnlsPort);
+            int mcpPort = args.Length > 2 ? int.Parse(args[2]) : 6113;
+            var server = new Server(bncsPort, bnlsPort, mcpPort);
             server.Start();
             Console.WriteLine("READY");
             Console.Out.Flush();

@@ -6,7 +6,7 @@ using MBNCSUtil;
 
 namespace Asgard3.Core.BattleNetClient
 {
-    internal class SendREALMPackets
+    public class SendREALMPackets
     {
         BattleNetClient con;
 
@@ -124,8 +124,8 @@ namespace Asgard3.Core.BattleNetClient
             var dr = new DataReader(bReceived);
             var msgid = dr.ReadByte();
             // Every packet is logged before dispatch, including IDs that have no handler.
-            con.TextPacket(msgid, ServiceType.REALM, con.Set.username, db.ToString(), Color.Cyan, "receiving");
-            con.TextPacketV2(msgid, ServiceType.REALM, con.Set.username, db.GetData(), Color.Cyan, "receiving");
+            con.TextPacket(msgid, ServiceType.REALM, con.Settings.username, db.ToString(), Color.Cyan, "receiving");
+            con.TextPacketV2(msgid, ServiceType.REALM, con.Settings.username, db.GetData(), Color.Cyan, "receiving");
 
             if (REALM.ContainsKey((BattleNetRealmID)msgid))
             {
@@ -171,7 +171,7 @@ namespace Asgard3.Core.BattleNetClient
 
             if (con.IsAutoRealm)
             {
-                var c = con.CharList.Find(i => i.Name == con.Set.SavedRealmCharacter);
+                var c = con.CharList.Find(i => i.Name == con.Settings.SavedRealmCharacter);
                 if (c != null)
                 {
                     int index = con.CharList.IndexOf(c);
@@ -212,12 +212,14 @@ namespace Asgard3.Core.BattleNetClient
             {
                 case 0x00:
                     if (con.IsAutoRealm)
-                        con.PassRealmInformation("Switched to character " + con.Set.SavedRealmCharacter + ".");
+                        con.PassRealmInformation("Switched to character " + con.Settings.SavedRealmCharacter + ".");
                     else
                     {
-                        con.PassRealmInformation(con.Set.SavedRealmCharacter + " Login Complete.");
+                        con.PassRealmInformation(con.Settings.SavedRealmCharacter + " Login Complete.");
                         con.IsAutoRealm = false;
                     }
+                    // Logged on as the character: enter chat as it.
+                    con.EnterRealmChat();
                     break;
                 case 0x46:
                     con.PassRealmInformation("Character Not Found.");
@@ -264,13 +266,13 @@ namespace Asgard3.Core.BattleNetClient
                         con.PassRealmInformation("Realm Login Accepted...");
                         // With no saved character the list is requested; otherwise the saved
                         // character is logged on directly.
-                        if (string.IsNullOrEmpty(con.Set.SavedRealmCharacter))
+                        if (string.IsNullOrEmpty(con.Settings.SavedRealmCharacter))
                         {
                             con.RealmPackets.Send0x19();
                         }
                         else
                         {
-                            con.RealmPackets.Send0x07(con.Set.SavedRealmCharacter);
+                            con.RealmPackets.Send0x07(con.Settings.SavedRealmCharacter);
                         }
                         break;
                     }
