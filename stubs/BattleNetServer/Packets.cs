@@ -20,7 +20,7 @@ namespace BattleNetServer
         public PacketWriter UInt16(ushort value) => Bytes(BitConverter.GetBytes(value));
         public PacketWriter UInt32(uint value) => Bytes(BitConverter.GetBytes(value));
         public PacketWriter UInt64(ulong value) => Bytes(BitConverter.GetBytes(value));
-        public PacketWriter String(string value) => Bytes(Encoding.ASCII.GetBytes(value ?? "")).Byte(0);
+        public PacketWriter String(string value) => Bytes(Encoding.GetEncoding(28591).GetBytes(value ?? "")).Byte(0);
 
         public PacketWriter Bytes(byte[] value)
         {
@@ -61,7 +61,7 @@ namespace BattleNetServer
             {
                 throw new EndOfStreamException("Unterminated string.");
             }
-            string result = Encoding.ASCII.GetString(data, position, end - position);
+            string result = Encoding.GetEncoding(28591).GetString(data, position, end - position);
             position = end + 1;
             return result;
         }

@@ -10,6 +10,12 @@ namespace MBNCSUtil
     {
         private readonly List<byte> m_data = new List<byte>();
 
+        /// <summary>
+        /// Strings are written and read one byte a character (ISO-8859-1), so binary text such
+        /// as a Diablo II statstring keeps its bytes.
+        /// </summary>
+        public static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
         public void InsertByte(byte value)
         {
             m_data.Add(value);
@@ -52,12 +58,12 @@ namespace MBNCSUtil
         }
 
         /// <summary>
-        /// Writes the text in the default (ANSI) encoding followed by a zero byte.
+        /// Writes the text one byte a character followed by a zero byte.
         /// </summary>
         public void InsertCString(string value)
         {
             if (!string.IsNullOrEmpty(value))
-                m_data.AddRange(Encoding.Default.GetBytes(value));
+                m_data.AddRange(Latin1.GetBytes(value));
             m_data.Add(0);
         }
 

@@ -83,14 +83,14 @@ namespace MBNCSUtil
         }
 
         /// <summary>
-        /// Reads up to the next zero byte (or the end) in the default (ANSI) encoding.
+        /// Reads up to the next zero byte (or the end), one byte a character.
         /// </summary>
         public string ReadCString()
         {
             int end = Array.IndexOf(m_data, (byte)0, m_index);
             if (end < 0)
                 end = m_data.Length;
-            string value = Encoding.Default.GetString(m_data, m_index, end - m_index);
+            string value = DataBuffer.Latin1.GetString(m_data, m_index, end - m_index);
             m_index = Math.Min(end + 1, m_data.Length);
             return value;
         }

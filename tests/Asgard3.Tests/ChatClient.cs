@@ -11,7 +11,7 @@ namespace Asgard3.Tests
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
-        public readonly BattleNetServer.Server Server = new BattleNetServer.Server(0, 0) { WriteToConsole = false };
+        public readonly BattleNetServer.Server Server = new BattleNetServer.Server(0, 0, 0) { WriteToConsole = false };
 
         public ServerFixture()
         {

@@ -157,6 +157,7 @@ namespace Asgard3.Core.BattleNetClient
             var bncs = _bncs;
             _bncs = null;
             CloseBnls();
+            CloseRealm();
             IsInitializing = false;
             MyTimer.Stop();
             if (bncs == null)

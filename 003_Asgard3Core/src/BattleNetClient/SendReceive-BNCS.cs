@@ -561,7 +561,7 @@ namespace Asgard3.Core.BattleNetClient
             dr.Seek(12);                        // IP, account number, registration authority
             string name = dr.ReadCString();
             string text = dr.ReadCString();
-            var user = new BattleNetFormatUser(name, ping, flags, Encoding.Default.GetBytes(text));
+            var user = new BattleNetFormatUser(name, ping, flags, DataBuffer.Latin1.GetBytes(text));
             UserItem item;
 
             switch (evt)
