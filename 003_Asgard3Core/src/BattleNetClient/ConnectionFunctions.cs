@@ -109,8 +109,8 @@ namespace Asgard3.Core.BattleNetClient
         /// Returns true when the key is NOT valid for the product, with the reason in error. The
         /// key comes back in its stored form: upper case, without dashes or spaces. StarCraft keys
         /// are 13 digits; Warcraft II keys 16 characters, Warcraft III keys 26, Diablo II keys 16
-        /// or 26, from the letters and digits Blizzard keys use. The connection type changes
-        /// nothing.
+        /// or 26, from the letters and digits Blizzard keys use. The connection types that hash
+        /// locally (Hashes, EMNet) also need the key to decode, as their logon decodes it.
         /// </summary>
         public static bool TryValidateCDKey(string key, BattleNetGame game, ConnectionType type, out string newKey, out int keyLength, out string error)
         {
@@ -128,7 +128,8 @@ namespace Asgard3.Core.BattleNetClient
                 default: lengths = new[] { 26 }; break;
             }
             error = !lengths.Contains(keyLength) ? string.Format("A {0} CD-key has {1} characters, not {2}.", game, string.Join(" or ", lengths), keyLength)
-                : newKey.Any(c => alphabet.IndexOf(c) < 0) ? string.Format("The {0} CD-key holds characters no CD-key uses.", game) : null;
+                : newKey.Any(c => alphabet.IndexOf(c) < 0) ? string.Format("The {0} CD-key holds characters no CD-key uses.", game)
+                : (type == ConnectionType.Hashes || type == ConnectionType.EMNet) && !new MBNCSUtil.CdKey(newKey).IsValid ? string.Format("The {0} CD-key does not decode: its check digits are wrong.", game) : null;
             return error != null;
         }
     }
