@@ -16,7 +16,7 @@ namespace Asgard3.Core.BattleNetClient
         /// </summary>
         internal TcpClient ConnectThroughProxy(string host, int port, ServiceType service)
         {
-            var client = new TcpClient();
+            var client = NewTcpClient();
             try
             {
                 PassSocketEvent(ServiceType.PROXY, SocketEvent.Connecting, string.Format("Connecting to the {0} proxy {1}:{2} for {3}...", Settings.ProxyType, Settings.ProxyServer, Settings.ProxyPort, service));

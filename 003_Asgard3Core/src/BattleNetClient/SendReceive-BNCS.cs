@@ -186,7 +186,7 @@ namespace Asgard3.Core.BattleNetClient
             cd.ReadInt32();
             if (good != cdkeys.Count)
             {
-                con.PassLogonEvent(BattleNetLoginEventID.CDKeyInvalid, "The BNLS server could not hash the CD key.");
+                con.PassLogonEvent(BattleNetLoginEventID.CDKeyInvalid, "The CD key could not be hashed.");
                 con.LogonFinished(false);
                 return;
             }
