@@ -39,7 +39,7 @@ namespace Asgard3.Core.BattleNetClient
     /// the result of a clan creation SID_CLANINVITEMULTIPLE, the bot's own clan and rank
     /// SID_CLANINFO, a new clan list SID_CLANMEMBERLIST, a member's rank change
     /// SID_CLANMEMBERRANKCHANGE, a member removed SID_CLANMEMBERREMOVED, a member's status change
-    /// SID_CLANMEMBERSTATUSCHANGE.
+    /// SID_CLANMEMBERSTATUSCHANGE, the bot out of its clan SID_CLANQUITNOTIFY.
     /// </summary>
     public enum BattleNetPacketID
     {
@@ -60,6 +60,7 @@ namespace Asgard3.Core.BattleNetClient
         SID_WRITEUSERDATA = 0x27,
         SID_LOGONRESPONSE = 0x29,
         SID_CREATEACCOUNT = 0x2A,
+        SID_PROFILE = 0x35,
         SID_CDKEY2 = 0x36,
         SID_LOGONRESPONSE2 = 0x3A,
         SID_CREATEACCOUNT2 = 0x3D,
