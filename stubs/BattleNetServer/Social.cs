@@ -70,8 +70,8 @@ namespace BattleNetServer
                     client.Send(0x66, FriendData(new PacketWriter().Byte((byte)entry), client.AccountName, friends[entry], true));
                 }
             });
-            On(0x26, 3, ReadUserData);
-            On(0x27, 3, WriteUserData);
+            On(0x26, 3, (client, r) => UserData(client, r, false));
+            On(0x27, 3, (client, r) => UserData(client, r, true));
             On(0x35, 3, Profile);
             On(0x46, 3, News);
             On(0x70, 3, FindCandidates);
@@ -95,7 +95,7 @@ namespace BattleNetServer
                 AccountRecord record = Record(client.AccountName);
                 record.PreviousLogon = record.LastLogon;
                 record.LastLogon = record.Since = DateTime.UtcNow;
-                Presence(client.AccountName, true);
+                Presence(client, true);
             };
             Disconnected += client =>
             {
@@ -104,7 +104,7 @@ namespace BattleNetServer
                     AccountRecord record = Record(client.AccountName);
                     record.LastLogoff = DateTime.UtcNow;
                     record.Logged += record.LastLogoff - record.Since;
-                    Presence(client.AccountName, false);
+                    Presence(client, false);
                 }
             };
         }
@@ -120,18 +120,18 @@ namespace BattleNetServer
 
         private BncsClient Online(string account) => Clients.FirstOrDefault(c => c.LoggedOn && Same(c.AccountName, account));
 
-        /// <summary>Tells the account's friends and clan that it came online or went offline.</summary>
-        private void Presence(string account, bool online)
+        /// <summary>Tells the account's friends and clan that the client came online or went offline.</summary>
+        private void Presence(BncsClient client, bool online)
         {
-            NotifyFriends(account);
-            ClanMember member = Member(account, out Clan clan);
+            NotifyFriends(client.AccountName);
+            ClanMember member = Member(client.AccountName, out Clan clan);
             if (member != null)
             {
                 if (online)
                 {
-                    Online(account).Send(0x75, new PacketWriter().Byte(0).UInt32(clan.Tag).Byte(member.Rank));
+                    client.Send(0x75, new PacketWriter().Byte(0).UInt32(clan.Tag).Byte(member.Rank));
                 }
-                StatusToClan(clan, member, Online(account));
+                StatusToClan(clan, member, online ? client : null);
             }
         }
 
@@ -253,10 +253,11 @@ namespace BattleNetServer
         #endregion
 
         #region Profiles, news
-        /// <summary>SID_READUSERDATA: profile fields of any account, the System keys of one's own only.</summary>
-        private void ReadUserData(BncsClient client, PacketReader r)
+        /// <summary>SID_READUSERDATA (profile fields of any account, the System keys of one's own only) and
+        /// SID_WRITEUSERDATA (a user sets the profile fields of its own account); one account, up to 31 keys.</summary>
+        private void UserData(BncsClient client, PacketReader r, bool write)
         {
-            uint accountCount = r.UInt32(), keyCount = r.UInt32(), cookie = r.UInt32();
+            uint accountCount = r.UInt32(), keyCount = r.UInt32(), cookie = write ? 0 : r.UInt32();
             if (accountCount > 1 || keyCount > 31)
             {
                 return;
@@ -264,12 +265,28 @@ namespace BattleNetServer
             List<string> names = Enumerable.Range(0, (int)accountCount).Select(i => r.String()).ToList();
             List<string> keys = Enumerable.Range(0, (int)keyCount).Select(i => r.String()).ToList();
             var w = new PacketWriter().UInt32(accountCount).UInt32(keyCount).UInt32(cookie);
-            foreach (string name in names)
+            foreach (string account in names.Select(FindAccount))
             {
-                string account = FindAccount(name);
-                keys.ForEach(key => w.String(account == null ? "" : UserData(account, key, Same(account, client.AccountName))));
+                foreach (string key in keys)
+                {
+                    if (!write)
+                    {
+                        w.String(account == null ? "" : UserData(account, key, Same(account, client.AccountName)));
+                    }
+                    else if (Same(account, client.AccountName) && key.StartsWith("profile\\", StringComparison.OrdinalIgnoreCase))
+                    {
+                        Record(account).Profile[key] = r.String();
+                    }
+                    else
+                    {
+                        r.String();
+                    }
+                }
             }
-            client.Send(0x26, w);
+            if (!write)
+            {
+                client.Send(0x26, w);
+            }
         }
 
         private string UserData(string account, string key, bool own)
@@ -283,29 +300,6 @@ namespace BattleNetServer
                 case "system\\time logged": return own ? ((long)record.Logged.TotalSeconds).ToString() : "";
             }
             return record.Profile.TryGetValue(key, out string value) ? value : "";
-        }
-
-        /// <summary>SID_WRITEUSERDATA: a user sets the profile fields of its own account.</summary>
-        private void WriteUserData(BncsClient client, PacketReader r)
-        {
-            uint accountCount = r.UInt32(), keyCount = r.UInt32();
-            if (accountCount > 1 || keyCount > 31)
-            {
-                return;
-            }
-            List<string> names = Enumerable.Range(0, (int)accountCount).Select(i => r.String()).ToList();
-            List<string> keys = Enumerable.Range(0, (int)keyCount).Select(i => r.String()).ToList();
-            foreach (string name in names)
-            {
-                foreach (string key in keys)
-                {
-                    string value = r.String();
-                    if (Same(name, client.AccountName) && key.StartsWith("profile\\", StringComparison.OrdinalIgnoreCase))
-                    {
-                        Record(client.AccountName).Profile[key] = value;
-                    }
-                }
-            }
         }
 
         /// <summary>SID_PROFILE: description, location and clan tag of an account; status 1 for an unknown one.</summary>
