@@ -24,7 +24,7 @@ namespace Asgard3_CLI
         public ProfileDatabase Pro { get; set; }
         public string ProfileName {
             get {
-                return this.FormatUserName(this.Pro.ConnectionSettings.username, FormatUserNameType.Normal);
+                return this.FormatUserName(this.Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
         }
         public Dictionary<String, Asgard3.Core.Plugin.ParseCommand> Commands { get; set; }
@@ -248,7 +248,7 @@ namespace Asgard3_CLI
         private void ConHandleBattleNetProfile(BattleNetProfile userprofile) {
             BattleNetProfileRequestType rt = userprofile.ProfileType;
 
-            if (rt == BattleNetProfileRequestType.UserFromMainWindow)
+            if (rt == BattleNetProfileRequestType.Standard)
             {
                 this.ShowProfile();
                 return;
@@ -280,12 +280,12 @@ namespace Asgard3_CLI
         /// </summary>
         private void ConHandleBattleNetChatEvents(BattleNetChatEventID evt, params object[] o) {
             switch (evt) {
-                case BattleNetChatEventID.EID_WHISPER:
-                    this.HandleCommand((UserItem)o[0], (string)o[1], CommandLocation.MainChatWhisper);
+                case BattleNetChatEventID.Whisper:
+                    this.HandleCommand((UserItem)o[0], (string)o[1], CommandLocation.Whisper);
                     break;
 
-                case BattleNetChatEventID.EID_TALK:
-                    this.HandleCommand((UserItem)o[0], (string)o[1], CommandLocation.MainChat);
+                case BattleNetChatEventID.Talk:
+                    this.HandleCommand((UserItem)o[0], (string)o[1], CommandLocation.Channel);
                     break;
             }
         }
@@ -316,50 +316,50 @@ namespace Asgard3_CLI
         public void Respond(IPlugin plug, UserItem u, string message, CommandLocation from) {
             // Console output is treated as a system command, so AlwaysWhisper is bypassed and the
             // text goes to the channel as is.
-            if (from == CommandLocation.Console) { // allow commands from the console to use the full output
-                from = CommandLocation.SystemCommand;
+            if (from == CommandLocation.InBot) { // allow commands from the console to use the full output
+                from = CommandLocation.DoNotWhisper;
             }
 
             // For GUI commands the plugin overload only writes the text locally. The overload
             // without a plugin drops the reply entirely.
-            if (from == CommandLocation.GUI) {
+            if (from == CommandLocation.InBot) {
                 this.AddChat(plug, Color.Gold, message);
                 return;
             }
 
             // With AlwaysWhisper on, every location except SystemCommand is answered by whisper,
             // including replies to public chat.
-            if (this.Pro.BotSettings.AlwaysWhisper && from != CommandLocation.SystemCommand)
+            if (this.Pro.BotSettings.AlwaysWhisper && from != CommandLocation.DoNotWhisper)
                 this.Con.EnqueueMessage("/w " + this.MyDatabase.FormatUserName(u.User.Name) + " " + message);
             else {
-                if (from == CommandLocation.MainChat)
+                if (from == CommandLocation.Channel)
                     this.Con.EnqueueMessage(message);
-                else if (from == CommandLocation.MainChatWhisper)
+                else if (from == CommandLocation.Whisper)
                     this.Con.EnqueueMessage("/w " + this.MyDatabase.FormatUserName(u.User.Name) + " " + message);
-                else if (from == CommandLocation.SystemCommand)
+                else if (from == CommandLocation.DoNotWhisper)
                     this.Con.EnqueueMessage(message);
             }
         }
 
         public void Respond(UserItem u, string message, CommandLocation from) {
-            if (from == CommandLocation.Console) { // allow commands from the console to use the full output
-                from = CommandLocation.SystemCommand;
+            if (from == CommandLocation.InBot) { // allow commands from the console to use the full output
+                from = CommandLocation.DoNotWhisper;
             }
 
-            if (from == CommandLocation.GUI) {
+            if (from == CommandLocation.InBot) {
                 return;
             }
 
             // Same routing as the plugin overload. Any location not listed below produces no
             // output.
-            if (this.Pro.BotSettings.AlwaysWhisper && from != CommandLocation.SystemCommand)
+            if (this.Pro.BotSettings.AlwaysWhisper && from != CommandLocation.DoNotWhisper)
                 this.Con.EnqueueMessage("/w " + this.MyDatabase.FormatUserName(u.User.Name) + " " + message);
             else {
-                if (from == CommandLocation.MainChat)
+                if (from == CommandLocation.Channel)
                     this.Con.EnqueueMessage(message);
-                else if (from == CommandLocation.MainChatWhisper)
+                else if (from == CommandLocation.Whisper)
                     this.Con.EnqueueMessage("/w " + this.MyDatabase.FormatUserName(u.User.Name) + " " + message);
-                else if (from == CommandLocation.SystemCommand)
+                else if (from == CommandLocation.DoNotWhisper)
                     this.Con.EnqueueMessage(message);
             }
         }
@@ -383,13 +383,13 @@ namespace Asgard3_CLI
         /// filtered. The first match decides the colour.
         /// </summary>
         public Color ClientTextColor(UserItem u) {
-            if ((u.User.Flags & BattleNetUserFlags.Blizzard) == BattleNetUserFlags.Blizzard)
+            if ((u.User.Flags & BattleNetUserFlags.Blizzard_Representative) == BattleNetUserFlags.Blizzard_Representative)
                 return System.Drawing.Color.Blue;
 
             if ((u.User.Flags & BattleNetUserFlags.Channel_Operator) == BattleNetUserFlags.Channel_Operator)
                 return System.Drawing.Color.White;
 
-            if ((u.User.Flags & BattleNetUserFlags.BattleNet_Operator) == BattleNetUserFlags.BattleNet_Operator)
+            if ((u.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
                 return System.Drawing.Color.Green;
 
             if (this.Con.UniqueUserName == u.User.UnformattedName)
@@ -436,7 +436,7 @@ namespace Asgard3_CLI
                 return System.Drawing.Color.Blue;
             if (user.User.IsOperator)
                 return System.Drawing.Color.Gold;
-            if ((user.User.Flags & BattleNetUserFlags.BattleNet_Operator) == BattleNetUserFlags.BattleNet_Operator)
+            if ((user.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
                 return System.Drawing.Color.Green;
             if (user.User.Name == this.Con.UniqueUserName)
                 return System.Drawing.Color.SkyBlue;
@@ -457,7 +457,7 @@ namespace Asgard3_CLI
                 return System.Drawing.Color.Blue;
             if (user.User.IsOperator)
                 return System.Drawing.Color.Gold;
-            if ((user.User.Flags & BattleNetUserFlags.BattleNet_Operator) == BattleNetUserFlags.BattleNet_Operator)
+            if ((user.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
                 return System.Drawing.Color.Green;
             if (user.User.Name == this.Con.UniqueUserName)
                 return System.Drawing.Color.SkyBlue;
@@ -506,7 +506,7 @@ namespace Asgard3_CLI
             // "?trigger" is answered to any Guest or Friend before the normal checks. The method
             // does not return here, so the same line still goes through the prefix tests below.
             if ((message.ToLower().StartsWith("?trigger")) &&
-                (receivedFrom != CommandLocation.GUI) &&
+                (receivedFrom != CommandLocation.InBot) &&
                 (this.MyDatabase.CanUser(user.User.Name, DbFlags.Guest | DbFlags.Friend)))
                 if (string.IsNullOrEmpty(this.Pro.BotSettings.Trigger))
                     this.Respond(user, "I do not have a trigger and will not accept commands.", receivedFrom);
@@ -531,7 +531,7 @@ namespace Asgard3_CLI
             // The bot's own name with its server tag, lowercased, also works as a prefix, e.g.
             // "mybot#x about" runs "about". The comparison is case-insensitive because both sides
             // are lowercased.
-            string thisUserName = this.FormatUserName(this.Con.UniqueUserName, FormatUserNameType.Normal).ToLower();
+            string thisUserName = this.FormatUserName(this.Con.UniqueUserName, FormatUserNameType.Show_Realm_Always).ToLower();
 
             if (message.ToLower().StartsWith(thisUserName))
                 this.CommandParse(user, receivedFrom, message.Substring(thisUserName.Length).TrimStart(new char[] { }));
@@ -630,8 +630,8 @@ namespace Asgard3_CLI
         public bool CanDoCommand(string username, DbFlags flags, CommandLocation commandLocation) {
             // GUI and console commands come from the local operator and skip the user database
             // entirely.
-            if (commandLocation == CommandLocation.GUI) return true; // we're using the GUI (internal)
-            if (commandLocation == CommandLocation.Console) return true; // we're using the console (internal)
+            if (commandLocation == CommandLocation.InBot) return true; // we're using the GUI (internal)
+            if (commandLocation == CommandLocation.InBot) return true; // we're using the console (internal)
 
             DbUser match = this.MyDatabase.FindUser(username);
 
@@ -679,8 +679,8 @@ namespace Asgard3_CLI
             if (current != null) {
                 // Warcraft III clients use the WAR3 tag as the primary tag (ServerTag1); every
                 // other client uses the legacy tag as primary.
-                if (this.Pro.ConnectionSettings.client == BattleNetGame.Warcraft_III_The_Frozen_Throne ||
-                    this.Pro.ConnectionSettings.client == BattleNetGame.Warcraft_III_Reign_of_Chaos) {
+                if (this.Pro.ConnectionSettings.client == BattleNetGame.W3XP ||
+                    this.Pro.ConnectionSettings.client == BattleNetGame.WAR3) {
                     this.Pro.ServerTag1 = current.WAR3Tag;
                     this.Pro.ServerTag2 = current.LegacyTag;
                 } else {
@@ -715,7 +715,7 @@ namespace Asgard3_CLI
 
         /// <summary>
         /// Only text starting with '/' is considered. "/profile name" requests that user's profile.
-        /// Any registered command runs with a placeholder user under CommandLocation.GUI, which
+        /// Any registered command runs with a placeholder user under CommandLocation.InBot, which
         /// skips the rights check.
         /// </summary>
         public bool IsCommand(string message) {
@@ -747,13 +747,13 @@ namespace Asgard3_CLI
             }
 
             if (_command.ToUpper() == "PROFILE") {
-                this.Con.RequestProfile(command, BattleNetProfileRequestType.UserFromMainWindow);
+                this.Con.RequestProfile(command, BattleNetProfileRequestType.Standard);
 
                 return true;
             }
 
             if (this.Commands.ContainsKey(_command.ToUpper())) {
-                this.Commands[_command.ToUpper()](_command.ToUpper(), new UserItem(new BattleNetFormatUser("null", 0, BattleNetUserFlags.Blizzard, null)), command, CommandLocation.GUI);
+                this.Commands[_command.ToUpper()](_command.ToUpper(), new UserItem(new BattleNetFormatUser("null", 0, BattleNetUserFlags.Blizzard_Representative, null)), command, CommandLocation.InBot);
 
                 return true;
             }
@@ -893,7 +893,7 @@ namespace Asgard3_CLI
 
             switch (format)
             {
-                case FormatUserNameType.Stripped:
+                case FormatUserNameType.Hide_Realm_Always:
                     if (lower.EndsWith(lowerTag1))
                     {
                         return username.Substring(0, username.Length - lowerTag1.Length);
@@ -906,7 +906,7 @@ namespace Asgard3_CLI
 
                     break;
 
-                case FormatUserNameType.Normal:
+                case FormatUserNameType.Show_Realm_Always:
                     if (!lower.EndsWith(lowerTag1) && !lower.EndsWith(lowerTag2))
                     {
                         return username + this.Pro.ServerTag1;
@@ -927,7 +927,7 @@ namespace Asgard3_CLI
 
         public override string ToString()
         {
-            return this.FormatUserName(this.Pro.ConnectionSettings.username, FormatUserNameType.Normal);
+            return this.FormatUserName(this.Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
         }
 
         #endregion

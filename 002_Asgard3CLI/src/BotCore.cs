@@ -135,8 +135,8 @@ namespace Asgard3_CLI {
                 request.Method = "GET";
                 using (var r = (HttpWebResponse)request.GetResponse()) {
                     if (r.ContentLength != file.Length || r.LastModified.CompareTo(dateTime) >= 0) {
-                        if (i.Type == UpdateType.NeedsUpdate) return false;
-                        if (i.Type != UpdateType.NeedsUpdate) {
+                        if (i.Type == UpdateType.Optional) return false;
+                        if (i.Type != UpdateType.Optional) {
                             File.Delete(ConnectionFunctions.FormatDirectory(i.FilePath));
                             DownloadFile(i);
                             return true;

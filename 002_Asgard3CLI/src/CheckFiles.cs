@@ -11,7 +11,7 @@ namespace Asgard3_CLI {
         private readonly FileCheckType _check;
 
         public void Execute() {
-            ThreadPool.QueueUserWorkItem(_check == FileCheckType.CheckOS ? new WaitCallback(DoOS) : DoWork);
+            ThreadPool.QueueUserWorkItem(_check == FileCheckType.OSInfo ? new WaitCallback(DoOS) : DoWork);
         }
 
         public CheckFiles(FileCheckType check) {
@@ -45,19 +45,18 @@ namespace Asgard3_CLI {
                 Functions.LoadUpdate(_check);
                 Console.WriteLine(Resources.CheckingHashes);
             }
-            if (_check == FileCheckType.UpdateCheck || _check == FileCheckType.UpdateCheckPlugins) {
+            if (_check == FileCheckType.Bot) {
                 BotCore.DownloadFile(new UpdateItem { Type = UpdateType.Other, FilePath = "updatefiles.xml", FileURL = @"http://updates.example/downloads/asgard3/updatefiles.xml" });
                 Functions.LoadUpdate(_check);
             }
-            if (_check == FileCheckType.UpdateCheckPlugins) Functions.UpdateFiles.Items.RemoveAll(i => i.Type != UpdateType.Plugin);
-            if (_check == FileCheckType.UpdateCheck) Functions.UpdateFiles.Items.RemoveAll(i => i.Type == UpdateType.Plugin);
+            if (_check == FileCheckType.Bot) Functions.UpdateFiles.Items.RemoveAll(i => i.Type == UpdateType.Plugin);
             foreach (var file in Functions.UpdateFiles.Items) {
-                if (file.Type != UpdateType.PluginSettings) {
+                if (file.Type != UpdateType.Manual) {
                     if (!File.Exists(file.FilePath ?? "")) {
                         CreateDirectories(file);
                         BotCore.DownloadFile(file);
                     } else {
-                        if (file.Type == UpdateType.NeedsUpdate) {
+                        if (file.Type == UpdateType.Optional) {
                             BotCore.CheckForUpdate(file);
                             continue;
                         }
@@ -65,7 +64,7 @@ namespace Asgard3_CLI {
                         var crc32 = new Crc32();
                         using (var fs = File.Open(file.FilePath, FileMode.Open)) crc32.ComputeHash(fs);
                         if (file.Crc32 != 0) {
-                            if (file.Crc32 != crc32.CrcValue || (fileChanged && file.Type == UpdateType.Local))
+                            if (file.Crc32 != crc32.CrcValue || (fileChanged && file.Type == UpdateType.Patch))
                                 BotCore.CheckForUpdate(file);
                         } else {
                             BotCore.CheckForUpdate(file);
