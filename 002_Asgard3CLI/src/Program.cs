@@ -73,8 +73,8 @@ namespace Asgard3_CLI {
                     File.Delete(ConnectionFunctions.FormatDirectory(item));
                 }
             }
-            if (BotCore.Bots.Count != 0)
-                BotCore.Bots.Clear();
+            foreach (var b in BotCore.Bots.ToList())
+                b.Dispose();
 
             if (Functions.Profiles.Count != 0)
                 Functions.Profiles.Clear();
@@ -116,10 +116,10 @@ namespace Asgard3_CLI {
             while (IsRunning) {
                 Console.Title = Functions.BotVersion;
                 var input = Console.ReadLine();
-                if (input != null)
-                    input = input.ToLower();
-                if (input != null && input.StartsWith("/")) {
-                    switch (input.Substring(1).Split(' ')[0]) {
+                if (input == null)
+                    break;
+                if (input.StartsWith("/")) {
+                    switch (input.Substring(1).Split(' ')[0].ToLower()) {
                         case "quit":
                         case "exit":
                             IsRunning = false;
