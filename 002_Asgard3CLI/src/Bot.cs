@@ -321,7 +321,8 @@ namespace Asgard3_CLI
             }
 
             // For GUI commands the plugin overload only writes the text locally. The overload
-            // without a plugin drops the reply entirely.
+            // without a plugin drops the reply entirely. GUI and console share InBot, which is
+            // turned into DoNotWhisper above, so this is not reached.
             if (from == CommandLocation.InBot) {
                 this.AddChat(plug, Color.Gold, message);
                 return;
