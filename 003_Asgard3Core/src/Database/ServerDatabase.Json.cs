@@ -9,16 +9,16 @@ namespace Asgard3.Core.Database
     public static partial class ServerDatabase
     {
         /// <summary>
-        /// Reads bnetdocs_servers.json into Servers as "Web" entries, replacing those read before.
+        /// Reads bnetdocs_servers.json (or the download at path) into Servers as "Web" entries, replacing those read before.
         /// The file may be an array of servers or an object holding such arrays (e.g. "servers");
         /// each server is an object whose address is read from address, host, hostname or ip,
         /// and whose label and type are read from region, label or name, and type. The port is
         /// not kept: Server has none.
         /// </summary>
-        private static void LoadJsonFile()
+        private static void LoadJsonFile(string path = null)
         {
             var found = new List<Server>();
-            Collect(new JavaScriptSerializer().DeserializeObject(File.ReadAllText(WebFile.FilePath)), found);
+            Collect(new JavaScriptSerializer().DeserializeObject(File.ReadAllText(path ?? WebFile.FilePath)), found);
             Servers.RemoveAll(s => s.Source == "Web");
             Servers.AddRange(found);
         }

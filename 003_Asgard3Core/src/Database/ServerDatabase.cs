@@ -57,9 +57,13 @@ namespace Asgard3.Core.Database
             }
 
             // The handler is attached before the download starts so the completion event is not
-            // missed.
-            _web.DownloadFileCompleted += _web_DownloadFileCompleted;
-            _web.DownloadFileAsync(new Uri(WebFile.FileURL), WebFile.FilePath);
+            // missed. A download still running from an earlier Init is left to finish.
+            if (!_web.IsBusy)
+            {
+                _web.DownloadFileCompleted -= _web_DownloadFileCompleted;
+                _web.DownloadFileCompleted += _web_DownloadFileCompleted;
+                _web.DownloadFileAsync(new Uri(WebFile.FileURL), Download);
+            }
 
             // Resolution is synchronous, so Init blocks until all four lookups finish or fail.
             GetServerList("USWest.battle.net", "#USWest", "#Lordaeron", "Official Battle.net v1 Servers");
@@ -69,18 +73,34 @@ namespace Asgard3.Core.Database
         }
 
 
+        /// <summary>
+        /// The download goes beside the cached file, which it replaces only once it has been read.
+        /// </summary>
+        private static string Download
+        {
+            get { return WebFile.FilePath + ".download"; }
+        }
+
         private static void _web_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            try
+            // With no answer, the servers read from the cached file stay in use.
+            if (e.Error == null)
             {
-                LoadJsonFile();
-            }
-            catch
-            {
-                // When parsing fails, the file is downloaded again with no limit on retries, and
-                // the flag is already set.
-                IsWebDownloaded = true;
-                _web.DownloadFileAsync(new Uri(WebFile.FileURL), WebFile.FilePath);
+                try
+                {
+                    LoadJsonFile(Download);
+                    File.Copy(Download, WebFile.FilePath, true);
+                }
+                catch
+                {
+                    // When parsing fails, the file is downloaded again once.
+                    if (!IsWebDownloaded)
+                    {
+                        IsWebDownloaded = true;
+                        _web.DownloadFileAsync(new Uri(WebFile.FileURL), Download);
+                        return;
+                    }
+                }
             }
             IsWebDownloaded = true;
         }
