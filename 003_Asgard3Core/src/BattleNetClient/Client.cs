@@ -198,9 +198,9 @@ namespace Asgard3.Core.BattleNetClient
                     byte[] packet = new byte[BitConverter.ToUInt16(header, 2)];
                     Buffer.BlockCopy(header, 0, packet, 0, 4);
                     Buffer.BlockCopy(ReadExactly(stream, packet.Length - 4), 0, packet, 4, packet.Length - 4);
-                    LogPacket(header[1], ServiceType.BNET, packet, SocketAction.Receiving);
                     try
                     {
+                        LogPacket(header[1], ServiceType.BNET, packet, SocketAction.Receiving);
                         _parser.Process(packet);
                     }
                     catch (Exception ex)
