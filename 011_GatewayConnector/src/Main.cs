@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Plugin;
 using Asgard3.Core.XML;
+using MBNCSUtil;
 
 namespace GatewayConnector
 {
@@ -178,7 +179,7 @@ namespace GatewayConnector
 
         private void Client_HandleSocketEvent(ServiceType sck, SocketEvent sckEvent, string user, string message)
         {
-            if (sck == ServiceType.ChatSocket) //chat socket
+            if (sck == ServiceType.BNET) //chat socket
             {
                 if (sckEvent == SocketEvent.Disconnected || sckEvent == SocketEvent.Error)
                 {
@@ -538,10 +539,10 @@ namespace GatewayConnector
 
         private void OnClientOnHandleSocketDataV2(byte packetid, ServiceType socket, string username, byte[] data, Color col, SocketAction action)
         {
-            if (socket == ServiceType.ChatSocket) // chatsocket
+            if (socket == ServiceType.BNET) // chatsocket
             {
                 // logon
-                if (packetid == 0x0A && action == SocketAction.Received)
+                if (packetid == 0x0A && action == SocketAction.Receiving)
                 {
                     if (AutoListen)
                     {
@@ -550,7 +551,7 @@ namespace GatewayConnector
                     }
                 }
 
-                if (action == SocketAction.Received)
+                if (action == SocketAction.Receiving)
                 {
                     foreach (var client in Clients)
                     {
