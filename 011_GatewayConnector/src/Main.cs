@@ -679,7 +679,7 @@ namespace GatewayConnector
 
         private void Handle_0x05(Socket sck, int index, DataReader reader, IpData ip, GatewayClient client) //- SID_STARTVERSIONING
         {
-            BncsPacket packet = new BncsPacket(0x50);
+            BncsPacket packet = new BncsPacket(0x05);
             packet.InsertInt32(0);
             packet.InsertInt32(0);
             packet.InsertInt32(0);
