@@ -5,11 +5,8 @@ using System.Drawing;
 using System.Linq;
 using System.Security.Cryptography;
 using Asgard3.Core;
-using Asgard3.Core.Ban;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Database;
-using Asgard3.Core.IPC;
-using Asgard3.Core.Packets;
 using Asgard3.Core.Plugin;
 using Asgard3.Core.XML;
 using System.Windows.Forms;
@@ -144,7 +141,7 @@ namespace AsgardQueueSharingSystem
             // left attached to a shared queue.
             host.Client.HandleSocketEvent += (sck, @event, user, message) =>
             {
-                if (sck == ServiceType.BattleNet)
+                if (sck == ServiceType.BNET)
                 {
                     if (@event == SocketEvent.Disconnected)
                     {
@@ -161,13 +158,13 @@ namespace AsgardQueueSharingSystem
                     if (id == BattleNetChatEventID.ShowUser || id == BattleNetChatEventID.UserFlags)
                     {
                         // Acts only when the channel or the operator flag differs from the cached
-                        // values. CurrentChannel and IsOperator are never assigned in this file,
-                        // so the comparison is always against their initial values.
+                        // values, which are then updated.
                         if(CurrentChannel != Host.Client.CurrentChannel || Host.Client.IsOperator != IsOperator)
                         {
+                            CurrentChannel = Host.Client.CurrentChannel;
+                            IsOperator = Host.Client.IsOperator;
                             if (QueueClient.IsConnected)
                             {
-                                // Compares the cached IsOperator, not Host.Client.IsOperator.
                                 if (!IsOperator)
                                     QueueClient.MClient.Disconnect();
                                 else
@@ -193,9 +190,9 @@ namespace AsgardQueueSharingSystem
         
 		private void QueueDisconnect(string command, UserItem user, string message, CommandLocation location)
 		{
-		    // CommandLocation.None skips the rights check; every other location needs SetMOTD on
+		    // CommandLocation.InBot skips the rights check; every other location needs SetMOTD on
 		    // the calling user.
-		    if (location != CommandLocation.None)
+		    if (location != CommandLocation.InBot)
 		    {
                 if (!Host.UserDatabase.CanUser(user.User.Name, DbFlags.SetMOTD))
                     return;
@@ -224,7 +221,7 @@ namespace AsgardQueueSharingSystem
         
 		private void QueueMaster(string command, UserItem user, string message, CommandLocation location)
 		{
-		    if (location != CommandLocation.None)
+		    if (location != CommandLocation.InBot)
 		    {
 		        if (!Host.UserDatabase.CanUser(user.User.Name, DbFlags.SetMOTD))
 		            return;
@@ -241,7 +238,7 @@ namespace AsgardQueueSharingSystem
         
 		private void QueueStatus(string command, UserItem user, string message, CommandLocation location)
 		{
-            if (location != CommandLocation.None)
+            if (location != CommandLocation.InBot)
             {
                 if (!Host.UserDatabase.CanUser(user.User.Name, DbFlags.SetMOTD))
                     return;
@@ -259,7 +256,7 @@ namespace AsgardQueueSharingSystem
 		
 		private void QueueConnect(string command, UserItem user, string message, CommandLocation location)
 		{
-            if (location != CommandLocation.None)
+            if (location != CommandLocation.InBot)
             {
                 if (!Host.UserDatabase.CanUser(user.User.Name, DbFlags.SetMOTD))
                     return;

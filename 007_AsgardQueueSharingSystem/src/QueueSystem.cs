@@ -5,7 +5,6 @@ using System.Timers;
 using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Database;
-using Asgard3.Core.Packets;
 using Asgard3.Core.Plugin;
 
 namespace AsgardQueueSharingSystem
@@ -180,9 +179,9 @@ namespace AsgardQueueSharingSystem
         private void ProcessQueueTick(object sender, EventArgs e)
         {
 
-            if (Host.Client.Settings.connectiontype == ConnectionType.Direct || Host.Client.Settings.connectiontype == ConnectionType.User)
+            if (Host.Client.Settings.connectiontype == ConnectionType.EMNet || Host.Client.Settings.connectiontype == ConnectionType.EMNet_BNLS)
             {
-                // Direct and User connections get fixed costs on every tick, overriding stored
+                // EMNet and EMNet_BNLS connections get fixed costs on every tick, overriding stored
                 // settings.
                 HighCost = 48;
                 LowCost = 24;
@@ -363,12 +362,12 @@ namespace AsgardQueueSharingSystem
                 data[1] = data[1].Replace("*", null);
             
             string username = Host.UserDatabase.FormatUserName(data[1]);
-            // Because of the != test, this is true for every connection type except Direct.
-            if (Host.Client.Settings.connectiontype != ConnectionType.Direct ||
-				Host.Client.Settings.connectiontype == ConnectionType.User)
+            // Because of the != test, this is true for every connection type except EMNet.
+            if (Host.Client.Settings.connectiontype != ConnectionType.EMNet ||
+				Host.Client.Settings.connectiontype == ConnectionType.EMNet_BNLS)
             {
-                if (Host.Client.Settings.client == BattleNetGame.WC3 ||
-                    Host.Client.Settings.client == BattleNetGame.WC3XP)
+                if (Host.Client.Settings.client == BattleNetGame.WAR3 ||
+                    Host.Client.Settings.client == BattleNetGame.W3XP)
                     addagain = "*";
             }
 			if(data.Length > 2)
@@ -384,10 +383,10 @@ namespace AsgardQueueSharingSystem
                 }
 			}
 
-			// Direct and User connections send the name lower-cased, without "*" and without the
+			// EMNet and EMNet_BNLS connections send the name lower-cased, without "*" and without the
 			// database's primary tag.
-			if(Host.Client.Settings.connectiontype == ConnectionType.Direct ||
-				Host.Client.Settings.connectiontype == ConnectionType.User)
+			if(Host.Client.Settings.connectiontype == ConnectionType.EMNet ||
+				Host.Client.Settings.connectiontype == ConnectionType.EMNet_BNLS)
 			{
 				var reformattedusername = data[1].Replace("*", string.Empty);
 				reformattedusername = reformattedusername.ToLower();

@@ -202,8 +202,18 @@ namespace AsgardQueueSharingSystem
 
         #region Callbacks
 
-        private void SocketConnected(object o)
+        private void SocketConnected(IAsyncResult asyn)
         {
+            try
+            {
+                Sck.EndConnect(asyn);
+            }
+            catch (SocketException se)
+            {
+                PassDisconnected(Sck);
+                PassSocketException(se);
+                return;
+            }
             StartTimer();
             PassConnected(Sck);
             WaitForData();
