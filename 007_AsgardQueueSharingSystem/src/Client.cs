@@ -108,8 +108,8 @@ namespace AsgardQueueSharingSystem
                     _main.MyQ.Cq();
                     break;
                 case AsgardPacketId.MaxConnectionsReached:
-                    Tell("The queue server is full (max connections reached).");
                     MClient.Disconnect();
+                    Tell("The queue server is full (max connections reached).");
                     break;
             }
         }
