@@ -99,8 +99,8 @@ namespace Operator {
 		#region HandleClanRemove
 		private void HandleClanRemove(String command, UserItem user, String message, CommandLocation cl) {
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			if (Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone ||
-				Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone_SF) {
+			if (Bot.Client.Settings.client == BattleNetGame.W3XP ||
+				Bot.Client.Settings.client == BattleNetGame.WAR3) {
 					if (!String.IsNullOrEmpty(message)) {
 						RemoveClanMember(user, message, cl);
 						return;
@@ -119,8 +119,8 @@ namespace Operator {
 		/// </summary>
 		private void HandleSetRank(String command, UserItem user, String message, CommandLocation cl) {
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			if (Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone ||
-				Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone_SF) {
+			if (Bot.Client.Settings.client == BattleNetGame.W3XP ||
+				Bot.Client.Settings.client == BattleNetGame.WAR3) {
 				if (message.Contains(" ")) {
 					String[] data = message.Split(' ');
 					if (data.Length > 1) {
@@ -138,7 +138,7 @@ namespace Operator {
 							buffer.InsertByte((byte)Rank);
 							// Dictionary.Add throws if the random cookie is already pending.
 							Cookies.Add(number, new ClanRankCookie(number, user, data[0], Rank, cl));
-							Bot.Client.SendBnetPacket(BattleNetPacketID.CLANMEMBERRANKCHANGE, buffer);
+							Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANRANKCHANGE, buffer);
 							Respond(user, cl, "Requesting rank change for {0}.", data[0]);
 							return;
 						}
@@ -158,16 +158,16 @@ namespace Operator {
 			buffer.InsertCString(username);
 			Cookies.Add(number, new ClanRemoveMemberCookie(number, user, username, CL));
 			Respond(user, CL, "Attempting to remove {0} from the clan.", username);
-			Bot.Client.SendBnetPacket(BattleNetPacketID.CLANREMOVEMEMBER, buffer);
+			Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANREMOVEMEMBER, buffer);
 		}
 		#endregion
 		#region MyTimerElapsed
 		/// <summary>
 		/// Cookies older than 45 seconds are dropped so unanswered requests do not pile up.
-		/// Removing from Cookies while enumerating its values would throw.
+		/// A copy of the values is enumerated, since removing from Cookies while enumerating it throws.
 		/// </summary>
 		private void MyTimerElapsed(object sender, ElapsedEventArgs e) {
-			foreach (Cookie cookie in Cookies.Values) {
+			foreach (Cookie cookie in Cookies.Values.ToList()) {
 				if (cookie.Time.Seconds > 45) {
 					cookie.Remove(this);
 				}
@@ -248,7 +248,7 @@ namespace Operator {
 			buffer.InsertInt32(Cookie);
 			buffer.InsertInt32(clan);
 			buffer.InsertCString(cook.Username);
-			Bot.Client.SendBnetPacket(BattleNetPacketID.CLANMEMBERINFORMATION, buffer);																									
+			Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANMEMBERINFORMATION, buffer);																									
 		}		
 		#endregion		
 		#region SendProfile
@@ -259,7 +259,7 @@ namespace Operator {
 			buffer.InsertInt32(number);
 			buffer.InsertCString(username);
 			Cookies.Add(number, new ProfileCookie(number, user, CL, username));
-			Bot.Client.SendBnetPacket(BattleNetPacketID.PROFILE, buffer);									
+			Bot.Client.SendBnetPacket(BattleNetPacketID.SID_PROFILE, buffer);									
 		}
 		#endregion		
 		#region ParseClanRankChange
@@ -285,7 +285,7 @@ namespace Operator {
 		/// only when there is no exact entry.
 		/// </summary>
 		private Boolean CanDoCommand(String username, DbFlags flags, CommandLocation CL) {
-			if (CL == CommandLocation.LOCAL || CL == CommandLocation.FORCECOMMAND)
+			if (CL == CommandLocation.InBot || CL == CommandLocation.Force)
 				return true;
 			DbUser user;
 			if(( user = Bot.UserDatabase.FindUser(username)) == null) {
@@ -314,8 +314,8 @@ namespace Operator {
 		#region HandleMemberInfo
 		private void HandleMemberInfo(String command, UserItem user, String message, CommandLocation cl) {
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			if (Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone ||
-				Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone_SF) {
+			if (Bot.Client.Settings.client == BattleNetGame.W3XP ||
+				Bot.Client.Settings.client == BattleNetGame.WAR3) {
 					SendProfile(message, user, cl);
 			} else {
 				Respond(user, "I am not currently logged on warcraft 3.", cl);
@@ -390,6 +390,7 @@ namespace Operator {
 				p.Start();
 				operatingSystem = p.StandardOutput.ReadToEnd().Trim();
 				runInfo = operatingSystem.Split(Environment.NewLine.ToCharArray());
+				operatingSystem = "";
 				foreach (String replyData in runInfo) {
 					if (replyData.ToLower().Contains("vga"))
 						operatingSystem = replyData;
@@ -448,14 +449,14 @@ namespace Operator {
 		private void HandleClanInvite(String command, UserItem user, String message, CommandLocation cl) {
 			if (String.IsNullOrEmpty(message)) return;
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			if (Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone ||
-				Bot.Client.Settings.client == BattleNetGame.WarCraft3_TheFrozenThrone_SF) {
+			if (Bot.Client.Settings.client == BattleNetGame.W3XP ||
+				Bot.Client.Settings.client == BattleNetGame.WAR3) {
 				Int32 number = new Random((Int32)DateTime.Now.Ticks).Next(0, 999999999);
 				DataBuffer buffer = new DataBuffer();
 				buffer.InsertInt32(number);
 				buffer.InsertCString(message);
 				Cookies.Add(number, new ClanInviteCookie(number, message, user, cl));
-				Bot.Client.SendBnetPacket(BattleNetPacketID.CLANINVITE, buffer);
+				Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANINVITATION, buffer);
 				Respond(user, cl, "Invite sent: {0}", message);
 			} else {
 				Respond(user, "I am currently not logged on warcraft 3.", cl);
@@ -477,8 +478,8 @@ namespace Operator {
 		/// </summary>
 		private void HandleDesignate(String command, UserItem user, String message, CommandLocation cl) {
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			if (this.Bot.Client.Settings.client == BattleNetGame.Diablo2 ||
-			    this.Bot.Client.Settings.client == BattleNetGame.Diablo2_LordOfDestruction)
+			if (this.Bot.Client.Settings.client == BattleNetGame.D2DV ||
+			    this.Bot.Client.Settings.client == BattleNetGame.D2XP)
 				Bot.Client.EnqueueMessage("/designate *" + message);
 			else
 				Bot.Client.EnqueueMessage("/designate " + message);
@@ -500,7 +501,7 @@ namespace Operator {
 			String[] inputConvert = message.Split(" ".ToCharArray(), 2);
 			if (inputConvert.Length != 2)
 				inputConvert = new[] { message, null };
-			if (cl == CommandLocation.LOCAL) {
+			if (cl == CommandLocation.InBot) {
 				DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.All, cl);
 			} else {
 				// Callers with no exact database entry get no reply. Owners cannot act on other
@@ -551,16 +552,16 @@ namespace Operator {
 			// An IP ban is an ignore followed by an ordinary ban. IP-style commands are recorded
 			// as "BAN" so the name also goes into the ban list.
 			if (command == "IP" || command == "IPBAN") {
-				if (Bot.Client.Settings.client == BattleNetGame.Diablo2 ||
-					Bot.Client.Settings.client == BattleNetGame.Diablo2_LordOfDestruction)
+				if (Bot.Client.Settings.client == BattleNetGame.D2DV ||
+					Bot.Client.Settings.client == BattleNetGame.D2XP)
 					Bot.Client.EnqueueMessage("/ignore *" + username);
 				else
 					Bot.Client.EnqueueMessage("/ignore " + username);
 				command = "BAN";
 			}
 			// On Diablo II the name gets a "*" prefix; other games use it as given.
-			if (Bot.Client.Settings.client == BattleNetGame.Diablo2 ||
-				Bot.Client.Settings.client == BattleNetGame.Diablo2_LordOfDestruction)
+			if (Bot.Client.Settings.client == BattleNetGame.D2DV ||
+				Bot.Client.Settings.client == BattleNetGame.D2XP)
 				Bot.Client.EnqueueMessage("/" + command + " *" + username + " " + message);
 			else
 				Bot.Client.EnqueueMessage("/" + command + " " + username + " " + message);
@@ -584,8 +585,8 @@ namespace Operator {
 					}
 					return;
 				}
-				if (Bot.Client.Settings.client == BattleNetGame.Diablo2 ||
-					Bot.Client.Settings.client == BattleNetGame.Diablo2_LordOfDestruction)
+				if (Bot.Client.Settings.client == BattleNetGame.D2DV ||
+					Bot.Client.Settings.client == BattleNetGame.D2XP)
 					Bot.Client.EnqueueMessage("/unban *" + message);
 				else
 					Bot.Client.EnqueueMessage("/unban " + message);
@@ -614,14 +615,14 @@ namespace Operator {
 		/// </summary>
 		private void HandleSet(String command, UserItem user, String message, CommandLocation cl) {
 			String[] inputConvert = message.Split(" ".ToCharArray());
-			if (cl == CommandLocation.LOCAL) {
+			if (cl == CommandLocation.InBot) {
 				if (inputConvert.Length != 2) {
 					Respond(user, "Error invalid arguments supplied.", cl);
 					return;
 				}
 				// From the console the change is recorded as made by a fixed administrator
 				// identity.
-				SetAccess(new UserItem(new BattleNetFormatUser("Asgard 3", 0, BattleNetUserFlags.BNETADMIN, new Byte[] {})), cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.All);
+				SetAccess(new UserItem(new BattleNetFormatUser("Asgard 3", 0, BattleNetUserFlags.Battle_net_Administrator, new Byte[] {})), cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.All);
 			} else {
 				if (Bot.UserDatabase.FindUser(user.User.Name) == null && !CanDoCommand(user, DbFlags.OwnerAccess | DbFlags.OperatorAccess | DbFlags.JuniorOperator, cl))
 					return;
@@ -673,7 +674,7 @@ namespace Operator {
 		/// </summary>
 		private void HandleWhoami(String command, UserItem u, String message, CommandLocation from) {
 			if (message == null) {
-				if (from == CommandLocation.LOCAL) return;
+				if (from == CommandLocation.InBot) return;
 				DbUser user2 = Bot.UserDatabase.FindUser(u.User.Name);
 				if (user2 == null)
 					foreach (DbUser user in Bot.UserDatabase.Users) {
@@ -684,7 +685,7 @@ namespace Operator {
 					return;
 				Respond(u, String.Format("{4} has the flags of {0} and was added on {2} at {1} by {3}.", user2.Flags.ToString().Replace(", ", null), user2.TimeAdded.ToLongTimeString(), user2.TimeAdded.ToLongDateString(), user2.AddedBy, user2.Username), from);
 			} else {
-				if (from != CommandLocation.LOCAL) {
+				if (from != CommandLocation.InBot) {
 					if (!CanDoCommand(u, DbFlags.OwnerAccess | DbFlags.CommandAccess, from)) return;
 				}
 				DbUser user = Bot.UserDatabase.FindUser(message);
@@ -797,8 +798,8 @@ namespace Operator {
 		#region HandleOp
 		private void HandleOp(String Command, UserItem u, String Message, CommandLocation from) {
 			if (!CanDoCommand(u, Bot.CommandFlags[Command], from)) return;
-			Respond(u, "/designate " + Message, CommandLocation.BNET);
-			Respond(u, "/rejoin", CommandLocation.BNET);
+			Respond(u, "/designate " + Message, CommandLocation.DoNotWhisper);
+			Respond(u, "/rejoin", CommandLocation.DoNotWhisper);
 			Respond(u, "I have given operator status to " + Message + ".", from);
 		}
 		#endregion
@@ -808,13 +809,13 @@ namespace Operator {
 		/// CanDoCommand passes for it.
 		/// </summary>
 		private void HandleForce(String command, UserItem u, String message, CommandLocation from) {
-			if (from != CommandLocation.LOCAL) return;
+			if (from != CommandLocation.InBot) return;
 			if (message.Contains(" ")) {
 				String[] inputConvert = message.Split(" ".ToCharArray(), 2);
 				if (this.Bot.CommandDictionary.ContainsKey(inputConvert[0].ToUpper()))
-					this.Bot.CommandDictionary[inputConvert[0].ToUpper()].Invoke(inputConvert[0].ToUpper(), u, inputConvert[1], CommandLocation.FORCECOMMAND);
+					this.Bot.CommandDictionary[inputConvert[0].ToUpper()].Invoke(inputConvert[0].ToUpper(), u, inputConvert[1], CommandLocation.Force);
 			} else if (this.Bot.CommandDictionary.ContainsKey(message.ToUpper()))
-				this.Bot.CommandDictionary[message.ToUpper()].Invoke(message.ToUpper(), u, null, CommandLocation.FORCECOMMAND);
+				this.Bot.CommandDictionary[message.ToUpper()].Invoke(message.ToUpper(), u, null, CommandLocation.Force);
 		}
 		#endregion
 		#region HandleSay
@@ -830,7 +831,7 @@ namespace Operator {
 						return;
 					message = message.Substring(1);
 				}
-			Respond(u, message, CommandLocation.BNET);
+			Respond(u, message, CommandLocation.DoNotWhisper);
 		}
 		#endregion
 		#region ShowCommands
@@ -875,38 +876,33 @@ namespace Operator {
 		/// </summary>
 		private void ClientHandleBattleNetChatEvents(BattleNetChatEventID evt, params Object[] o) {
 			switch (evt) {
-				case BattleNetChatEventID.ICHANNELMEMBER:
+				case BattleNetChatEventID.ShowUser:
 					UserItem user = (UserItem)o[0];
-					if (CanDoCommand(user, DbFlags.AutoOp, CommandLocation.CHANNEL) && !user.User.IsOperator) {
-						Respond(user, "/designate " + user.User.Name, CommandLocation.BNET);
-						Respond(user, "/rejoin", CommandLocation.BNET);
-					}
-					break;
-				case BattleNetChatEventID.ICHANNELJOIN:
-					user = (UserItem)o[0];
-					if (CanDoCommand(user, DbFlags.AutoOp, CommandLocation.CHANNEL)) {
-						Respond(user, "/designate " + user.User.Name, CommandLocation.BNET);
-						Respond(user, "/rejoin", CommandLocation.BNET);
+					if (CanDoCommand(user, DbFlags.AutoOp, CommandLocation.Channel) && !user.User.IsOperator) {
+						Respond(user, "/designate " + user.User.Name, CommandLocation.DoNotWhisper);
+						Respond(user, "/rejoin", CommandLocation.DoNotWhisper);
 					}
 					HandleUser(user);
 					break;
-				case BattleNetChatEventID.ICHANNELUSER:
+				case BattleNetChatEventID.Join:
+					user = (UserItem)o[0];
+					if (CanDoCommand(user, DbFlags.AutoOp, CommandLocation.Channel)) {
+						Respond(user, "/designate " + user.User.Name, CommandLocation.DoNotWhisper);
+						Respond(user, "/rejoin", CommandLocation.DoNotWhisper);
+					}
+					HandleUser(user);
+					break;
+				case BattleNetChatEventID.UserFlags:
 					HandleUser((UserItem)o[0]);
 					break;
-				case BattleNetChatEventID.ICHANNELUSERUPDATE:
-					HandleUser((UserItem)o[0]);
+				case BattleNetChatEventID.InformationEvent:
+					if (o[0] != null) HandleUser((UserItem)o[0]);
 					break;
-				case BattleNetChatEventID.ICHANNELINFORMATION:
-					HandleUser((UserItem)o[0]);
+				case BattleNetChatEventID.ErrorEvent:
 					break;
-				case BattleNetChatEventID.ICHANNELERROR:
+				case BattleNetChatEventID.Emote:
 					break;
-				case BattleNetChatEventID.ICHANNELEMOTE:
-					break;
-				case BattleNetChatEventID.ICHANNELTALK:
-					HandleUser((UserItem)o[0]);
-					break;
-				case BattleNetChatEventID.ICHANNELUSERSHOW:
+				case BattleNetChatEventID.Talk:
 					HandleUser((UserItem)o[0]);
 					break;
 			}
@@ -980,7 +976,7 @@ namespace Operator {
 			UserItem user = (UserItem)arg;
 			// Owners and users with the Sanctuary flag are never checked, and neither is the bot's
 			// own account.
-			if (this.CanDoCommand(user, DbFlags.OwnerAccess | DbFlags.Sanctuary, CommandLocation.CHANNEL)) return;
+			if (this.CanDoCommand(user, DbFlags.OwnerAccess | DbFlags.Sanctuary, CommandLocation.Channel)) return;
 			if (user.User.Name == Bot.Client.Settings.username) return;
 			// Without operator status in the channel the bot cannot ban, so nothing is checked.
 			if (!Bot.Client.IsOperator) return;
@@ -1000,7 +996,7 @@ namespace Operator {
 			} else if (AutoModeration && user.IsFiltered) {
 				BanUser(user, "AutoMod");
 				return;
-			} else if (CanDoCommand(user, DbFlags.Banned, CommandLocation.CHANNEL)) {
+			} else if (CanDoCommand(user, DbFlags.Banned, CommandLocation.Channel)) {
 				BanUser(user, "Banned");
 				return;
 			} else if (PingBan && IsPingBanned(user)) {
@@ -1108,7 +1104,7 @@ namespace Operator {
 			Bans = new List<string>();
 			this.Bot = host;
 			try {
-				if (!(Boolean)this.Bot.GetSetting("FirstTime")) {
+				if ((Boolean)this.Bot.GetSetting("FirstTime")) {
 					this.FirstTime();
 				}
 			} catch {
@@ -1173,11 +1169,11 @@ namespace Operator {
 			this.AddCommand("removemember", DbFlags.OwnerAccess | DbFlags.PrefixBanned, this.HandleClanRemove);
 			this.AddCommand("bancount", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandleBanCount);
 			this.AddCommand("ping", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandlePing);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.CLANMEMBERRANKCHANGE, this.ParseClanRankChange);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.CLANINVITE, this.ParseInivte);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.PROFILE, this.ParseProfile);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.CLANMEMBERINFORMATION, this.ParseMemberInfo);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.CLANREMOVEMEMBER, this.ParseRemoveMember);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANRANKCHANGE, this.ParseClanRankChange);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANINVITATION, this.ParseInivte);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_PROFILE, this.ParseProfile);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANMEMBERINFORMATION, this.ParseMemberInfo);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANREMOVEMEMBER, this.ParseRemoveMember);
 			// Two timer handlers: one expires cookies, the other rechecks everyone in the channel
 			// on each tick.
 			this.Bot.Client.MyTimer.Elapsed += this.MyTimerElapsed;
