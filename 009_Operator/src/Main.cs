@@ -498,6 +498,8 @@ namespace Operator {
 		/// null reason.
 		/// </summary>
 		private void HandleKickBan(String command, UserItem user, String message, CommandLocation cl) {
+			// The short aliases k and b are sent as the server's /kick and /ban.
+			command = command == "K" ? "KICK" : command == "B" ? "BAN" : command;
 			String[] inputConvert = message.Split(" ".ToCharArray(), 2);
 			if (inputConvert.Length != 2)
 				inputConvert = new[] { message, null };

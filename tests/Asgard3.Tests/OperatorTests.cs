@@ -84,7 +84,7 @@ namespace Asgard3.Tests
                 Assert.True(host.Bot.IsCommand("/force say /forced"));
                 stranger.WaitFor("Talk opbot: forced");
 
-                owner.Client.EnqueueMessage("/w opbot .kick opstranger bye");
+                owner.Client.EnqueueMessage("/w opbot .k opstranger bye");
                 owner.WaitFor("InformationEvent : opstranger was kicked out of the channel by opbot (bye).");
                 owner.Client.EnqueueMessage("/w opbot .op opowner");
                 owner.WaitFor("Whisper opbot: I have given operator status to opowner.");
@@ -100,6 +100,7 @@ namespace Asgard3.Tests
             using (var banned = new ChatClient(server.Profile("opgbanned", channel: "OpGuard")))
             using (var laggy = new ChatClient(server.Profile("opglaggy", channel: "OpGuard")))
             using (var calm = new ChatClient(server.Profile("opgcalm", channel: "OpGuard")).Connect("OpGuard"))
+            using (var chatty = new ChatClient(server.Profile("opgchatty", channel: "OpGuard")).Connect("OpGuard"))
             using (var friend = new ChatClient(server.Profile("opgfriend", channel: "OpGuard")))
             {
                 banned.Client.Connect();
@@ -121,6 +122,13 @@ namespace Asgard3.Tests
                 laggy.Client.Connect();
                 owner.WaitFor("InformationEvent : opglaggy was banned by opguard (Pingban).");
                 Assert.DoesNotContain(owner.Lines.ToList(), l => l.StartsWith("InformationEvent : opgcalm was banned"));
+
+                // Auto-moderation: a repeated line marks the user filtered.
+                owner.Client.EnqueueMessage("/w opguard .automod");
+                owner.WaitFor("Whisper opguard: Auto Moderation: True");
+                chatty.Client.EnqueueMessage("the same line said twice over");
+                chatty.Client.EnqueueMessage("the same line said twice over");
+                owner.WaitFor("InformationEvent : opgchatty was banned by opguard (AutoMod).");
 
                 // Lockdown: the timer's recheck of the channel bans the user already in it.
                 owner.Client.EnqueueMessage("/w opguard .lockdown");
