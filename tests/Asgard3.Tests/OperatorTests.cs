@@ -204,6 +204,8 @@ namespace Asgard3.Tests
                 WaitStart(owner, "Whisper opsys: OS - ");
                 WaitStart(owner, "Whisper opsys: CPU - ");
                 WaitStart(owner, "Whisper opsys: Memory - ");
+                owner.Client.EnqueueMessage("/w opsys .ping");
+                WaitStart(owner, "Whisper opsys: Ping Success to 127.0.0.1, RTT: ");
             }
         }
     }
