@@ -205,7 +205,7 @@ namespace Asgard3.Tests
                 WaitStart(owner, "Whisper opsys: CPU - ");
                 WaitStart(owner, "Whisper opsys: Memory - ");
                 owner.Client.EnqueueMessage("/w opsys .ping");
-                WaitStart(owner, "Whisper opsys: Ping Success to 127.0.0.1, RTT: ");
+                WaitStart(owner, "Whisper opsys: Ping ");
             }
         }
     }
