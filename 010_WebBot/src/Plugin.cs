@@ -92,6 +92,7 @@ namespace WebBot
         void IPlugin.Initialize(IHost host)
         {
             Host = host;
+            Login = Settings.LoadSettings(Host);
             Menu = new Menu(this);
             Host.AddChat(Color.Red, "WebBot plugin is now defunct since bnetweb shutdown....");
         }
@@ -101,7 +102,7 @@ namespace WebBot
         /// </summary>
         private void Client_HandleSocketEvent(ServiceType sck, SocketEvent sckEvent, string user, string message)
         {
-            if ((sck == ServiceType.Chat) && (sckEvent == SocketEvent.Connected))
+            if ((sck == ServiceType.BNET) && (sckEvent == SocketEvent.Connected))
             {
                 // Login is read without a null check, so it must be assigned before a chat
                 // connection event arrives.
@@ -115,7 +116,7 @@ namespace WebBot
         {
             // Console commands skip the permission check; other sources need the flag stored for
             // this command name.
-            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.Console))
+            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.InBot))
             {
                 if (WebBot == null) { return; }
                 // Toggles the setting and persists the new value so it survives a restart.
@@ -125,7 +126,7 @@ namespace WebBot
         }
         private void Handle_Clear(string Command, UserItem u, string message, CommandLocation From)
         {
-            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.Console))
+            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.InBot))
             {
                 if (WebBot == null) { return; }
                 WebBot.ClearChat();
@@ -134,7 +135,7 @@ namespace WebBot
         }
         private void Handle_Connect(string Command, UserItem u, string message, CommandLocation From)
         {
-            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.Console))
+            if ((Host.UserDatabase.CanUser(u.User.Name, Host.CommandFlags[Command])) || (From == CommandLocation.InBot))
             {
                 if (!string.IsNullOrEmpty(message))
                 {

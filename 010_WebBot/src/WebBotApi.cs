@@ -199,20 +199,18 @@ namespace WebBot
             WebEvents.Add(FunctionID.Login, HandleLogin);
             WebEvents.Add(FunctionID.GetChat, HandleGetChat);
             ChatEvents = new Dictionary<BattleNetChatEventID, HandleChatEvents>();
-            ChatEvents.Add(BattleNetChatEventID.ShowError, ChatHandleError);
-            ChatEvents.Add(BattleNetChatEventID.ShowEmote, ChatHandleEmote);
-            ChatEvents.Add(BattleNetChatEventID.ShowChannel, ChatHandleChannel);
-            ChatEvents.Add(BattleNetChatEventID.ShowAlert, ChatHandleError);
-            ChatEvents.Add(BattleNetChatEventID.ShowBroadcast, ChatHandleError);
-            ChatEvents.Add(BattleNetChatEventID.ShowAnnouncement, ChatHandleError);
-            ChatEvents.Add(BattleNetChatEventID.ShowInformation, ChatHandleInfo);
-            ChatEvents.Add(BattleNetChatEventID.ShowTalk, ChatHandleInfo);
-            ChatEvents.Add(BattleNetChatEventID.ShowUserJoin, ChatHandleJoin);
-            ChatEvents.Add(BattleNetChatEventID.ShowUserLeave, ChatHandleLeave);
-            ChatEvents.Add(BattleNetChatEventID.ShowUserTalk, ChatHandleTalk);
-            ChatEvents.Add(BattleNetChatEventID.ShowUserFlags, ChatHandleFlags);
-            ChatEvents.Add(BattleNetChatEventID.ShowWhisperFrom, ChatHandleWhisperFrom);
-            ChatEvents.Add(BattleNetChatEventID.ShowWhisperTo, ChatHandleWhisperTo);
+            ChatEvents.Add(BattleNetChatEventID.ErrorEvent, ChatHandleError);
+            ChatEvents.Add(BattleNetChatEventID.Emote, ChatHandleEmote);
+            ChatEvents.Add(BattleNetChatEventID.ChannelJoined, ChatHandleChannel);
+            ChatEvents.Add(BattleNetChatEventID.Broadcast, ChatHandleError);
+            ChatEvents.Add(BattleNetChatEventID.InformationEvent, ChatHandleInfo);
+            ChatEvents.Add(BattleNetChatEventID.SentTalk, ChatHandleInfo);
+            ChatEvents.Add(BattleNetChatEventID.Join, ChatHandleJoin);
+            ChatEvents.Add(BattleNetChatEventID.Leave, ChatHandleLeave);
+            ChatEvents.Add(BattleNetChatEventID.Talk, ChatHandleTalk);
+            ChatEvents.Add(BattleNetChatEventID.UserFlags, ChatHandleFlags);
+            ChatEvents.Add(BattleNetChatEventID.Whisper, ChatHandleWhisperFrom);
+            ChatEvents.Add(BattleNetChatEventID.WhisperSent, ChatHandleWhisperTo);
 
             //Host assignment
             Plugin = main;
@@ -245,7 +243,7 @@ namespace WebBot
 
         private void Client_HandleBattleNetProfile(BattleNetProfile userprofile)
         {
-            if (userprofile.ProfileType == BattleNetProfileRequestType.ShowUserprofile)
+            if (userprofile.ProfileType == BattleNetProfileRequestType.UserLogon)
             {
                 SendWebBotChatOnly(Color.Brown, "Account Created: " + userprofile.AccountCreated.ToLongDateString() + " " + userprofile.AccountCreated.ToLongTimeString());
                 SendWebBotChatOnly(Color.Brown, "Last Logon: " + userprofile.LastLogon.ToLongDateString() + " " + userprofile.LastLogon.ToLongTimeString());
@@ -450,7 +448,7 @@ namespace WebBot
             if (Host.CommandDictionary.ContainsKey(commands.ToUpper()))
             {
                 Host.CommandDictionary[commands.ToUpper()](commands.ToUpper(), new UserItem(
-                    new BattleNetFormatUser("null", 0, BattleNetUserFlags.User, null)), command, CommandLocation.Channel);
+                    new BattleNetFormatUser("null", 0, BattleNetUserFlags.Normal, null)), command, CommandLocation.Channel);
                 return true;
             }
             return false;
