@@ -140,7 +140,7 @@ namespace AutoAnswerTrivia
 
         private bool CanDoCommand(Asgard3.Core.BattleNetClient.UserItem u, Asgard3.Core.Database.DbFlags flags, Asgard3.Core.Plugin.CommandLocation CL)
         {
-            if (CL == Asgard3.Core.Plugin.CommandLocation.Bot || CL == Asgard3.Core.Plugin.CommandLocation.Rcon)
+            if (CL == Asgard3.Core.Plugin.CommandLocation.InBot || CL == Asgard3.Core.Plugin.CommandLocation.Telnet)
             {
                 return true;
             }
@@ -162,9 +162,8 @@ namespace AutoAnswerTrivia
                         return true;
                     }
                 }
-                // A user found by name passes only with DbFlags.All. The flags argument is used
-                // only by the wildcard search above.
-                return User != null ? User.HasFlag(Asgard3.Core.Database.DbFlags.All) : false;
+                // A user found by name passes with any one of the command's flags.
+                return User != null ? User.HasFlag(flags) : false;
             }
         }
 
@@ -238,7 +237,7 @@ namespace AutoAnswerTrivia
 
         private void ClientHandleBattleNetChatEvents(Asgard3.Core.BattleNetClient.BattleNetChatEventID evt, params object[] o)
         {
-            if (evt == Asgard3.Core.BattleNetClient.BattleNetChatEventID.EID_Talk || evt == Asgard3.Core.BattleNetClient.BattleNetChatEventID.EID_Emote)
+            if (evt == Asgard3.Core.BattleNetClient.BattleNetChatEventID.Talk || evt == Asgard3.Core.BattleNetClient.BattleNetChatEventID.Emote)
             {
                 // For talk and emote events, o[0] is taken as the speaking UserItem and o[1] as
                 // the message text.
@@ -265,13 +264,13 @@ namespace AutoAnswerTrivia
         internal void Respond(Asgard3.Core.BattleNetClient.UserItem u, string message, Asgard3.Core.Plugin.CommandLocation From)
         {
             // Rcon and Telnet are pretty much the same, so our plugin reads Rcon as Telnet.
-            if (From == Asgard3.Core.Plugin.CommandLocation.Rcon)
+            if (From == Asgard3.Core.Plugin.CommandLocation.Telnet)
             {
                 From = Asgard3.Core.Plugin.CommandLocation.Telnet;
             }
 
             //If the command is sent from the home, Bot, class.
-            if (From == Asgard3.Core.Plugin.CommandLocation.Bot)
+            if (From == Asgard3.Core.Plugin.CommandLocation.InBot)
             {
                 Bot.AddChat(Color.Gold, "[AutoAnswerTrivia Plugin] " + message);
                 return;
@@ -313,7 +312,7 @@ namespace AutoAnswerTrivia
         {
             try
             {
-                using (System.IO.StreamWriter writer = new System.IO.StreamWriter(System.Environment.CurrentDirectory + "\\Plugins\\AutoAnswerTrivia\\" + Bot.GetProfileFilename() + "-Questions.xml"))
+                using (System.IO.StreamWriter writer = new System.IO.StreamWriter(Asgard3.Core.BattleNetClient.ConnectionFunctions.FormatDirectory(System.Environment.CurrentDirectory + "\\Plugins\\AutoAnswerTrivia\\" + Bot.GetProfileFilename() + "-Questions.xml")))
                 {
                     TriviaSerializer.Serialize(writer, Questions);
                 }
@@ -324,7 +323,7 @@ namespace AutoAnswerTrivia
         {
             try
             {
-                using (System.IO.StreamReader reader = new System.IO.StreamReader(System.Environment.CurrentDirectory + "\\Plugins\\AutoAnswerTrivia\\" + Bot.GetProfileFilename() + "-Questions.xml"))
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(Asgard3.Core.BattleNetClient.ConnectionFunctions.FormatDirectory(System.Environment.CurrentDirectory + "\\Plugins\\AutoAnswerTrivia\\" + Bot.GetProfileFilename() + "-Questions.xml")))
                 using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(reader, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null }))
                 {
                     Questions = (QuestionList)TriviaSerializer.Deserialize(xmlReader);

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Windows.Forms;
+using System.Timers;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Plugin;
 
@@ -31,8 +31,8 @@ namespace SimpleQueueSystem
             _host = host;
             ProcessQueue.Interval = 1;
             QueueTimer.Interval = 10;
-            ProcessQueue.Tick += ProcessQueueTick;
-            QueueTimer.Tick += QueueTimerTick;
+            ProcessQueue.Elapsed += ProcessQueueTick;
+            QueueTimer.Elapsed += QueueTimerTick;
             QueueTimer.Start();
             ProcessQueue.Start();
         }
@@ -59,19 +59,23 @@ namespace SimpleQueueSystem
                 // Restarts the refill whenever credit is below the cap.
                 QueueTimer.Start();
             }
-            if (QueueList.Count == 0)
-                return;
-            // Peek, not Dequeue, so a message waits at the head until there is enough credit for
-            // it.
-            string msg = QueueList.Peek();
-            int wtime = WaitTime(msg);
-            if (_queueTime - wtime >= 0)
+            // The ticks come on pool threads and may overlap, so one at a time takes the head.
+            lock (QueueList)
             {
-                msg = QueueList.Dequeue();
-                // For example, with 700 left, the next 3800 message waits for about 310 refill
-                // ticks.
-                _queueTime -= wtime;
-                MessageReady(msg);
+                if (QueueList.Count == 0)
+                    return;
+                // Peek, not Dequeue, so a message waits at the head until there is enough credit
+                // for it.
+                string msg = QueueList.Peek();
+                int wtime = WaitTime(msg);
+                if (_queueTime - wtime >= 0)
+                {
+                    msg = QueueList.Dequeue();
+                    // For example, with 700 left, the next 3800 message waits for about 310
+                    // refill ticks.
+                    _queueTime -= wtime;
+                    MessageReady(msg);
+                }
             }
         }
 
@@ -107,9 +111,12 @@ namespace SimpleQueueSystem
         public void Enqueue(string message)
         {
             // Text identical to a message already waiting is dropped.
-            if (QueueList.Contains(message))
-                return;
-            QueueList.Enqueue(message);
+            lock (QueueList)
+            {
+                if (QueueList.Contains(message))
+                    return;
+                QueueList.Enqueue(message);
+            }
         }
 
         public void ClearQueue()

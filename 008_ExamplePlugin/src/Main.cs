@@ -84,12 +84,12 @@ namespace ExamplePlugin
 
         private void Client_HandleSocketData(byte packetid, ServiceType socket, string username, string packet, Color col, SocketAction action)
         {
-            // FDP traffic is ignored; of the rest, only BNCS packet 0x50 gets a response.
-            if (action == SocketAction.Incoming && socket != ServiceType.FDP)
+            // Of the received packets, only BNCS packet 0x50 gets a response.
+            if (action == SocketAction.Receiving)
             {
                 switch (socket)
                 {
-                    case ServiceType.BNCS:
+                    case ServiceType.BNET:
                         {
                             switch (packetid)
                             {
@@ -168,7 +168,7 @@ namespace ExamplePlugin
             DataBuffer db = new DataBuffer();
             // Echoes the received 32-bit value unchanged in the Ping reply.
             db.InsertInt32(dr.ReadInt32());
-            Host.Client.SendBnetPacket(BattleNetPacketID.Ping, db);
+            Host.Client.SendBnetPacket(BattleNetPacketID.SID_PING, db);
         }
 
         public void Unload()

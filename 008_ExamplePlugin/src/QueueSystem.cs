@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MBNCSUtil;
-using System.Windows.Forms;
+using System.Timers;
 using Asgard3.Core.BattleNetClient;
 
 namespace ExamplePlugin
@@ -43,7 +43,7 @@ namespace ExamplePlugin
             // A 1 ms tick polls CanSend as often as possible; actual pacing comes from WaitTime,
             // not from the interval.
             QueueTimer.Interval = 1;
-            QueueTimer.Tick += new EventHandler(QueueTimer_Tick);
+            QueueTimer.Elapsed += new ElapsedEventHandler(QueueTimer_Tick);
         }
         public int QueueCount()
         {
@@ -51,6 +51,8 @@ namespace ExamplePlugin
         }
         private void QueueTimer_Tick(object sender, EventArgs e)
         {
+            // The ticks come on pool threads and may overlap, so one at a time sends the head.
+            lock (QueueList)
             if (QueueList.Count > 0)
             {
                 if (CanSend)
@@ -70,11 +72,14 @@ namespace ExamplePlugin
 
         public void Enqueue(string message)
         {
-            // Exact duplicates of a message still waiting are dropped.
-            if (QueueList.Contains(message)) { return; }
-            if (!QueueTimer.Enabled)
-            { QueueTimer.Start(); }
-            QueueList.Add(message);
+            lock (QueueList)
+            {
+                // Exact duplicates of a message still waiting are dropped.
+                if (QueueList.Contains(message)) { return; }
+                if (!QueueTimer.Enabled)
+                { QueueTimer.Start(); }
+                QueueList.Add(message);
+            }
         }
 
         public void ClearQueue()

@@ -57,7 +57,7 @@ namespace Toolkit
 
         public void HandleCommand(string Command, UserItem user, string message, CommandLocation ReceivedFrom)
         {
-            if (ReceivedFrom == CommandLocation.Bnet)
+            if (ReceivedFrom == CommandLocation.DoNotWhisper)
             {
                 Tools.Handle(Command.ToLower() + " " + message);
                 return;
