@@ -263,12 +263,6 @@ namespace AutoAnswerTrivia
         /// <param name="From"> The command source</param>
         internal void Respond(Asgard3.Core.BattleNetClient.UserItem u, string message, Asgard3.Core.Plugin.CommandLocation From)
         {
-            // Rcon and Telnet are pretty much the same, so our plugin reads Rcon as Telnet.
-            if (From == Asgard3.Core.Plugin.CommandLocation.Telnet)
-            {
-                From = Asgard3.Core.Plugin.CommandLocation.Telnet;
-            }
-
             //If the command is sent from the home, Bot, class.
             if (From == Asgard3.Core.Plugin.CommandLocation.InBot)
             {
