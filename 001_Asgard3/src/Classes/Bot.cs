@@ -60,7 +60,7 @@ namespace Asgard3.Classes
         public TabPageEx MyTabPage { get; set; }
         public string ProfileName
         {
-             get { return FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.FmtUsername); }
+             get { return FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always); }
         }
         public string TabProfileName
         {
@@ -68,7 +68,7 @@ namespace Asgard3.Classes
             {
                 return Functions.GlobalConfig.DisplayNameAndServerForProfile
                     ? (Pro.ConnectionSettings.username + "@" + Pro.ConnectionSettings.bnet_server)
-                    : FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.FmtUsername);
+                    : FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
         }
         public ToolStripMenuItem MyMenus { get; set; }
@@ -138,7 +138,7 @@ namespace Asgard3.Classes
 
             FilterQueue = new FilterQueue(this);
             Pro = set;
-            HistoryFile = Linux.FormatForLiuxx(Environment.CurrentDirectory + @"\Logs\" + Pro.ConfigFile +
+            HistoryFile = ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + @"\Logs\" + Pro.ConfigFile +
                             ".history");
 
             Chat = new ChatDocument(this);
@@ -226,7 +226,7 @@ namespace Asgard3.Classes
         private void HandleWhisperReply(string command, UserItem u, string message, CommandLocation @from)
         {
             if (!CanDoCommand(u.User.Name, CommandFlags[command], from)) return;
-            @from = CommandLocation.Private;
+            @from = CommandLocation.DoNotWhisper;
             Respond(u, "/w " + LastWhisper + " " + message, @from);
         }
 
@@ -266,7 +266,7 @@ namespace Asgard3.Classes
 		}
         private void ConHandleUserFiltered(object sender, UserItem name)
         {
-            if (CanDoCommand(name.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Chan))
+            if (CanDoCommand(name.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Channel))
             {
                 name.LockFilterStatus(false);
             }
@@ -313,7 +313,7 @@ namespace Asgard3.Classes
 			var dataPacket = new DataBuffer();
 			dataPacket.InsertInt32(num);
 			dataPacket.InsertCString(message);
-			Con.EnqueueBnetPacket(BattleNetPacketID.ChatCommand, dataPacket);
+			Con.EnqueueBnetPacket(BattleNetPacketID.SID_CHATCOMMAND, dataPacket);
 		}
         /// <summary>
         /// Timestamps with 1 tick or fewer are treated as absent, so only the heading line is
@@ -454,7 +454,7 @@ namespace Asgard3.Classes
         {
 			if (message.Substring(0, 1) != "/")
 			{
-				Chat.Add(new ChatItemUserTalk(this, new UserItem(new BattleNetFormatUser(Con.UniqueUserName, 0, BattleNetUserFlags.None, new byte[0])), message));
+				Chat.Add(new ChatItemUserTalk(this, new UserItem(new BattleNetFormatUser(Con.UniqueUserName, 0, BattleNetUserFlags.Normal, new byte[0])), message));
 			}
             Channel.SetActive(Con.UniqueUserName);
         }
@@ -463,10 +463,10 @@ namespace Asgard3.Classes
         {
             switch (userprofile.ProfileType)
             {
-                case BattleNetProfileRequestType.PlayerProfile:
+                case BattleNetProfileRequestType.Standard:
                     ShowProfile(userprofile);
                     break;
-                case BattleNetProfileRequestType.AccountProfile:
+                case BattleNetProfileRequestType.UserLogon:
                     Chat.Add(new ChatItemBattleNetLogonInformation(this, "Account Created: " + userprofile.AccountCreated.ToLongDateString() + " " + userprofile.AccountCreated.ToLongTimeString()));
                     Chat.Add(new ChatItemBattleNetLogonInformation(this, "Account Last Logon: " + userprofile.LastLogon.ToLongDateString() + " " + userprofile.LastLogon.ToLongTimeString()));
                     Chat.Add(new ChatItemBattleNetLogonInformation(this, "Account Last Logoff Created: " + userprofile.LastLogoff.ToLongDateString() + " " + userprofile.LastLogoff.ToLongTimeString()));
@@ -488,14 +488,11 @@ namespace Asgard3.Classes
             }
 			switch (sckEvent)
 			{
-				case SocketEvent.SocketBegin:
-                    if (sck == ServiceType.Bnet) MyTabColor = TabColors.Yellow;
+				case SocketEvent.Connecting:
+                    if (sck == ServiceType.BNET) MyTabColor = TabColors.Yellow;
 					break;
-				case SocketEvent.SocketEnd:
-					if (sck == ServiceType.Bnet) MyTabColor = TabColors.Red;
-					break;
-				case SocketEvent.SocketDisconnected:
-					if (sck == ServiceType.Bnet) MyTabColor = TabColors.Red;
+				case SocketEvent.Disconnected:
+					if (sck == ServiceType.BNET) MyTabColor = TabColors.Red;
 					break;
                 default:
                     break;
@@ -538,14 +535,14 @@ namespace Asgard3.Classes
                 case BattleNetChatEventID.Whisper:
                     // o[0] = UserItem
                     // o[1] = user message
-                    HandleCommand(((UserItem)o[0]), (string)o[1], CommandLocation.Comm);
+                    HandleCommand(((UserItem)o[0]), (string)o[1], CommandLocation.Whisper);
                     LastWhisper = ((UserItem)o[0]).User.Name;
                     break;
                 case BattleNetChatEventID.Talk:
                     // o[0] = UserItem
                     // o[1] = user message
                     // o[2] = filtered?
-                    HandleCommand((UserItem)o[0],(string)o[1], CommandLocation.Chan);
+                    HandleCommand((UserItem)o[0],(string)o[1], CommandLocation.Channel);
                     break;
             }
             // Any chat event marks the tab green, and then the GUI handling and filters run after
@@ -608,25 +605,25 @@ namespace Asgard3.Classes
         /// </summary>
         public void Respond(IPlugin plug, UserItem u, string message, CommandLocation from)
         {
-            if (from == CommandLocation.Botnet) from = CommandLocation.Private;
-			if (from == CommandLocation.GUI)
+            if (from == CommandLocation.Botnet) from = CommandLocation.DoNotWhisper;
+			if (from == CommandLocation.InBot)
 			{
 				AddChat(plug, Color.Gold, message);
 				return;
 			}
-			else if (Pro.BotSettings.AlwaysWhisper && from != CommandLocation.Private)
+			else if (Pro.BotSettings.AlwaysWhisper && from != CommandLocation.DoNotWhisper)
             {
                 Con.EnqueueMessage("/w " + MyDatabase.FormatUserName(u.User.Name) + " " + message);
             }
-            else if (from == CommandLocation.Chan)
+            else if (from == CommandLocation.Channel)
             {
                 Con.EnqueueMessage(message);
             }
-			else if (from == CommandLocation.Comm)
+			else if (from == CommandLocation.Whisper)
             {
                 Con.EnqueueMessage("/w " + MyDatabase.FormatUserName(u.User.Name) + " " + message);
             }
-			else if (from == CommandLocation.Private)
+			else if (from == CommandLocation.DoNotWhisper)
 			{
 				Con.EnqueueMessage(message);
 			}
@@ -638,24 +635,24 @@ namespace Asgard3.Classes
         /// </summary>
         public void Respond(UserItem u, string message, CommandLocation from)
         {
-			if (@from == CommandLocation.Botnet) @from = CommandLocation.Private;
-            if (@from == CommandLocation.GUI)
+			if (@from == CommandLocation.Botnet) @from = CommandLocation.DoNotWhisper;
+            if (@from == CommandLocation.InBot)
             {
                 Chat.Add(new ChatItemInternalMessage(this, "[Console] " + message));
             }
-            else if (Pro.BotSettings.AlwaysWhisper && @from != CommandLocation.Private)
+            else if (Pro.BotSettings.AlwaysWhisper && @from != CommandLocation.DoNotWhisper)
             {
                 Con.EnqueueMessage("/w " + MyDatabase.FormatUserName(u.User.Name) + " " + message);
             }
-            else if (from == CommandLocation.Chan)
+            else if (from == CommandLocation.Channel)
             {
                 Con.EnqueueMessage(message);
             }
-            else if (from == CommandLocation.Comm)
+            else if (from == CommandLocation.Whisper)
             {
                 Con.EnqueueMessage("/w " + MyDatabase.FormatUserName(u.User.Name) + " " + message);
             }
-            else if (from == CommandLocation.Private)
+            else if (from == CommandLocation.DoNotWhisper)
             {
                 Con.EnqueueMessage(message);
             }
@@ -674,7 +671,7 @@ namespace Asgard3.Classes
         public void HandleShown(UserItem item)
         {
             Channel.Add(new ChannelItem(item));
-            if (Pro.BotSettings.ShowJoinsAndLeaves) Chat.Add(new ChatItemUserShow(this, item, BattleNetChatEventID.Shown));
+            if (Pro.BotSettings.ShowJoinsAndLeaves) Chat.Add(new ChatItemUserShow(this, item, BattleNetChatEventID.ShowUser));
         }
         public void HandleFlags(UserItem item)
         {
@@ -690,7 +687,7 @@ namespace Asgard3.Classes
                         var user = (UserItem)o[0];
                         // Admins, operators and BNLogon users get their filter status locked to
                         // unfiltered before the filter decision, so they are always shown.
-                        if (CanDoCommand(user.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Chan))
+                        if (CanDoCommand(user.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Channel))
                         {
 							user.LockFilterStatus(false);
                         }
@@ -703,7 +700,7 @@ namespace Asgard3.Classes
                 case BattleNetChatEventID.Emote:
                     {
                         var user = (UserItem)o[0];
-                        if (CanDoCommand(user.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Chan))
+                        if (CanDoCommand(user.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Channel))
                         {
 							user.LockFilterStatus(false);
                         }
@@ -738,11 +735,11 @@ namespace Asgard3.Classes
                     var un = (UserItem) o[0];
                     FilterQueue.Enqueue(new FilterEventLeave(un));
                     break;
-                case BattleNetChatEventID.Shown: // showsuser
+                case BattleNetChatEventID.ShowUser: // showsuser
                     var sh = (UserItem) o[0];
                     // Shown and Join exempt only Admin and Operator. BNLogon is not included here,
                     // unlike Talk and Emote.
-                    if (CanDoCommand(sh.User.Name, DbFlags.Admin | DbFlags.Operator,CommandLocation.Chan))
+                    if (CanDoCommand(sh.User.Name, DbFlags.Admin | DbFlags.Operator,CommandLocation.Channel))
                     {
                         sh.LockFilterStatus(false);
                     }
@@ -750,13 +747,13 @@ namespace Asgard3.Classes
                     break;
                 case BattleNetChatEventID.Join: // User Joined CHANNEL o[0] = UserItem
                     var use = (o[0] as UserItem);
-                    if (CanDoCommand(use.User.Name, DbFlags.Admin | DbFlags.Operator,CommandLocation.Chan))
+                    if (CanDoCommand(use.User.Name, DbFlags.Admin | DbFlags.Operator,CommandLocation.Channel))
                     {
                         use.LockFilterStatus(false);
                     }
                     FilterQueue.Enqueue(new FilterEventJoin(use));
                     break;
-                case BattleNetChatEventID.UpdateFlags:
+                case BattleNetChatEventID.UserFlags:
                     // o[0] = UserItem
                     var usr = (UserItem) o[0];
                     FilterQueue.Enqueue(new FilterEventFlags(usr));
@@ -800,14 +797,14 @@ namespace Asgard3.Classes
         {
             switch (evt)
             {
-                case BattleNetPacketID.FriendListPosition:
+                case BattleNetPacketID.SID_FRIENDSPOSITION:
                     // o[0] = BattleNetFriendUser
                     if (Pro.BotSettings.GUI && IsSelected)
                     {
                         BotCore.Main.Lists.UpdateUserToFriends((BattleNetFriendUser)o[0]);
                     }
                     break;
-                case BattleNetPacketID.FriendListReceived:
+                case BattleNetPacketID.SID_FRIENDSLIST:
                     if (Pro.BotSettings.GUI && IsSelected)
                     {
                         BotCore.Main.Lists.CleanFriends();
@@ -820,27 +817,14 @@ namespace Asgard3.Classes
                         }
                     }
                     break;
-                case BattleNetPacketID.FriendListRemove:
+                case BattleNetPacketID.SID_FRIENDSREMOVE:
                     // o[0] = username
                     if (Pro.BotSettings.GUI && IsSelected)
                     {
                         BotCore.Main.Lists.RemoveUserFromFriends((string)o[0]);
                     }
                     break;
-                case BattleNetPacketID.FriendListInitial:
-                    if (Pro.BotSettings.GUI && IsSelected)
-                    {
-                        BotCore.Main.Lists.CleanFriends();
-                        if (Con.FriendsList != null)
-                        {
-                            foreach (BattleNetFriendUser t in Con.FriendsList)
-                            {
-                                BotCore.Main.Lists.AddUserToFriends(t);
-                            }
-                        }
-                    }
-                    break;
-                case BattleNetPacketID.FriendListNew:
+                case BattleNetPacketID.SID_FRIENDSADD:
                     // o[0] = BattleNetFriendUser
                     if (Pro.BotSettings.GUI && IsSelected)
                     {
@@ -856,15 +840,15 @@ namespace Asgard3.Classes
         /// </summary>
         public Color ClientTextColor(UserItem u)
         {
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.Blizzard) == (int)BattleNetUserFlags.Blizzard)
+            if (((int)u.User.Flags & (int)BattleNetUserFlags.Blizzard_Representative) == (int)BattleNetUserFlags.Blizzard_Representative)
             {
                 return Color.Aqua;
             }
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.PGL) == (int)BattleNetUserFlags.PGL)
+            if (((int)u.User.Flags & (int)BattleNetUserFlags.PGL_Player) == (int)BattleNetUserFlags.PGL_Player)
             {
                 return Color.White;
             }
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.GreenName) == (int)BattleNetUserFlags.GreenName)
+            if (((int)u.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }
@@ -935,7 +919,7 @@ namespace Asgard3.Classes
             {
                 return Color.Gold;
             }
-            if (((int)user.User.Flags & (int)BattleNetUserFlags.GreenName) == (int)BattleNetUserFlags.GreenName)
+            if (((int)user.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }
@@ -972,17 +956,13 @@ namespace Asgard3.Classes
             {
                 return Color.Gold;
             }
-            if (((int)user.User.Flags & (int)BattleNetUserFlags.GreenName) == (int)BattleNetUserFlags.GreenName)
+            if (((int)user.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }
             if (user.User.Name == Con.UniqueUserName)
             {
                 return Color.SkyBlue;
-            }
-            if(((int)user.User.Flags & (int)BattleNetUserFlags.DND) == (int)BattleNetUserFlags.DND)
-            {
-                return Color.Gray;
             }
             return user.IsFiltered ? Color.Red : Color.SandyBrown;
         }
@@ -995,10 +975,10 @@ namespace Asgard3.Classes
         {
             switch (eventId)
             {
-                case BattleNetPacketID.ClanInviteUser:
+                case BattleNetPacketID.SID_CLANINVITATIONRESPONSE:
                     HandleClanInvite(o);
                     break;
-                case BattleNetPacketID.ClanMemberPromoted:
+                case BattleNetPacketID.SID_CLANMEMBERRANKCHANGE:
                     {
                         if (!IsSelected || !Pro.BotSettings.GUI) break;
                         var promotedUser = (BattleNetClanUser) o[0];
@@ -1007,16 +987,16 @@ namespace Asgard3.Classes
                         Chat.Add(new ChatItemInformation(this, string.Format("Your clan rank has changed from ({0}) to ({1}) by {2}.", (BattleNetClanRank)o[1], promotedUser.Rank, o[2])));
                     }
                     break;
-                case BattleNetPacketID.ClanMemberDisbanded:
+                case BattleNetPacketID.SID_CLANMEMBERREMOVED:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     BotCore.Main.Lists.RemoveUserFromClan(((BattleNetClanUser)o[0]).Name);
                     
                     break;
-                case BattleNetPacketID.ClanMemberLeft:
+                case BattleNetPacketID.SID_CLANMEMBERSTATUSCHANGE:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     BotCore.Main.Lists.UpdateUserToClan((BattleNetClanUser)o[0]);    
                     break;
-                case BattleNetPacketID.UpdateClanList:
+                case BattleNetPacketID.SID_CLANMEMBERLIST:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     BotCore.Main.Lists.SetClan(Con.CurrentClan);
                     if (Con.ClanList != null)
@@ -1027,15 +1007,15 @@ namespace Asgard3.Classes
                         }
                     }
                     break;
-                case BattleNetPacketID.ClanCreationInvite:
+                case BattleNetPacketID.SID_CLANCREATIONINVITATION:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     HandleClanCreationInvite(o);                                
                     break;
-                case BattleNetPacketID.ClanMemberInformation:
+                case BattleNetPacketID.SID_CLANINFO:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     Chat.Add(new ChatItemInformation(this, string.Format("Your Clan {0} Information: Rank ({1})", Con.CurrentClan, (BattleNetClanRank)o[0])));
                     break;
-                case BattleNetPacketID.ClanInviteMultiple:
+                case BattleNetPacketID.SID_CLANINVITEMULTIPLE:
                     {
                         Chat.Add(new ChatItemInformation(this, string.Format("Clan Invite Multiple Result {0}",(BattleNetClanCreationResponse)o[0])));
                         // Failed users are listed only for the Failed response. o[1] then holds
@@ -1057,7 +1037,7 @@ namespace Asgard3.Classes
             if (Pro.BotSettings.Trigger == null) return;
             if (message.ToLower().StartsWith("?trigger"))
             {
-                if (receivedFrom == CommandLocation.GUI)
+                if (receivedFrom == CommandLocation.InBot)
                     Chat.Add(string.IsNullOrEmpty(Pro.BotSettings.Trigger) ? new ChatItemInternalMessage(this, "[Bot] I do not have a trigger and will not accept commands.") : new ChatItemInternalMessage(this, "[Bot] My trigger is " + Pro.BotSettings.Trigger));
 
                 else if (MyDatabase.CanUser(user.User.Name, DbFlags.Template | DbFlags.No_View))
@@ -1081,7 +1061,7 @@ namespace Asgard3.Classes
             {
                 // The name is lowercased and carries the server tag (FmtUsername), so a message
                 // like "mybot@tag reload" is stripped to "reload" before parsing.
-                string botname = FormatUserName(Con.UniqueUserName, FormatUserNameType.FmtUsername).ToLower();
+                string botname = FormatUserName(Con.UniqueUserName, FormatUserNameType.Show_Realm_Always).ToLower();
                 if (message.ToLower().StartsWith(botname))
                 {
                     CommandParse(user, receivedFrom, message.Substring(botname.Length).TrimStart());
@@ -1236,7 +1216,7 @@ namespace Asgard3.Classes
         /// </summary>
         public bool CanDoCommand(string username, DbFlags flags, CommandLocation commandLocation)
         {
-			if (commandLocation == CommandLocation.GUI || commandLocation == CommandLocation.Botnet) return true;
+			if (commandLocation == CommandLocation.InBot || commandLocation == CommandLocation.Botnet) return true;
         	var them = MyDatabase.FindUser(username);
 			// Without an exact user entry, wildcard entries are consulted. The flags enum's
 			// ToString, e.g. "Admin, Operator", becomes "Admin,Operator" and then one lookup per
@@ -1340,7 +1320,7 @@ namespace Asgard3.Classes
                         Con.Settings.SavedRealmCharacter = string.Empty;
                         Con.Connect();
                         // Icons load only when no server tag is set yet.
-                        if (Pro.ServerTag1 == "") Icons.ProcessIcons(Icons.ProcessType.Load, "Icons\\icons.bni");
+                        if (Pro.ServerTag1 == "") Icons.ProcessIcons(Icons.ProcessType.Set, "Icons\\icons.bni");
                     }
                     else
                     {
@@ -1416,7 +1396,7 @@ namespace Asgard3.Classes
                 if (MyTabPage == null) return;
                 MyTabPage.Text = Functions.GlobalConfig.DisplayNameAndServerForProfile
                                      ? (Pro.ConnectionSettings.username + "@" + Pro.ConnectionSettings.bnet_server)
-                                     : FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.FmtUsername);
+                                     : FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
             else
             {
@@ -1500,12 +1480,12 @@ namespace Asgard3.Classes
             switch (Command.ToUpper())
             {
                 case "PROFILE":
-                    Con.RequestProfile(Text, BattleNetProfileRequestType.PlayerProfile);
+                    Con.RequestProfile(Text, BattleNetProfileRequestType.Standard);
                     return true;
             }
             if (Commands.ContainsKey(Command.ToUpper()))
             {
-                Commands[Command.ToUpper()](Command.ToUpper(),new UserItem(new BattleNetFormatUser("null",0,BattleNetUserFlags.Blizzard,null)), Text, CommandLocation.GUI);
+                Commands[Command.ToUpper()](Command.ToUpper(),new UserItem(new BattleNetFormatUser("null",0,BattleNetUserFlags.Blizzard_Representative,null)), Text, CommandLocation.InBot);
                 return true;
             }
             return false;
@@ -1640,18 +1620,18 @@ namespace Asgard3.Classes
 
 			switch (format)
 			{
-				case FormatUserNameType.FmtClientusername:
+				case FormatUserNameType.Hide_Realm_Always:
 					// FmtClientusername strips whichever tag the name ends with, matched
 					// case-insensitively. For example, with tag1 "#t", "Bob#T" becomes "Bob".
 					if (text.EndsWith(tag1)) return username.Substring(0, username.Length - tag1.Length);
 					if (text.EndsWith(tag2)) return username.Substring(0, username.Length - tag2.Length);
 					break;
-				case FormatUserNameType.FmtUsername:
+				case FormatUserNameType.Show_Realm_Always:
 					// FmtUsername appends ServerTag1 only when neither tag is already present, so
 					// applying it twice does not double the tag.
 					if (!text.EndsWith(tag1) && !text.EndsWith(tag2)) return username + Pro.ServerTag1;
 					break;
-				case FormatUserNameType.FmtEmpty:
+				case FormatUserNameType.StrippedContains:
 					// FmtEmpty tests Contains but still cuts tag1's length from the end of the
 					// name.
 					if (text.Contains(tag1)) return username.Substring(0, username.Length - tag1.Length);
@@ -1661,7 +1641,7 @@ namespace Asgard3.Classes
         }
         public override string ToString()
         {
-            return FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.FmtUsername);
+            return FormatUserName(Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
         }
 
 		public void ShowDebugWindow()

@@ -182,7 +182,7 @@ namespace Asgard3.Classes
                 p.Start();
             }
         }
-        public static string InputBox(string prompt, string title, string defaultValue)
+        public static string InputBox(string prompt, string title, string defaultValue = "")
         {
             InputBoxDialog dlg = new InputBoxDialog{ FormPrompt = prompt, FormCaption = title, DefaultValue = defaultValue };
             dlg.ShowDialog();
@@ -221,12 +221,12 @@ namespace Asgard3.Classes
                     if (response.ContentLength != freshFile.Length || response.LastModified.CompareTo(lw) >= 0)
                     {
                         Main.AddText(Main.UpdateRTF, Color.Coral, "Update needed for: " + i.FilePath);
-                        if (i.Type == UpdateType.Asgard)
+                        if (i.Type == UpdateType.Bot)
                         {
                             AskForUpdate();
                             return false;
                         }
-                        if (i.Type != UpdateType.Asgard)
+                        if (i.Type != UpdateType.Bot)
                         {
                             File.Delete(i.FilePath);
                             DownloadFile(i);
@@ -291,7 +291,7 @@ namespace Asgard3.Classes
                 }
                 else
                 {
-                    bot.MyTabPage.Text = bot.FormatUserName(bot.Pro.ConnectionSettings.username, FormatUserNameType.Default);
+                    bot.MyTabPage.Text = bot.FormatUserName(bot.Pro.ConnectionSettings.username, FormatUserNameType.Show_Realm_Normal);
                 }
 
             }
@@ -444,7 +444,7 @@ namespace Asgard3.Classes
             catch
             {
             }
-            UpdateItem[] items = PluginFunctions.UpdatePlugins(ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + "\\Plugins"));
+            List<UpdateItem> items = PluginFunctions.UpdatePlugins(ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + "\\Plugins"));
 
 
             foreach (UpdateItem i in items)
@@ -537,7 +537,7 @@ namespace Asgard3.Classes
             {
                 FilePath = "versionbytes.xml",
                 FileURL = "http://www.updates.example/downloads/asgard2/Hashes/verbytes.xml",
-                Type = UpdateType.Files
+                Type = UpdateType.Other
             };
             if (File.Exists(verbytes.FilePath))
             {

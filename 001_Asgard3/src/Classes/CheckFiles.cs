@@ -10,7 +10,7 @@ namespace Asgard3.Classes
         public CheckFiles(Core.XML.FileCheckType check)
         {
             _check = check;
-            ThreadPool.QueueUserWorkItem(check != Core.XML.FileCheckType.OS ? DoWork : (WaitCallback)DoOS);
+            ThreadPool.QueueUserWorkItem(check != Core.XML.FileCheckType.OSInfo ? DoWork : (WaitCallback)DoOS);
         }
 
         private static void DoOS(object o)
@@ -52,11 +52,11 @@ namespace Asgard3.Classes
         private void DoWork(object o)
         {
             BotCore.IsDownloading = true;
-            if (_check == Core.XML.FileCheckType.Hash)
+            if (_check == Core.XML.FileCheckType.Hashes)
             {
                 BotCore.DownloadFile(new Core.XML.UpdateItem
                 {
-                    Type = Core.XML.UpdateType.Force,
+                    Type = Core.XML.UpdateType.Other,
                     FilePath = @"updatehashes.xml",
                     FileURL = @"http://www.jalrorex.example/downloads/asgard3/updatehashes.xml"
                 });
@@ -64,11 +64,11 @@ namespace Asgard3.Classes
                 Core.Functions.LoadUpdate(_check);
                 BotCore.Main.AddText(BotCore.Main.UpdateRTF, System.Drawing.Color.Green, "Starting hash check.");
             }
-            if (_check == Core.XML.FileCheckType.Update || _check == Core.XML.FileCheckType.Critical)
+            if (_check == Core.XML.FileCheckType.Bot)
             {
                 BotCore.DownloadFile(new Core.XML.UpdateItem
                 {
-                    Type = Core.XML.UpdateType.Force,
+                    Type = Core.XML.UpdateType.Other,
                     FilePath = @"updatefiles.xml",
                     FileURL = @"http://www.jalrorex.example/downloads/asgard3/updatefiles.xml"
                 });
@@ -79,15 +79,11 @@ namespace Asgard3.Classes
                 {
                     FilePath = "Asgard3Launcher.exe",
                     FileURL = "http://www.jalrorex.example/downloads/asgard3/Asgard3Launcher.exe",
-                    Type = Core.XML.UpdateType.Force
+                    Type = Core.XML.UpdateType.Other
                 });
             }
 
-            if (_check == Core.XML.FileCheckType.Critical)
-            {
-                Core.Functions.UpdateFiles.Items.RemoveAll(i => i.Type != Core.XML.UpdateType.Critical);
-            }
-            if (_check == Core.XML.FileCheckType.Update)
+            if (_check == Core.XML.FileCheckType.Bot)
             {
                 Core.Functions.UpdateFiles.Items.RemoveAll(i => i.Type == Core.XML.UpdateType.Critical);
             }
@@ -135,9 +131,9 @@ namespace Asgard3.Classes
             }
             BotCore.IsDownloading = false;
 
-            if (_check == Core.XML.FileCheckType.Hash)
+            if (_check == Core.XML.FileCheckType.Hashes)
                 BotCore.Main.AddText(BotCore.Main.UpdateRTF, System.Drawing.Color.Green, "Hash check complete!");
-            if (_check == Core.XML.FileCheckType.Update || _check == Core.XML.FileCheckType.Critical)
+            if (_check == Core.XML.FileCheckType.Bot)
                 BotCore.Main.AddText(BotCore.Main.UpdateRTF, System.Drawing.Color.Green, "File check complete!");
         }
     }

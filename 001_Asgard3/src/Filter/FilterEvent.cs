@@ -86,7 +86,7 @@ namespace Asgard3.Filter
         /// user
         /// </summary>
         /// <param name="item"></param>
-        public FilterEventFlags(UserItem item) : base(BattleNetChatEventID.EID_USERFLAGS, item)
+        public FilterEventFlags(UserItem item) : base(BattleNetChatEventID.UserFlags, item)
         {
         }
 
@@ -101,7 +101,7 @@ namespace Asgard3.Filter
         {
             // The queue can change a flags event's Event to a join when it replaces a pending
             // join, so one event may reach either handler.
-            if (Event == BattleNetChatEventID.EID_USERFLAGS)
+            if (Event == BattleNetChatEventID.UserFlags)
                 bot.HandleFlags(Item);
             else
                 bot.HandleJoin(Item);
@@ -129,7 +129,7 @@ namespace Asgard3.Filter
         /// <param name="item"></param>
         /// <param name="isFiltered"></param>
         /// <param name="message"></param>
-        public FilterEventTalk(UserItem item, string message, bool isFiltered) : base(BattleNetChatEventID.EID_TALK, item)
+        public FilterEventTalk(UserItem item, string message, bool isFiltered) : base(BattleNetChatEventID.Talk, item)
         {
             Message = message;
             IsFiltered = isFiltered;
@@ -159,7 +159,7 @@ namespace Asgard3.Filter
         /// user
         /// </summary>
         /// <param name="item"></param>
-        public FilterEventJoin(UserItem item) : base(BattleNetChatEventID.EID_JOIN, item)
+        public FilterEventJoin(UserItem item) : base(BattleNetChatEventID.Join, item)
         {
         }
 
@@ -188,7 +188,7 @@ namespace Asgard3.Filter
         /// user
         /// </summary>
         /// <param name="item"></param>
-        public FilterEventLeave(UserItem item) : base(BattleNetChatEventID.EID_LEAVE, item)
+        public FilterEventLeave(UserItem item) : base(BattleNetChatEventID.Leave, item)
         {
         }
 
@@ -227,7 +227,7 @@ namespace Asgard3.Filter
         /// <param name="item"></param>
         /// <param name="isFiltered"></param>
         /// <param name="message"></param>
-        public FilterEventEmote(UserItem item, string message, bool isFiltered) : base(BattleNetChatEventID.EID_EMOTE, item)
+        public FilterEventEmote(UserItem item, string message, bool isFiltered) : base(BattleNetChatEventID.Emote, item)
         {
             Message = message;
             IsFiltered = isFiltered;

@@ -53,7 +53,7 @@ namespace Asgard3.Filter
             _isProcessing = true;
             // Only joins whose delay has passed are picked; other events wait behind their user's
             // join.
-            var newevts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.EID_JOIN && evt.IsReady);
+            var newevts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && evt.IsReady);
             if (newevts.Count > 0)
             {
                 for (var i = 0; i < newevts.Count; i++)
@@ -72,7 +72,7 @@ namespace Asgard3.Filter
         private void Process(FilterEvent fe)
         {
             // check if it is a join
-            if (fe.Event == BattleNetChatEventID.EID_JOIN)
+            if (fe.Event == BattleNetChatEventID.Join)
             {
                 // Every event held for this user, the join first, is processed in list order and
                 // then removed.
@@ -98,7 +98,7 @@ namespace Asgard3.Filter
         {
             // Pending joins and leaves from the old channel are dropped; the rest are handled once
             // and then cleared.
-            _list.RemoveAll(evt => evt.Event == BattleNetChatEventID.EID_JOIN || evt.Event == BattleNetChatEventID.EID_LEAVE);
+            _list.RemoveAll(evt => evt.Event == BattleNetChatEventID.Join || evt.Event == BattleNetChatEventID.Leave);
             foreach (var evt in _list)
                 evt.Process(Instance);
             _list.Clear();
@@ -149,10 +149,10 @@ namespace Asgard3.Filter
             // a row is skipped.
             _lastevent = fe;
             // check for a user leaving the room
-            if (fe.Event == BattleNetChatEventID.EID_LEAVE)
+            if (fe.Event == BattleNetChatEventID.Leave)
             {
                 // check to see if the user still has an event in the bottom which needs to be handled
-                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.EID_JOIN && fe.UserId == evt.UserId);
+                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
                 if (evts.Count > 0) // if so remove them from our list
                 {
                     // A user who leaves while their join is still held loses all held events and
@@ -162,9 +162,9 @@ namespace Asgard3.Filter
                 }
             }
             // handle non user join events
-            if (fe.Event != BattleNetChatEventID.EID_JOIN)
+            if (fe.Event != BattleNetChatEventID.Join)
             {
-                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.EID_JOIN && fe.UserId == evt.UserId);
+                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
                 if (evts.Count == 0)
                 {
                     // With no held join for this user, the event is handled right away instead of
@@ -172,12 +172,12 @@ namespace Asgard3.Filter
                     fe.Process(Instance); // assume we have flags processed and can clear out the others
                     return;
                 }
-                if (fe.Event == BattleNetChatEventID.EID_USERFLAGS)
+                if (fe.Event == BattleNetChatEventID.UserFlags)
                 {
                     // A flags update becomes the user's join and replaces the held one, so
                     // HandleFlags runs rather than HandleJoin.
-                    fe.Event = BattleNetChatEventID.EID_JOIN;
-                    _list.RemoveAll(item => item.UserId == fe.UserId && item.Event == BattleNetChatEventID.EID_JOIN);
+                    fe.Event = BattleNetChatEventID.Join;
+                    _list.RemoveAll(item => item.UserId == fe.UserId && item.Event == BattleNetChatEventID.Join);
                 }
             }
             _list.Add(fe); // add to queue

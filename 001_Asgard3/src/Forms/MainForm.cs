@@ -237,7 +237,7 @@ namespace Asgard3.Forms
             string icons = ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + "\\Icons\\icons.bni");
             if (File.Exists(icons))
             {
-                Icons.ProcessIcons(Icons.ProcessType.LoadIcon, icons);
+                Icons.ProcessIcons(Icons.ProcessType.Set, icons);
             }
 
             // On Linux, files returned by RelocatedPlugins are copied into Plugins and then
@@ -806,7 +806,7 @@ namespace Asgard3.Forms
             // Socket events not listed here are not logged.
             switch (sckEvent)
             {
-                case SocketEvent.Connection:
+                case SocketEvent.Connected:
                     AddText(ConsoleRTF, Color.Green, $"[{user}] {sck} {sckEvent} {message}");
                     break;
                 case SocketEvent.LoggedOn:
@@ -818,7 +818,7 @@ namespace Asgard3.Forms
                 case SocketEvent.LogonFailure:
                     AddText(ConsoleRTF, Color.Red, $"[{user}] {sck} {sckEvent} {message}");
                     break;
-                case SocketEvent.Disconnect:
+                case SocketEvent.Disconnected:
                     AddText(ConsoleRTF, Color.Red, $"[{user}] {sck} {sckEvent} {message}");
                     break;
             }
@@ -842,9 +842,9 @@ namespace Asgard3.Forms
                 return;
             }
 
-            // In Connect mode, only bots whose tab colour is Abord are connected. The others are
-            // skipped but still advance the index.
-            if (_autoAction == EnumAuto.Connect && BotCore.Bots[_autoCount].MyTabColor == TabColors.Abord)
+            // In Connect mode, only bots whose tab colour is Red (not connected) are connected. The
+            // others are skipped but still advance the index.
+            if (_autoAction == EnumAuto.Connect && BotCore.Bots[_autoCount].MyTabColor == TabColors.Red)
             {
                 BotCore.Bots[_autoCount].Con.Connect();
             }
@@ -866,7 +866,7 @@ namespace Asgard3.Forms
             b.Con.Connect();
             if (b.Pro.ServerTag1 == "")
             {
-                Icons.ProcessIcons(Icons.ProcessType.LoadIcon, "Icons\\icons.bni");
+                Icons.ProcessIcons(Icons.ProcessType.Set, "Icons\\icons.bni");
             }
         }
 
@@ -940,9 +940,9 @@ namespace Asgard3.Forms
         {
             foreach (var bot in BotCore.Bots)
             {
-                if (bot.MyTabColor != TabColors.Abord)
+                if (bot.MyTabColor != TabColors.Red)
                 {
-                    // Bots whose tab colour is Abord are skipped.
+                    // Bots whose tab colour is Red (not connected) are skipped.
                     bot.Con.Disconnect();
                 }
             }
@@ -1011,7 +1011,7 @@ namespace Asgard3.Forms
                 }
                 tabControl1.SelectedTab = UpdateTab;
                 toggleUpdatesTabToolStripMenuItem.Checked = true;
-                CheckFiles p = new CheckFiles(FileCheckType.Files);
+                CheckFiles p = new CheckFiles(FileCheckType.Hashes);
             }
         }
 

@@ -593,14 +593,14 @@ namespace Asgard3.Forms
 
             // convert from a game to a product value
             client = ConnectionFunctions.ConvertGameToProductValue(client);
-            if (client == BattleNetGame.StarcraftBroodWar)
+            if (client == BattleNetGame.SEXP)
             {
-                client = BattleNetGame.Starcraft;
+                client = BattleNetGame.STAR;
             }
 
-            if (client == BattleNetGame.DiabloShareware)
+            if (client == BattleNetGame.D2XP)
             {
-                client = BattleNetGame.Diablo;
+                client = BattleNetGame.D2DV;
             }
 
             // validate cd-key 1
@@ -620,7 +620,7 @@ namespace Asgard3.Forms
             // validate cd-key 2.
             client =
                 (BattleNetGame) Enum.Parse(typeof (BattleNetGame), cmbGame.SelectedItem.ToString(), true);
-            if (client == BattleNetGame.StarcraftBroodWar || client == BattleNetGame.DiabloShareware)
+            if (client == BattleNetGame.SEXP || client == BattleNetGame.D2XP)
             {
                 type =
                     (ConnectionType)
@@ -896,7 +896,7 @@ namespace Asgard3.Forms
 
             switch (game)
             {
-                case BattleNetGame.Diablo:
+                case BattleNetGame.D2DV:
                     cmbCDKeyXP.Enabled = false;
                     cmbWarden.Enabled = false;
                     // Forcing warden index 1 here also raises CmbWardenSelectedIndexChanged, which
@@ -906,9 +906,9 @@ namespace Asgard3.Forms
                     btn_CDKEYXP_Add.Enabled = false;
                     btn_CDKEYXP_Remove.Enabled = false;
                     cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Diablo));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.D2DV));
                     break;
-                case BattleNetGame.DiabloShareware:
+                case BattleNetGame.D2XP:
                     cmbCDKeyXP.Enabled = true;
                     cmbWarden.SelectedIndex = 1;
                     chkRealmLogin.Enabled = true;
@@ -916,29 +916,29 @@ namespace Asgard3.Forms
                     btn_CDKEYXP_Add.Enabled = true;
                     btn_CDKEYXP_Remove.Enabled = true;
                     cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Diablo));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.D2DV));
                     cmbCDKeyXP.Items.Clear();
-                    cmbCDKeyXP.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.DiabloShareware));
+                    cmbCDKeyXP.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.D2XP));
                     break;
-                case BattleNetGame.Warcraft3FrozenThrone:
+                case BattleNetGame.W3XP:
                     cmbCDKeyXP.Enabled = false;
                     cmbWarden.Enabled = true;
                     btn_CDKEYXP_Add.Enabled = false;
                     btn_CDKEYXP_Remove.Enabled = false;
                     cmbCDKey.Items.Clear();
                     chkRealmLogin.Enabled = false;
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Warcraft3));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.WAR3));
                     break;
-                case BattleNetGame.Warcraft3:
+                case BattleNetGame.WAR3:
                     cmbCDKeyXP.Enabled = false;
                     cmbWarden.Enabled = true;
                     btn_CDKEYXP_Add.Enabled = false;
                     btn_CDKEYXP_Remove.Enabled = false;
                     chkRealmLogin.Enabled = false;
                     cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Warcraft3));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.WAR3));
                     break;
-                case BattleNetGame.W2BNE:
+                case BattleNetGame.W2BN:
                     cmbCDKey.Enabled = false;
                     cmbCDKeyXP.Enabled = false;
                     cmbWarden.Enabled = false;
@@ -946,53 +946,34 @@ namespace Asgard3.Forms
                     btn_CDKEYXP_Remove.Enabled = false;
                     chkRealmLogin.Enabled = false;
                     cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Warcraft3));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.WAR3));
                     break;
-                case BattleNetGame.Voodoo:
-                    cmbCDKeyXP.Enabled = false;
-                    cmbWarden.Enabled = true;
-                    btn_CDKEYXP_Add.Enabled = false;
-                    btn_CDKEYXP_Remove.Enabled = false;
-                    chkRealmLogin.Enabled = false;
-                    cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Warcraft3));
-                    break;
-                case BattleNetGame.Doom2:
-                    cmbCDKeyXP.Enabled = false;
-                    cmbWarden.SelectedIndex = 1;
-                    cmbWarden.Enabled = false;
-                    btn_CDKEYXP_Add.Enabled = false;
-                    chkRealmLogin.Enabled = false;
-                    btn_CDKEYXP_Remove.Enabled = false;
-                    cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Doom2));
-                    break;
-                case BattleNetGame.StarcraftBroodWar:
+                case BattleNetGame.SEXP:
                     cmbCDKeyXP.Enabled = true;
                     cmbWarden.Enabled = true;
                     btn_CDKEYXP_Add.Enabled = true;
                     chkRealmLogin.Enabled = false;
                     btn_CDKEYXP_Remove.Enabled = true;
                     cmbCDKey.Items.Clear();
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Starcraft));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.STAR));
                     cmbCDKeyXP.Items.Clear();
-                    cmbCDKeyXP.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.StarcraftBroodWar));
+                    cmbCDKeyXP.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.SEXP));
                     break;
-                case BattleNetGame.Starcraft:
+                case BattleNetGame.STAR:
                     cmbCDKeyXP.Enabled = false;
                     cmbWarden.Enabled = true;
                     btn_CDKEYXP_Add.Enabled = false;
                     btn_CDKEYXP_Remove.Enabled = false;
                     cmbCDKey.Items.Clear();
                     chkRealmLogin.Enabled = false;
-                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.Starcraft));
+                    cmbCDKey.Items.AddRange(BotCore.CdKeys.Find(BattleNetGame.STAR));
                     break;
             }
         }
 
         /// <summary>
-        /// This validates the first-key text as the base product and stores it. Frozen Throne and
-        /// Voodoo keys are stored under Warcraft3, so they appear in the lists those games load.
+        /// This validates the first-key text as the base product and stores it. Frozen Throne keys
+        /// are stored under WAR3, so they appear in the lists those games load.
         /// </summary>
         private void BtnCdkeyAddClick(object sender, EventArgs e)
         {
@@ -1003,14 +984,14 @@ namespace Asgard3.Forms
                 Enum.Parse(typeof (ConnectionType), cmbConnectionType.SelectedItem.ToString(), true);
 
             client = ConnectionFunctions.ConvertGameToProductValue(client);
-            if (client == BattleNetGame.StarcraftBroodWar)
+            if (client == BattleNetGame.SEXP)
             {
-                client = BattleNetGame.Starcraft;
+                client = BattleNetGame.STAR;
             }
 
-            if (client == BattleNetGame.DiabloShareware)
+            if (client == BattleNetGame.D2XP)
             {
-                client = BattleNetGame.Diablo;
+                client = BattleNetGame.D2DV;
             }
 
             // validate cd-key 1
@@ -1027,14 +1008,11 @@ namespace Asgard3.Forms
 
             switch (client)
             {
-                case BattleNetGame.Warcraft3FrozenThrone:
-                    BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = BattleNetGame.Warcraft3});
+                case BattleNetGame.W3XP:
+                    BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = BattleNetGame.WAR3});
                     break;
-                case BattleNetGame.Voodoo:
-                    BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = BattleNetGame.Warcraft3});
-                    break;
-                case BattleNetGame.DiabloShareware:
-                    BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = BattleNetGame.Diablo});
+                case BattleNetGame.D2XP:
+                    BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = BattleNetGame.D2DV});
                     break;
                 default:
                     BotCore.CdKeys.Add(new XML.CDKey.CDKeyItem {CDKey = newCdKey, Client = client});
@@ -1059,7 +1037,7 @@ namespace Asgard3.Forms
                 (ConnectionType)
                 Enum.Parse(typeof (ConnectionType), cmbConnectionType.SelectedItem.ToString(), true);
 
-            if (client != BattleNetGame.StarcraftBroodWar & client != BattleNetGame.DiabloShareware)
+            if (client != BattleNetGame.SEXP & client != BattleNetGame.D2XP)
             {
                 MessageBox.Show("A battle.net game requiring an expansion key has not been selected.");
             }

@@ -5,11 +5,11 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Asgard3.Classes;
-using Asgard3.Classes.BotCore;
+using static Asgard3.Classes.BotCore;
 using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Database;
-using Asgard3.Core.Functions;
+using static Asgard3.Core.Functions;
 using Asgard3.Core.Plugin;
 using Asgard3.Forms;
 
@@ -344,12 +344,12 @@ namespace Asgard3.UserControls
             // Leaders go to row 0 and GRUNT rank goes to row 1. All other ranks are appended.
             // UpdateUserToClan passes the same positions to UpdateItem, so the two methods must
             // stay in step.
-            if (user.Rank == BattleNetClanRank.LEADER)
+            if (user.Rank == BattleNetClanRank.Chieftain)
             {
                 ucClan.InsertItem(item, 0);
                 return;
             }
-            if (user.Rank == BattleNetClanRank.GRUNT)
+            if (user.Rank == BattleNetClanRank.Grunt)
             {
                 ucClan.InsertItem(item, 1);
                 return;
@@ -385,12 +385,12 @@ namespace Asgard3.UserControls
                     break;
             }
             item.SubItems.Add(status);
-            if (user.Rank == BattleNetClanRank.LEADER)
+            if (user.Rank == BattleNetClanRank.Chieftain)
             {
                 ucClan.UpdateItem(item, 0);
                 return;
             }
-            if (user.Rank == BattleNetClanRank.GRUNT)
+            if (user.Rank == BattleNetClanRank.Grunt)
             {
                 ucClan.UpdateItem(item, 1);
                 return;

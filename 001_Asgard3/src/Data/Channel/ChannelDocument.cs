@@ -1,5 +1,5 @@
 using Asgard3.Classes;
-using Asgard3.Classes.BotCore;
+using static Asgard3.Classes.BotCore;
 using Asgard3.Core.BattleNetClient;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace Asgard3.Data.Channel
     /// <summary>
     /// Holds one bot's channel users and feeds changes to the window while that bot is shown.
     /// </summary>
-    public class ChannelDocument : Classes.DataDocument<ChannelItem>, IDisposable
+    public class ChannelDocument : DataDocument<ChannelItem>, IDisposable
     {
         private bool _isSelected = false;
 

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Asgard3.Classes;
 using Asgard3.Core.BattleNetClient;
-using Asgard3.Core.Functions;
+using static Asgard3.Core.Functions;
 using Asgard3.Data.RTF;
 using Asgard3.IO;
 using Asgard3.UserControls;
@@ -73,7 +73,7 @@ namespace Asgard3.Data.Chat
     {
         public ChatItemUserWhisper(Bot bot, UserItem item, BattleNetChatEventID id, string message)
         {
-            var isSent = id == BattleNetChatEventID.SentWhisper;
+            var isSent = id == BattleNetChatEventID.WhisperSent;
             Id = isSent ? ChatItemId.WhisperSent : ChatItemId.WhisperReceived;
             Item = item;
             Message = message;
@@ -115,10 +115,7 @@ namespace Asgard3.Data.Chat
                 case SocketEvent.Connecting:
                     clr = System.Drawing.Color.Blue;
                     break;
-                case SocketEvent.Initialize:
-                    clr = System.Drawing.Color.Yellow;
-                    break;
-                case SocketEvent.Failed:
+                case SocketEvent.Error:
                 case SocketEvent.Disconnected:
                     clr = System.Drawing.Color.Red;
                     break;
@@ -328,7 +325,7 @@ namespace Asgard3.Data.Chat
     {
         public ChatItemUserShow(Bot bot, UserItem item, BattleNetChatEventID id)
         {
-            Id = id == BattleNetChatEventID.ShowUser ? ChatItemId.UserShow : ChatItemId.UserShowCast;
+            Id = ChatItemId.UserShow;
             Item = item;
             Process(bot.ClientColorChat(item), item.User.Name, System.Drawing.Color.DarkGray,
                 " is in the channel and has the ping of (", System.Drawing.Color.SlateGray, item.User.Ping.ToString(System.Globalization.CultureInfo.InvariantCulture),

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Asgard3.Classes;
+using Asgard3.Core.BattleNetClient;
+
+namespace Asgard3.Forms
+{
+    /// <summary>
+    /// Placeholder: an empty window until this form is written (its callers open it).
+    /// </summary>
+    public class BattlenetProfileForm : Form
+    {
+        public Bot Bot { get; set; }
+        public BattleNetProfile Profile { get; set; }
+
+        public BattlenetProfileForm(Bot bot, BattleNetProfile profile)
+        {
+            Bot = bot;
+            Profile = profile;
+            Text = "Profile";
+        }
+    }
+}
