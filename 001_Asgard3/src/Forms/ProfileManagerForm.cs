@@ -249,9 +249,10 @@ namespace Asgard3.Forms
             bnetServerListCombo.DisplayMember = "ServerIP";           
             bnetServerListCombo.ColumnsToDisplay = new[] { "HostName", "ServerIP", "ServerLabel", "ServerType", "Source" };
             bnetServerListCombo.DropDownStyle = ComboBoxStyle.DropDown;
-            // The server table must have at least one row, because Rows[0] throws on an empty
-            // table.
-            bnetServerListCombo.Text = disp.Rows[0]["ServerIP"].ToString();
+            // The table is empty when no server could be looked up (no network); the box then
+            // starts blank and the address is typed in.
+            if (disp.Rows.Count > 0)
+                bnetServerListCombo.Text = disp.Rows[0]["ServerIP"].ToString();
 
             foreach (var server in BotCore.BnlsServers.Servers().Where(server => !string.IsNullOrEmpty(server)).Where(server => !cmbBNLSServer.Items.Contains(server)))
             {
