@@ -178,7 +178,6 @@ namespace Asgard3.Forms
             Functions.SaveGlobalConfig();
             BotCore.SetTabIcons();
             tabControl1.ImageList = BotCore.TabIcons;
-            tabControl1.SelectedIndexChanged += TabControl1SelectedIndexChanged;
 
             // The designer makes the tray icon visible. Here it is hidden and shown again only
             // when MinimizeToTray is on.
