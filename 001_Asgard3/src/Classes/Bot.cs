@@ -83,9 +83,10 @@ namespace Asgard3.Classes
 			set
 			{
 				// Setting the same colour is ignored, which avoids redrawing the profile list on
-				// every chat event.
+				// every chat event. The tab's icon shows the colour.
 				if (_myTabColor == value) return;
 				_myTabColor = value;
+				if (MyTabPage != null) BotCore.SetTabColor(MyTabPage, value);
 				BotCore.Main.UpdateProfiles();
 			}
 		}

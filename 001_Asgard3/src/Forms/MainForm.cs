@@ -566,7 +566,7 @@ namespace Asgard3.Forms
                     {
                         LastActive.Bot.IsSelected = false;
                         BotCore.SetTabColor(LastActive, TabColors.Blue);
-                        tab.Bot.MyTabColor = TabColors.Blue;
+                        LastActive.Bot.MyTabColor = TabColors.Blue;
                     }
                     else
                     {
