@@ -144,6 +144,9 @@ namespace Asgard3.Data.Channel
                 if (Instance.Pro.BotSettings.GUI)
                 {
                     _isProcessing = true;
+                    // The shown list is rebuilt from scratch, so a profile save while the bot is
+                    // shown does not list its users twice.
+                    Main.Lists.ClearChannel();
 
                     for (int i = 0; i < Count; i++)
                     {
@@ -224,6 +227,11 @@ namespace Asgard3.Data.Channel
                 return;
 
             ci.Item.IsIdle = true;
+
+            // A user still waiting to be added is shown by that add; updating it here would list
+            // it twice.
+            if (ci.Updated && ci.UpdatedType == ChannelItemUpdatedType.Add)
+                return;
 
             Classes.BotCore.Main.Lists.UpdateUserInChannel(ci.Item, Instance);
         }
