@@ -1,5 +1,5 @@
 using Asgard3.Classes;
-using Asgard3.Classes.BotCore;
+using static Asgard3.Classes.BotCore;
 using Asgard3.Core.BattleNetClient;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace Asgard3.Data.Channel
     /// <summary>
     /// Holds one bot's channel users and feeds changes to the window while that bot is shown.
     /// </summary>
-    public class ChannelDocument : Classes.DataDocument<ChannelItem>, IDisposable
+    public class ChannelDocument : DataDocument<ChannelItem>, IDisposable
     {
         private bool _isSelected = false;
 
@@ -144,6 +144,9 @@ namespace Asgard3.Data.Channel
                 if (Instance.Pro.BotSettings.GUI)
                 {
                     _isProcessing = true;
+                    // The shown list is rebuilt from scratch, so a profile save while the bot is
+                    // shown does not list its users twice.
+                    Main.Lists.ClearChannel();
 
                     for (int i = 0; i < Count; i++)
                     {
@@ -224,6 +227,11 @@ namespace Asgard3.Data.Channel
                 return;
 
             ci.Item.IsIdle = true;
+
+            // A user still waiting to be added is shown by that add; updating it here would list
+            // it twice.
+            if (ci.Updated && ci.UpdatedType == ChannelItemUpdatedType.Add)
+                return;
 
             Classes.BotCore.Main.Lists.UpdateUserInChannel(ci.Item, Instance);
         }
