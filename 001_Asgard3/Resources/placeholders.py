@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
-"""Writes the placeholder images the program's resources name: tab-state squares (16x16, in the
-colour each is named for), blank clan-rank icons (45x34), a blank window icon (16x16) and an icon
-file for the user lists (icons.bni: one flat 28x14 box per user flag and per product)."""
+"""Writes the blank placeholder images the program's resources name: tab-state images (16x16),
+clan-rank icons (45x34), a window icon (16x16) and an icon file for the user lists (icons.bni: one
+blank 28x14 icon per user flag and per product)."""
 import struct, zlib, os
 
 def png(path, w, h, rgba):
@@ -18,31 +18,25 @@ def ico(path, size=16):
     open(path, "wb").write(struct.pack("<HHH", 0, 1, 1) + struct.pack("<BBBBHHII", size, size, 0, 0, 1, 32, len(dib), 22) + dib)
 
 here = os.path.dirname(os.path.abspath(__file__))
-for name, rgba in [("red", (255, 0, 0, 255)), ("green", (0, 160, 0, 255)), ("blue", (0, 0, 255, 255)),
-                   ("yellow", (255, 215, 0, 255)), ("black", (0, 0, 0, 255))]:
-    png(os.path.join(here, name + ".png"), 16, 16, rgba)
+for name in ["red", "green", "blue", "yellow", "black"]:
+    png(os.path.join(here, name + ".png"), 16, 16, (0, 0, 0, 0))
 for i in range(5):
     png(os.path.join(here, "Clan%d.png" % i), 45, 34, (0, 0, 0, 0))
 ico(os.path.join(here, "Asgard3.ico"))
 
 def bni(path, icons):
-    """icons: (flags, [product codes], rgba); the images are stacked top-down in one run-length
+    """icons: (flags, [product codes]); the blank images are stacked top-down in one run-length
     encoded Targa, one run per row."""
     w, h = 28, 14
     entries = b""
-    for flags, codes, _ in icons:
+    for flags, codes in icons:
         entries += struct.pack("<Iii", flags, w, h)
         if flags == 0:
             entries += b"".join(c[::-1].encode() for c in codes) + struct.pack("<I", 0)
     offset = 16 + len(entries)
     tga = struct.pack("<BBBHHBHHHHBB", 0, 0, 10, 0, 0, 0, 0, 0, w, h * len(icons), 32, 0x28)
-    for _, _, (r, g, b, a) in icons:
-        tga += (bytes((0x80 | (w - 1), b, g, r, a))) * h
+    tga += bytes((0x80 | (w - 1), 0, 0, 0, 0)) * h * len(icons)
     open(path, "wb").write(struct.pack("<IHHiI", 16, 1, 0, len(icons), offset) + entries + tga)
 
-bni(os.path.join(here, "icons.bni"), [
-    (0x01, [], (0, 200, 255, 255)), (0x08, [], (0, 160, 0, 255)), (0x02, [], (255, 215, 0, 255)),
-    (0x04, [], (200, 200, 200, 255)), (0x40, [], (160, 80, 255, 255)), (0x20, [], (90, 90, 90, 255)),
-    (0, ["STAR"], (120, 60, 20, 255)), (0, ["SEXP"], (170, 90, 30, 255)), (0, ["W2BN"], (200, 40, 40, 255)),
-    (0, ["D2DV"], (140, 0, 0, 255)), (0, ["D2XP"], (90, 0, 90, 255)), (0, ["WAR3"], (0, 90, 200, 255)),
-    (0, ["W3XP"], (0, 50, 140, 255)), (0, ["CHAT"], (128, 128, 128, 255))])
+bni(os.path.join(here, "icons.bni"), [(0x01, []), (0x08, []), (0x02, []), (0x04, []), (0x40, []), (0x20, []),
+    (0, ["STAR"]), (0, ["SEXP"]), (0, ["W2BN"]), (0, ["D2DV"]), (0, ["D2XP"]), (0, ["WAR3"]), (0, ["W3XP"]), (0, ["CHAT"])])

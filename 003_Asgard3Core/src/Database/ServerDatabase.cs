@@ -51,6 +51,8 @@ namespace Asgard3.Core.Database
             try
             {
                 Functions.LoadGlobalConfig();
+                // The servers the user added are kept in the global settings.
+                Servers.AddRange(Functions.GlobalConfig.BnetServers);
             }
             catch
             {
