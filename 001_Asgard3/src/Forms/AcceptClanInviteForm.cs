@@ -1,12 +1,13 @@
-using System.Collections.Generic;
+using System.Drawing;
 using System.Windows.Forms;
-using Asgard3.Classes;
 using Asgard3.Core.BattleNetClient;
+using MBNCSUtil;
 
 namespace Asgard3.Forms
 {
     /// <summary>
-    /// Placeholder: an empty window until this form is written (its callers open it).
+    /// An invitation to join a clan (SID_CLANINVITATIONRESPONSE) or to found one
+    /// (SID_CLANCREATIONINVITATION): Accept or Decline goes back to the server.
     /// </summary>
     public class AcceptClanInviteForm : Form
     {
@@ -24,14 +25,46 @@ namespace Asgard3.Forms
             ClanTag = clanTag;
             ClanName = clanName;
             Inviter = inviter;
-            Text = "Clan Invitation";
+            Build(string.Format("{0} invites you to join the clan {1} [{2}].", inviter, clanName, Tag(clanTag)));
         }
 
         public AcceptClanInviteForm(BattleNetClient client, BattleNetClanCreationArgs creation)
+            : this(client, creation.Cookie, creation.Clantag, creation.Clanname, creation.Inviter)
         {
-            Client = client;
             Creation = creation;
+            Controls[0].Text = string.Format("{0} invites you to found the clan {1} [{2}] with {3}.", Inviter, ClanName, Tag(ClanTag), string.Join(", ", creation.Users));
+        }
+
+        private static string Tag(int tag)
+        {
+            return ConnectionFunctions.ReverseString(ConnectionFunctions.DwordToString(tag)).Trim('\0');
+        }
+
+        private void Build(string message)
+        {
+            var accept = new Button {Text = "Accept", Location = new Point(216, 76)};
+            var decline = new Button {Text = "Decline", Location = new Point(297, 76)};
+            accept.Click += (s, e) => Answer(0x06);
+            decline.Click += (s, e) => Answer(0x04);
+            Controls.AddRange(new Control[] {new Label {Text = message, Location = new Point(12, 12), Size = new Size(360, 52)}, accept, decline});
             Text = "Clan Invitation";
+            ClientSize = new Size(384, 111);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = MinimizeBox = false;
+        }
+
+        /// <summary>
+        /// Sends 0x06 to accept or 0x04 to decline.
+        /// </summary>
+        private void Answer(byte response)
+        {
+            var o = new DataBuffer();
+            o.InsertInt32(Cookie);
+            o.InsertInt32(ClanTag);
+            o.InsertCString(Inviter);
+            o.InsertByte(response);
+            Client.SendBnetPacket(Creation != null ? BattleNetPacketID.SID_CLANCREATIONINVITATION : BattleNetPacketID.SID_CLANINVITATIONRESPONSE, o);
+            Close();
         }
     }
 }
