@@ -106,7 +106,7 @@ namespace Asgard3.Tests
             Menu("toolStripMenuItem12");
             var form = Opened<LoadProfileForm>();
             var list = form.Controls.OfType<CheckedListBox>().Single();
-            Assert.Equal(new[] {"formload"}, list.Items.Cast<ProfileDatabase>().Select(p => p.ConfigFile));
+            Assert.Equal(new[] {"formload"}, list.Items.Cast<string>());
             list.SetItemChecked(0, true);
             Click(form, "Apply");
             Pump(() => BotCore.Bots.Count == 1 && BotCore.Bots[0].Con.IsConnected, "the profile loads as a bot and connects");

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Asgard3.Classes;
 using Asgard3.Core;
@@ -12,13 +14,14 @@ namespace Asgard3.Forms
     /// </summary>
     public class LoadProfileForm : Form
     {
-        private readonly CheckedListBox _profiles = new CheckedListBox {Location = new Point(12, 12), Size = new Size(260, 199), CheckOnClick = true, DisplayMember = "ConfigFile"};
+        private readonly CheckedListBox _profiles = new CheckedListBox {Location = new Point(12, 12), Size = new Size(260, 199), CheckOnClick = true};
+        private readonly List<ProfileDatabase> _shown = Functions.Profiles.ToList();
 
         public LoadProfileForm()
         {
-            foreach (ProfileDatabase profile in Functions.Profiles)
+            foreach (ProfileDatabase profile in _shown)
             {
-                _profiles.Items.Add(profile, profile.IsLoaded);
+                _profiles.Items.Add(profile.ConfigFile, profile.IsLoaded);
             }
             var apply = new Button {Text = "Apply", Location = new Point(116, 220)};
             var cancel = new Button {Text = "Cancel", Location = new Point(197, 220)};
@@ -37,7 +40,7 @@ namespace Asgard3.Forms
         {
             for (int i = 0; i < _profiles.Items.Count; i++)
             {
-                var profile = (ProfileDatabase)_profiles.Items[i];
+                var profile = _shown[i];
                 bool check = _profiles.GetItemChecked(i);
                 if (check && !profile.IsLoaded)
                 {
