@@ -24,7 +24,7 @@ namespace Asgard3.Forms
             {"CheckForUpdatesPeriodically", "Check for updates periodically"},
             {"MinimizeToTray", "Minimize to tray"},
             {"StatusMenu", "Show the status bar"},
-            {"DisplayNameAndServerForProfile", "Show name and server on profile tabs"}
+            {"DisplayNameAndServerForProfile", "Name and server on tabs"}
         };
 
         private readonly CheckBox[] _options = new CheckBox[Options.GetLength(0)];
