@@ -9,8 +9,10 @@ using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Database;
 using Asgard3.Core.XML;
+using Asgard3.Core.Plugin;
 using Asgard3.Forms;
 using Asgard3.UserControls;
+using MBNCSUtil;
 using Xunit;
 
 namespace Asgard3.Tests
@@ -43,9 +45,14 @@ namespace Asgard3.Tests
             {
                 foreach (var bot in BotCore.Bots) bot.Con.Disconnect();
                 BotCore.ForceClose = true;
+                // One main window per program: its timers outlive the window otherwise.
+                foreach (var f in typeof(MainForm).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(System.Windows.Forms.Timer)))
+                    ((System.Windows.Forms.Timer)f.GetValue(_form))?.Stop();
                 _form.Close();
                 _form.Dispose();
             }
+            BotCore.ProfileManager?.Dispose();
+            BotCore.ProfileManager = null;
             BotCore.Bots.Clear();
             Functions.Profiles.Clear();
             Environment.CurrentDirectory = _oldDir;
@@ -67,6 +74,81 @@ namespace Asgard3.Tests
         private T Find<T>(string name) where T : Control
         {
             return (T)_form.Controls.Find(name, true).Single();
+        }
+
+
+        /// <summary>
+        /// Saves the profiles (loaded, connected, with a tab), opens the main window on them and
+        /// waits for every tab to turn green.
+        /// </summary>
+        private void Start(params ProfileDatabase[] profiles)
+        {
+            foreach (var p in profiles)
+            {
+                Functions.SaveProfile(p);
+            }
+            _form = new MainForm(new[] {"/noupdates"});
+            _form.Show();
+            Pump(() => BotCore.Bots.Count == profiles.Count(p => p.BotSettings.AutoLoad) && BotCore.Bots.All(b => b.MyTabPage.ImageIndex == (int)TabColors.Green), "the bots' tabs turn green");
+        }
+
+        private ProfileDatabase Profile(string name, BattleNetGame game = BattleNetGame.STAR, params string[] plugins)
+        {
+            var p = new ProfileDatabase {ConfigFile = name, ConnectionSettings = _fixture.Profile(name, game),
+                BotSettings = new BotSettings {AutoLoad = true, AutoConnect = true, GUI = true, Trigger = "."}};
+            p.Plugins.AddRange(plugins);
+            foreach (var plugin in plugins.Concat(plugins.Contains("Winamp.dll") ? new[] {"WinampLib.dll"} : new string[0]))
+            {
+                Directory.CreateDirectory("Plugins");
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "bin", "Plugins", plugin), Path.Combine("Plugins", plugin), true);
+            }
+            return p;
+        }
+
+        /// <summary>
+        /// Answers the next input box (BotCore.InputBox) with the text, as a user typing it and pressing OK.
+        /// </summary>
+        private static void Answer(string text)
+        {
+            EventHandler answer = null;
+            answer = (s, e) =>
+            {
+                var box = Application.OpenForms.OfType<InputBoxDialog>().FirstOrDefault(f => f.Visible);
+                if (box == null) return;
+                Application.Idle -= answer;
+                box.InputResponse = text;
+                box.DialogResult = DialogResult.OK;
+            };
+            Application.Idle += answer;
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        private static ToolStripMenuItem Item(ToolStripItemCollection items, string text)
+        {
+            return items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
+        }
+
+        /// <summary>
+        /// Types a line into the chat box and presses Enter.
+        /// </summary>
+        private void Type(string line)
+        {
+            var input = Find<TextBox>("textBox1");
+            input.Text = line;
+            typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(input, new object[] {new KeyPressEventArgs((char)Keys.Enter)});
+        }
+
+        /// <summary>
+        /// The other client's lines from the bot, waited for.
+        /// </summary>
+        private static void Expect(ChatClient c, string text, string what)
+        {
+            Pump(() => c.Lines.ToArray().Any(l => l.Contains(text)), what);
         }
 
         [Fact]
@@ -112,6 +194,223 @@ namespace Asgard3.Tests
 
             bot.MyMenus.DropDownItems["Disconnect"].PerformClick();
             Pump(() => bot.MyTabPage.ImageIndex == (int)TabColors.Red, "Disconnect turns the tab red");
+        }
+            [Fact]
+        public void ProfileManagerAddsEditsClonesRenamesAndRemovesProfiles()
+        {
+            Profile("unused", BattleNetGame.STAR, "ExamplePlugin.dll");
+            _form = new MainForm(new[] {"/noupdates"});
+            _form.Show();
+            Pump(() => _form.Tab.TabPages.Count == 2, "the window starts");
+            Field<ToolStripMenuItem>(_form, "toolStripMenuItem13").PerformClick();
+            var pm = BotCore.ProfileManager;
+            var list = Field<ListView>(pm, "grt_lv_Main");
+            Action<string> pick = name =>
+            {
+                list.SelectedItems.Clear();
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+            };
+            Action<string> select = name =>
+            {
+                pick(name);
+                typeof(ProfileManagerForm).GetMethod("ListView1MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pm, new object[] {null, null});
+            };
+            Action<string, object> set = (name, value) =>
+            {
+                var c = Field<Control>(pm, name);
+                if (c is CheckBox) ((CheckBox)c).Checked = (bool)value;
+                else if (c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDownList) ((ComboBox)c).SelectedIndex = ((ComboBox)c).Items.IndexOf(value.ToString());
+                else c.Text = value.ToString();
+            };
+            var tabs = Field<TabControl>(pm, "rst_tc_Main");
+
+            Answer("pm1");
+            Field<Button>(pm, "grt_btn_Add").PerformClick();
+            select("pm1");
+            var key = _fixture.Profile("pmuser").cdkey1;
+            foreach (var f in new object[]
+            {
+                "txtUsername", "pmuser", "txtPassword", "pw", "txtHomeChannel", "Home", "txtEmail", "a@b.c", "txtCDKeyOwner", "Owner",
+                "bnetServerListCombo", "127.0.0.1", "cmbBNLSServer", "127.0.0.1", "txtBNLSPort", 9400, "cmbGame", "STAR", "cmbCDKey", key,
+                "txtVersionByte", "0xD3", "cmbConnectionType", "BNLS", "cmbWarden", "Internal", "chkResetPW", true, "chkRealmLogin", true,
+                "cycleRealmCharacters", true, "cb_chgPass", true, "txt_chgPass", "newpw", "IdleStatus", true, "IdleTime", 120,
+                "IdleMessage", "idle text", "IdleType", "Message", "useProxy", true, "proxyServer", "127.0.0.2", "proxyPort", 1080,
+                "proxyType", "Socks5", "proxyUsername", "pu", "proxyPassword", "pp", "cmbRealmFormat", "Hide_Realm_Always",
+                "chkAutoConnect", true, "chkAutoLoad", false, "chkGUI", true, "chkAutoRejoin", true, "txtTrigger", "!",
+                "txtLocalIp", "127.0.0.1", "txtMaxLines", 300,
+            }.Select((v, i) => new {v, i}).GroupBy(x => x.i / 2, x => x.v))
+                set((string)f.First(), f.Last());
+            tabs.SelectedIndex = 2;
+            Field<ListBox>(pm, "listBox1").SelectedItem = "ExamplePlugin.dll";
+            Field<Button>(pm, "button1").PerformClick();
+            Field<Button>(pm, "rst_btn_Apply").PerformClick();
+
+            var saved = BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "pm1.xml")});
+            var c1 = saved.ConnectionSettings;
+            Assert.Equal(new object[] {"pmuser", "pw", "Home", "a@b.c", "Owner", "127.0.0.1", "127.0.0.1", 9400, BattleNetGame.STAR, key, 0xD3, ConnectionType.BNLS, true, true, true, true, "newpw", true, 120, "idle text", true, "127.0.0.2", 1080, "pu", "pp", true, "127.0.0.1"},
+                new object[] {c1.username, c1.password, c1.homechannel, c1.email, c1.cdkeyowner, c1.bnet_server, c1.bnls_server, c1.bnls_port, c1.client, c1.cdkey1, c1.verbyte, c1.connectiontype, c1.ResetPassword, c1.LoginRealm, c1.CycleRealmCharacters, c1.ChangePassword, c1.NewPassword, c1.Idle, c1.IdleTime, c1.IdleMessage, c1.UseProxy, c1.ProxyServer, c1.ProxyPort, c1.ProxyUsername, c1.ProxyPassword, c1.AutoRejoin, c1.LocalIP});
+            Assert.Equal(new object[] {"Socks5", FormatUserNameType.Hide_Realm_Always, true, false, true, "!", 300, "ExamplePlugin.dll"},
+                new object[] {c1.ProxyType.ToString(), saved.BotSettings.UserRealmFormat, saved.BotSettings.AutoConnect, saved.BotSettings.AutoLoad, saved.BotSettings.GUI, saved.BotSettings.Trigger, saved.BotSettings.LineLimit, string.Join(",", saved.Plugins)});
+
+            // The plugin comes back in the profile's list and is taken out again.
+            select("pm1");
+            Assert.Equal(new object[] {"ExamplePlugin.dll"}, Field<ListBox>(pm, "listBox2").Items.Cast<object>());
+            Field<ListBox>(pm, "listBox2").SelectedItem = "ExamplePlugin.dll";
+            Field<Button>(pm, "button2").PerformClick();
+            Field<Button>(pm, "rst_btn_Apply").PerformClick();
+            Assert.Empty(BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "pm1.xml")}).Plugins);
+
+            Answer("pm2");
+            Field<Button>(pm, "grt_btn_Clone").PerformClick();
+            Assert.Equal("pmuser", BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "pm2.xml")}).ConnectionSettings.username);
+
+            pick("pm2");
+            Answer("pm3");
+            Field<Button>(pm, "grt_btn_Rename").PerformClick();
+            Assert.False(File.Exists(Path.Combine("Profiles", "pm2.xml")), "Rename moves the file");
+            Assert.Equal("pmuser", BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "pm3.xml")}).ConnectionSettings.username);
+
+            pick("pm3");
+            Field<Button>(pm, "grt_btn_Remove").PerformClick();
+            Assert.False(File.Exists(Path.Combine("Profiles", "pm3.xml")), "Remove deletes the file");
+            Assert.Equal(new[] {"pm1"}, Functions.Profiles.Select(p => p.ConfigFile));
+            Assert.Equal(new[] {"pm1"}, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+        }
+
+        [Fact]
+        public void FriendsAndClanListsFollowTheServerAndTheirMenusAct()
+        {
+            Start(Profile("wfclan", BattleNetGame.W3XP));
+            Bot bot = BotCore.Bots[0];
+            _form.Tab.SelectedTab = bot.MyTabPage;
+            var lists = _form.Lists;
+            var channel = Find<ucListView>("ucChannel").lstView;
+            var friends = Find<ucListView>("ucFriends").lstView;
+            var clan = Find<ucListView>("ucClan").lstView;
+
+            using (var carl = new ChatClient(_fixture.Profile("wfcarl")).Connect())
+            {
+                Pump(() => channel.Items.ContainsKey("wfcarl"), "carl in the channel list");
+                channel.Items["wfcarl"].Selected = true;
+                Field<ToolStripMenuItem>(lists, "toolStripMenuItem14").PerformClick(); // Friend
+                Pump(() => friends.Items.ContainsKey("wfcarl") && friends.Items["wfcarl"].SubItems[2].Text == "CHAT", "carl listed as a friend in chat");
+            }
+            Pump(() => friends.Items["wfcarl"].SubItems[2].Text == "OFFLINE", "the friend's update shows him offline");
+            lists.MyTabs.SelectedIndex = 1;
+            friends.Items["wfcarl"].Selected = true;
+            Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
+            Pump(() => friends.Items.Count == 0, "Unfriend removes him");
+
+            using (var alice = new ChatClient(_fixture.Profile("wfalice", BattleNetGame.W3XP)))
+            using (var bob = new ChatClient(_fixture.Profile("wfbob", BattleNetGame.W3XP)))
+            {
+                foreach (var c in new[] {alice.Client, bob.Client})
+                {
+                    var me = c;
+                    me.HandleBattleNetClanEvents += (evt, o) =>
+                    {
+                        if (evt != BattleNetPacketID.SID_CLANCREATIONINVITATION) return;
+                        var args = (BattleNetClanCreationArgs)o[0];
+                        var answer = new DataBuffer();
+                        answer.InsertInt32(args.Cookie);
+                        answer.InsertInt32(args.Clantag);
+                        answer.InsertCString(args.Inviter);
+                        answer.InsertByte(0x06);
+                        me.SendBnetPacket(BattleNetPacketID.SID_CLANCREATIONINVITATION, answer);
+                    };
+                }
+                alice.Connect();
+                bob.Connect();
+                bot.MyDatabase.AddUser("wfalice", "test", DbFlags.Admin);
+                // createclan's fields are split on ';', so its line is not split into commands.
+                alice.Client.EnqueueMessage(".createclan wfalice wfbob;WF;Win Forms");
+                lists.MyTabs.SelectedIndex = 2;
+                Pump(() => clan.Items.Count == 3 && clan.Items[0].Name == "wfclan", "the clan list shows the three founders, the chieftain first");
+                var disband = new DataBuffer();
+                disband.InsertInt32(1);
+                bot.Con.SendBnetPacket(BattleNetPacketID.SID_CLANDISBAND, disband);
+                Pump(() => clan.Items.Count == 0, "the clan list empties when the bot is out of its clan");
+            }
+        }
+
+        [Fact]
+        public void BotCommandsAnswerAndAct()
+        {
+            Start(Profile("wfcmd"));
+            Bot bot = BotCore.Bots[0];
+            using (var alice = new ChatClient(_fixture.Profile("wfcmdalice")).Connect())
+            {
+                bot.MyDatabase.AddUser("wfcmdalice", "test", DbFlags.Owner | DbFlags.Admin | DbFlags.Template);
+                alice.Client.EnqueueMessage(".plugins;whisper");
+                Expect(alice, "Loaded Plugins: 0", "plugins, chained with ';'");
+                Expect(alice, "Talk wfcmd: Always Whisper: False", "whisper toggles AlwaysWhisper, so the bot now talks");
+                alice.Client.EnqueueMessage(".timestamp [{0}] ");
+                Expect(alice, "Time Stamp Format: [{0}]", "timestamp");
+                alice.Client.EnqueueMessage(".rp");
+                Expect(alice, "Plugins Reloaded.", "rp");
+                alice.Client.EnqueueMessage(".reload");
+                Expect(alice, "Reloading profile settings from config file.", "reload");
+                Assert.Equal("[{0}] ", Functions.FindProfile("wfcmd").BotSettings.TimeStampFormat);
+                alice.Client.EnqueueMessage(".realmcharacters");
+                Expect(alice, "(REALM) Not connected.", "realmcharacters without a realm");
+                alice.Client.EnqueueMessage("/w wfcmd .r back to you");
+                Expect(alice, "Whisper wfcmd: back to you", "r answers the last whisperer");
+                alice.Client.EnqueueMessage(".clear");
+                Pump(() => bot.Chat.Count() < 3, "clear empties the chat");
+                alice.Client.EnqueueMessage(".packetjoin Elsewhere");
+                Pump(() => bot.Con.CurrentChannel == "Elsewhere", "packetjoin joins the channel");
+            }
+        }
+
+        [Fact]
+        public void FiltersBansDisplayTogglesConnectAllDisconnectAllAndUnload()
+        {
+            var a = Profile("wffa");
+            var b = Profile("wffb");
+            a.ConnectionSettings.homechannel = b.ConnectionSettings.homechannel = "Filters";
+            Start(a, b);
+            Bot bot = BotCore.Bots.Single(x => x.Pro.ConfigFile == "wffa");
+            _form.Tab.SelectedTab = bot.MyTabPage;
+            Func<string, ToolStripMenuItem> menu = name => (ToolStripMenuItem)bot.MyMenus.DropDownItems.Find(name, true).Single();
+            Func<string, bool> shown = text => bot.Chat.Any(c => c.Args.OfType<string>().Any(s => s.Contains(text)));
+
+            // A join and leave inside the queue's two seconds cancel out; a join that stays shows.
+            using (new ChatClient(_fixture.Profile("wffcarl", BattleNetGame.STAR, "Filters")).Connect("Filters")) { }
+            using (var alice = new ChatClient(_fixture.Profile("wffalice", BattleNetGame.STAR, "Filters")).Connect("Filters"))
+            {
+                Pump(() => bot.Chat.OfType<Data.Chat.ChatItemUserJoin>().Any(), "alice's join shown after the queue's delay");
+                Assert.DoesNotContain(bot.Chat, c => c.Args.OfType<string>().Any(s => s.Contains("wffcarl")));
+                menu("Display-Joins-Leaves").PerformClick();
+                Assert.False(bot.Pro.BotSettings.ShowJoinsAndLeaves);
+            }
+            Pump(() => !bot.Con.UserList.UsersInChannel.Any(u => u.User.Name == "wffalice"), "alice left");
+            Assert.Empty(bot.Chat.OfType<Data.Chat.ChatItemUserLeave>());
+
+            // Bans whose reason is a ban filter word are hidden while Display Automated Bans is off.
+            menu("Display-Bans").PerformClick();
+            Assert.False(bot.Pro.BotSettings.ShowBans);
+            bot.Con.EnqueueMessage("/ban wffx pingban");
+            bot.Con.EnqueueMessage("/ban wffy spam");
+            Pump(() => shown("wffy was banned"), "the other ban shows");
+            Assert.False(shown("wffx was banned"));
+            Assert.Equal(2, bot.BanCount);
+
+            menu("Filters").PerformClick();
+            Assert.Equal(!a.BotSettings.Filters, bot.Pro.BotSettings.Filters);
+            menu("Commands").PerformClick();
+            Assert.True(shown("Command: VER"));
+            menu("ShowFilters").PerformClick();
+            Assert.True(shown("[Profile] No Filters."));
+            menu("ResetFilters").PerformClick();
+
+            Field<ToolStripMenuItem>(_form, "toolStripMenuItem3").PerformClick(); // Disconnect All
+            Pump(() => BotCore.Bots.All(x => x.MyTabPage.ImageIndex == (int)TabColors.Red), "Disconnect All turns every tab red");
+            Field<ToolStripMenuItem>(_form, "toolStripMenuItem2").PerformClick(); // Connect All
+            Pump(() => BotCore.Bots.All(x => x.MyTabPage.ImageIndex == (int)TabColors.Green), "Connect All connects them again");
+
+            menu("Unload").PerformClick();
+            Assert.Equal(new[] {"wffb"}, BotCore.Bots.Select(x => x.Pro.ConfigFile));
+            Assert.DoesNotContain(bot.MyTabPage, _form.Tab.TabPages.Cast<TabPage>());
         }
     }
 }

@@ -280,8 +280,8 @@ namespace Asgard3.Classes
 			if (string.IsNullOrEmpty(message)) return;
 			var clan = new BattleNetClanInviteMultiple();
 			// The expected format is "user1 user2 ...;TAG;Clan Name". The split uses at most 3
-			// parts, so the clan name may itself contain ';'. Note that CommandParse already
-			// splits on ';' before this handler runs.
+			// parts, so the clan name may itself contain ';'. CommandParse does not split this
+			// command's line on ';'.
 			string[] commandPart = message.Split(";".ToCharArray(), 3);
 			clan.Users = commandPart[0].Split(" ".ToCharArray());
 			clan.ClanTag = commandPart[1];
@@ -314,7 +314,7 @@ namespace Asgard3.Classes
 			var dataPacket = new DataBuffer();
 			dataPacket.InsertInt32(num);
 			dataPacket.InsertCString(message);
-			Con.EnqueueBnetPacket(BattleNetPacketID.SID_CHATCOMMAND, dataPacket);
+			Con.EnqueueBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, dataPacket);
 		}
         /// <summary>
         /// Timestamps with 1 tick or fewer are treated as absent, so only the heading line is
@@ -799,6 +799,7 @@ namespace Asgard3.Classes
             switch (evt)
             {
                 case BattleNetPacketID.SID_FRIENDSPOSITION:
+                case BattleNetPacketID.SID_FRIENDSUPDATE:
                     // o[0] = BattleNetFriendUser
                     if (Pro.BotSettings.GUI && IsSelected)
                     {
@@ -997,8 +998,10 @@ namespace Asgard3.Classes
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
                     BotCore.Main.Lists.UpdateUserToClan((BattleNetClanUser)o[0]);    
                     break;
+                case BattleNetPacketID.SID_CLANQUITNOTIFY: // o[0] = status; the client cleared CurrentClan and ClanList
                 case BattleNetPacketID.SID_CLANMEMBERLIST:
                     if (!IsSelected || !Pro.BotSettings.GUI) break;
+                    BotCore.Main.Lists.ClearClan();
                     BotCore.Main.Lists.SetClan(Con.CurrentClan);
                     if (Con.ClanList != null)
                     {
@@ -1080,8 +1083,8 @@ namespace Asgard3.Classes
             // A ';' splits the line into several commands, each parsed in turn. For example,
             // "ver;plugins" runs HandleAbout and then HandlePlugins with the same user and
             // location. Because of this, a handler's argument can never contain ';' when it
-            // arrives through this path.
-            if (message.Contains(";"))
+            // arrives through this path, except createclan's, whose fields ';' separates.
+            if (message.Contains(";") && !message.StartsWith("createclan ", StringComparison.OrdinalIgnoreCase))
             {
 				foreach (string commandStuff in message.Split(";".ToCharArray())) CommandParse(user, commandLocation, commandStuff.TrimStart());
             } else if (message.Contains(" "))
@@ -1272,14 +1275,14 @@ namespace Asgard3.Classes
                         Chat.Add(new ChatItemInformation(this, string.Format("[Profile] Total Users ({0})", Con.UserList.Users.Keys.Count)));
                         Chat.Add(new ChatItemInformation(this, string.Format("[Profile] Filters ({0})", banList.Count)));
                         Chat.Add(new ChatItemInformation(this, string.Format("[Messages Filtered] ({0}]", Con.MessagesFiltered)));
-                        using (var tw = new StreamWriter("Temp\\" + Pro.ConfigFile + ".filters"))
+                        using (var tw = new StreamWriter(("Temp\\" + Pro.ConfigFile + ".filters").FormatDirectory()))
                         {
                             foreach (UserItem user in banList)
                             {
                                 tw.WriteLine(user.ToString());
                             }
                         }
-                        Process.Start("notepad.exe", "Temp\\" + Pro.ConfigFile + ".filters");
+                        if (!ConnectionFunctions.IsLinux()) Process.Start("notepad.exe", "Temp\\" + Pro.ConfigFile + ".filters");
                     }
                     else
                     {

@@ -869,10 +869,10 @@ namespace Asgard3.Forms
             if (profile != null)
             {
                 // make sure it exists
-                if (File.Exists("Profiles\\" + profile.ConfigFile + ".xml"))
+                if (File.Exists(ConnectionFunctions.FormatDirectory("Profiles\\" + profile.ConfigFile + ".xml")))
                 {
                     //delete it.
-                    File.Delete("Profiles\\" + profile.ConfigFile + ".xml");
+                    File.Delete(ConnectionFunctions.FormatDirectory("Profiles\\" + profile.ConfigFile + ".xml"));
                 }
 
                 // dispose of the profile
@@ -1106,8 +1106,8 @@ namespace Asgard3.Forms
                 // File.Copy refuses to overwrite, so a rename that only changes letter case lands
                 // in the catch. There the file goes through Temp\Temp.xml: copy out, delete the
                 // original, then copy back under the new casing.
-                string configFile = ("Profiles\\" + profile.ConfigFile + ".xml");
-                string newConfigFile = ("Profiles\\" + newName + ".xml");
+                string configFile = ConnectionFunctions.FormatDirectory("Profiles\\" + profile.ConfigFile + ".xml");
+                string newConfigFile = ConnectionFunctions.FormatDirectory("Profiles\\" + newName + ".xml");
 
                 if (File.Exists(configFile))
                 {
