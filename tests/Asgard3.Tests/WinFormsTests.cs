@@ -148,7 +148,7 @@ namespace Asgard3.Tests
         /// </summary>
         private static void Expect(ChatClient c, string text, string what)
         {
-            Pump(() => c.Lines.ToArray().Any(l => l.Contains(text)), what);
+            Pump(() => c.Lines.ToArray().Any(l => l.Contains(text)), what + ": " + string.Join("\n", c.Lines.ToArray()));
         }
 
         [Fact]
@@ -341,6 +341,8 @@ namespace Asgard3.Tests
             using (var alice = new ChatClient(_fixture.Profile("wfcmdalice")).Connect())
             {
                 bot.MyDatabase.AddUser("wfcmdalice", "test", DbFlags.Owner | DbFlags.Admin | DbFlags.Template);
+                bot.MyDatabase.Save(); // rp and reload read it again
+                Expect(alice, "wfcmd: ", "the bot in the channel");
                 alice.Client.EnqueueMessage(".plugins;whisper");
                 Expect(alice, "Loaded Plugins: 0", "plugins, chained with ';'");
                 Expect(alice, "Talk wfcmd: Always Whisper: False", "whisper toggles AlwaysWhisper, so the bot now talks");
@@ -353,6 +355,7 @@ namespace Asgard3.Tests
                 Assert.Equal("[{0}] ", Functions.FindProfile("wfcmd").BotSettings.TimeStampFormat);
                 alice.Client.EnqueueMessage(".realmcharacters");
                 Expect(alice, "(REALM) Not connected.", "realmcharacters without a realm");
+                alice.Client.EnqueueMessage("/w wfcmd hi");
                 alice.Client.EnqueueMessage("/w wfcmd .r back to you");
                 Expect(alice, "Whisper wfcmd: back to you", "r answers the last whisperer");
                 alice.Client.EnqueueMessage(".clear");
@@ -367,11 +370,11 @@ namespace Asgard3.Tests
         {
             var a = Profile("wffa");
             var b = Profile("wffb");
-            a.ConnectionSettings.homechannel = b.ConnectionSettings.homechannel = "Filters";
+            a.ConnectionSettings.homechannel = "Filters"; // alone there, so it is the channel's operator
             Start(a, b);
             Bot bot = BotCore.Bots.Single(x => x.Pro.ConfigFile == "wffa");
             _form.Tab.SelectedTab = bot.MyTabPage;
-            Func<string, ToolStripMenuItem> menu = name => (ToolStripMenuItem)bot.MyMenus.DropDownItems.Find(name, true).Single();
+            Func<string, ToolStripItem> menu = name => bot.MyMenus.DropDownItems[name] ?? Item(bot.MyMenus.DropDownItems, "Display").DropDownItems[name];
             Func<string, bool> shown = text => bot.Chat.Any(c => c.Args.OfType<string>().Any(s => s.Contains(text)));
 
             // A join and leave inside the queue's two seconds cancel out; a join that stays shows.
