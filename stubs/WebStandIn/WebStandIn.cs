@@ -1,7 +1,7 @@
 // Stand-in for the outside web hosts the bot reaches (update manifests, version bytes, look-ups):
 // an HTTP proxy on 127.0.0.1 that prints each request line and serves files from a folder laid
-// out as <host>/<path>; a file named <path>?<query> answers that query. Other requests get 404,
-// and CONNECT (https) is refused, as no host behind it can be had.
+// out as <host>/<path>, with the file's time as Last-Modified; a file named <path>?<query> answers
+// that query. Other requests get 404, and CONNECT (https) is refused, as no host behind it can be had.
 using System;
 using System.IO;
 using System.Net;
@@ -67,7 +67,9 @@ namespace WebStandIn
                     }
                     Uri uri = parts[1].StartsWith("/") ? new Uri("http://" + host + parts[1]) : new Uri(parts[1]);
                     string file = Path.Combine(root, uri.Host, Uri.UnescapeDataString(uri.AbsolutePath.TrimStart('/')) + uri.Query);
-                    Answer(stream, File.Exists(file) ? "200 OK" : "404 Not Found", File.Exists(file) ? File.ReadAllBytes(file) : null);
+                    bool found = File.Exists(file);
+                    Answer(stream, found ? "200 OK" : "404 Not Found", found ? File.ReadAllBytes(file) : null,
+                        found ? File.GetLastWriteTimeUtc(file).ToString("r") : null);
                 }
                 catch (Exception ex)
                 {
@@ -85,11 +87,12 @@ namespace WebStandIn
             return line.ToString();
         }
 
-        static void Answer(Stream stream, string status, byte[] content)
+        static void Answer(Stream stream, string status, byte[] content, string modified = null)
         {
             content = content ?? Encoding.ASCII.GetBytes(status);
             byte[] head = Encoding.ASCII.GetBytes(string.Format(
-                "HTTP/1.0 {0}\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", status, content.Length));
+                "HTTP/1.0 {0}\r\nContent-Length: {1}\r\n{2}Connection: close\r\n\r\n", status, content.Length,
+                modified != null ? "Last-Modified: " + modified + "\r\n" : ""));
             stream.Write(head, 0, head.Length);
             stream.Write(content, 0, content.Length);
         }

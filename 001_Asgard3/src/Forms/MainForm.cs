@@ -1048,10 +1048,10 @@ namespace Asgard3.Forms
                 return;
             }
 
-            // trmMain fires every 60000 ms. The post-increment lets ticks with old values 0..359
-            // return, so a check runs on the 361st enabled tick, about six hours. The counter then
-            // restarts.
-            if (_checkForUpdateCount++ < 360)
+            // trmMain fires every 60000 ms. The post-increment lets ticks with old values below
+            // CheckForUpdateTime (minutes, 360 by default) return, so a check runs on the tick after
+            // that many minutes. The counter then restarts.
+            if (_checkForUpdateCount++ < Functions.GlobalConfig.CheckForUpdateTime)
             {
                 return;
             }
