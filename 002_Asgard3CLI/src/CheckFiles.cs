@@ -32,7 +32,8 @@ namespace Asgard3_CLI {
         private static void CreateDirectories(UpdateItem i) {
             //Just incase all the folders do not exist.
             if (!IsInsideBaseFolder(i.FilePath)) return;
-            var directoryName = i.FilePath.Split('\\').Length > 1 ? i.FilePath.Substring(0, i.FilePath.LastIndexOf("\\", StringComparison.Ordinal)) : null;
+            // FilePath already carries this system's separator (UpdateItem formats it).
+            var directoryName = i.FilePath.Split(Path.DirectorySeparatorChar).Length > 1 ? i.FilePath.Substring(0, i.FilePath.LastIndexOf(Path.DirectorySeparatorChar)) : null;
             if (!string.IsNullOrEmpty(directoryName)) {
                 if (!Directory.Exists(directoryName)) Directory.CreateDirectory(ConnectionFunctions.FormatDirectory(directoryName));
             }

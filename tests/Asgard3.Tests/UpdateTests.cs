@@ -34,6 +34,9 @@ namespace Asgard3.Tests
             Tuple.Create("missing", "fresh\n", 4223870914u), Tuple.Create("changed", "new\n", 873091272u), Tuple.Create("same", "same\n", 1134220267u)
         };
 
+        // A file listed in a folder missing here.
+        private const string NewFolder = "<File><FilePath>Hashes\\W3XP\\new.bin</FilePath><FileURL>http://files.example/new.bin</FileURL><Type>Other</Type><Crc32>4223870914</Crc32></File>";
+
         private readonly string _oldDir = Environment.CurrentDirectory;
         private readonly IWebProxy _oldProxy = WebRequest.DefaultWebProxy;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "asgard3-updates-" + Guid.NewGuid().ToString("N"));
@@ -45,6 +48,9 @@ namespace Asgard3.Tests
 
         public UpdateTests()
         {
+            // An earlier test's window is closed, but its status bar timer (not among the form's
+            // components) keeps ticking into the message loop.
+            BotCore.Main?.StatusBarTimer.Stop();
             _web = _dir + "-web";
             Directory.CreateDirectory(Path.Combine(_dir, "Icons"));
             Directory.CreateDirectory(Path.Combine(_dir, "Plugins"));
@@ -59,7 +65,7 @@ namespace Asgard3.Tests
             _standIn.OutputDataReceived += (s, e) => { lock (_log) _log.Add(e.Data); };
             _standIn.Start();
             _standIn.BeginOutputReadLine();
-            Pump(() => Requests("READY") == 1, "the stand-in starts");
+            Assert.True(SpinWait.SpinUntil(() => Requests("READY") == 1, 10000), "the stand-in starts");
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", _port);
             Environment.CurrentDirectory = _dir;
         }
@@ -71,7 +77,6 @@ namespace Asgard3.Tests
             if (_form != null)
             {
                 BotCore.ForceClose = true;
-                // The status bar timer is not among the form's components, so closing leaves it ticking.
                 _form.StatusBarTimer.Stop();
                 _form.Close();
                 _form.Dispose();
@@ -171,7 +176,8 @@ namespace Asgard3.Tests
         [Fact]
         public void ConsoleHashesCommandFetchesTheMissingAndChangedFilesOnly()
         {
-            Manifest("http://updates.example/downloads/asgard3/updatehashes.xml", "Hashes/STAR/");
+            Serve("http://files.example/new.bin", "fresh\n");
+            Manifest("http://updates.example/downloads/asgard3/updatehashes.xml", "Hashes/STAR/", NewFolder);
             const string servers = "[{\"address\":\"cached.example\"}]";
             File.WriteAllText(Local("bnetdocs_servers.json"), servers);
             var cli = new Process { StartInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Asgard3CLI.exe") + "\"")
@@ -184,7 +190,7 @@ namespace Asgard3.Tests
                 cli.Start();
                 cli.BeginOutputReadLine();
                 cli.StandardInput.WriteLine("/hashes");
-                Pump(() => Requests("changed.bin") == 2, "the changed file is checked and fetched");
+                Pump(() => Requests("changed.bin") == 2 && Requests("new.bin") == 1, "the changed file is checked and fetched, the new one asked for");
                 Thread.Sleep(300);
                 cli.StandardInput.WriteLine("/quit");
                 Assert.True(cli.WaitForExit(10000), "/quit ends the program");
@@ -195,6 +201,7 @@ namespace Asgard3.Tests
                     cli.Kill();
             }
             AssertFetched("Hashes/STAR/");
+            Assert.Equal("fresh\n", File.ReadAllText(Local("Hashes/W3XP/new.bin")));
             Assert.Equal(1, Requests("GET http://updates.example/downloads/asgard3/updatehashes.xml"));
             // The server list download (https, refused here) leaves the cached list alone and is not retried.
             Assert.Equal(servers, File.ReadAllText(Local("bnetdocs_servers.json")));
@@ -204,7 +211,8 @@ namespace Asgard3.Tests
         [Fact]
         public void FeaturesMenuChecksFetchTheMissingAndChangedFilesOnly()
         {
-            Manifest(Site + "updatehashes.xml", "Hashes/STAR/");
+            Serve("http://files.example/new.bin", "fresh\n");
+            Manifest(Site + "updatehashes.xml", "Hashes/STAR/", NewFolder);
             Manifest(Site + "updatefiles.xml", "Files/");
             // Plugins: one kept here under another name (its own is missing), one the host has grown, one up to date.
             string plugins = Path.Combine(Bin, "Plugins");
@@ -225,6 +233,7 @@ namespace Asgard3.Tests
             Click("Check For Hash Updates");
             Pump(() => Shown("Hash check complete!") && !BotCore.IsDownloading, "the hash check ends");
             AssertFetched("Hashes/STAR/");
+            Assert.Equal("fresh\n", File.ReadAllText(Local("Hashes/W3XP/new.bin")));
             Assert.Same(_form.UpdateTab, _form.Tab.SelectedTab);
             Assert.True(Shown("Downloading Hashes/STAR/missing.bin") && Shown("Update needed for: Hashes/STAR/changed.bin"));
 
