@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -208,7 +209,8 @@ namespace GatewayConnector
                 Host.AddChat(Color.Red, string.Format("Stopping Gateway Connector Server on Port {0}", ServerPort));
                 if (SyncServer.WorkerSockets != null)
                 {
-                    foreach (var wsck in SyncServer.WorkerSockets)
+                    // A client that has just gone has no connection left to shut down.
+                    foreach (var wsck in SyncServer.WorkerSockets.Where(w => w.Value.socket.Connected))
                         wsck.Value.socket.Shutdown(SocketShutdown.Both);
                 }
                 SyncServer.StopServer();

@@ -55,12 +55,7 @@ namespace Asgard3.Tests
 
         private static void Pump(Func<bool> done, string what)
         {
-            for (int i = 0; i < 400 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(25);
-            }
-            Assert.True(done(), what);
+            WinFormsTests.Pump(done, what);
         }
 
         /// <summary>

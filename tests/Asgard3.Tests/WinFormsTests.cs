@@ -61,14 +61,20 @@ namespace Asgard3.Tests
         /// <summary>
         /// Runs the window's message loop until the condition holds (ten seconds at most).
         /// </summary>
-        private static void Pump(Func<bool> done, string what)
+        internal static void Pump(Func<bool> done, string what)
         {
-            for (int i = 0; i < 400 && !done(); i++)
+            // The client's thread may add to a list while it is read here: that read is retried.
+            Func<bool> check = () =>
+            {
+                try { return done(); }
+                catch (InvalidOperationException) { return false; }
+            };
+            for (int i = 0; i < 400 && !check(); i++)
             {
                 Application.DoEvents();
                 Thread.Sleep(25);
             }
-            Assert.True(done(), what);
+            Assert.True(check(), what);
         }
 
         private T Find<T>(string name) where T : Control
