@@ -16,46 +16,13 @@ namespace Asgard3.Tests
 {
     /// <summary>
     /// The windows 001 opens from its menus and from the bot's events, used as a user does, against
-    /// the stand-in server. Needs a display (xvfb-run).
+    /// the stand-in server.
     /// </summary>
     [Collection("server")]
-    public class FormsTests : IDisposable
+    public class FormsTests : MainWindowTests
     {
-        private readonly ServerFixture _fixture;
-        private readonly string _oldDir = Environment.CurrentDirectory;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "asgard3-forms-" + Guid.NewGuid().ToString("N"));
-        private MainForm _form;
-
-        public FormsTests(ServerFixture fixture)
+        public FormsTests(ServerFixture fixture) : base(fixture, "forms")
         {
-            _fixture = fixture;
-            // A closed main window's status timer still ticks and fails on its emptied tabs.
-            BotCore.Main?.StatusBarTimer.Stop();
-            Directory.CreateDirectory(Path.Combine(_dir, "Profiles"));
-            Directory.CreateDirectory(Path.Combine(_dir, "Icons"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Icons", "icons.bni"), Path.Combine(_dir, "Icons", "icons.bni"));
-            Environment.CurrentDirectory = _dir;
-        }
-
-        public void Dispose()
-        {
-            foreach (var other in Application.OpenForms.Cast<Form>().Where(f => f != _form).ToList()) other.Close();
-            if (_form != null)
-            {
-                foreach (var bot in BotCore.Bots) bot.Con.Disconnect();
-                BotCore.ForceClose = true;
-                _form.StatusBarTimer.Stop();
-                _form.Close();
-                _form.Dispose();
-            }
-            BotCore.Bots.Clear();
-            Functions.Profiles.Clear();
-            Environment.CurrentDirectory = _oldDir;
-        }
-
-        private static void Pump(Func<bool> done, string what)
-        {
-            WinFormsTests.Pump(done, what);
         }
 
         /// <summary>

@@ -48,9 +48,6 @@ namespace Asgard3.Tests
 
         public UpdateTests()
         {
-            // An earlier test's window is closed, but its status bar timer (not among the form's
-            // components) keeps ticking into the message loop.
-            BotCore.Main?.StatusBarTimer.Stop();
             _web = _dir + "-web";
             Directory.CreateDirectory(Path.Combine(_dir, "Icons"));
             Directory.CreateDirectory(Path.Combine(_dir, "Plugins"));
@@ -77,7 +74,6 @@ namespace Asgard3.Tests
             if (_form != null)
             {
                 BotCore.ForceClose = true;
-                _form.StatusBarTimer.Stop();
                 _form.Close();
                 _form.Dispose();
             }

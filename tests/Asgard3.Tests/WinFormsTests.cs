@@ -18,36 +18,32 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// The Windows Forms program (001) as a user runs it: the main window starts in a scratch
-    /// folder, loads a saved profile, connects it to the stand-in server and chats with a second
-    /// client. Needs a display (xvfb-run).
+    /// Starts 001's main window in a scratch folder holding the icon file, and closes it and every
+    /// window it opened again. Needs a display (xvfb-run).
     /// </summary>
-    [Collection("server")]
-    public class WinFormsTests : IDisposable
+    public abstract class MainWindowTests : IDisposable
     {
-        private readonly ServerFixture _fixture;
+        protected readonly ServerFixture _fixture;
         private readonly string _oldDir = Environment.CurrentDirectory;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "asgard3-winforms-" + Guid.NewGuid().ToString("N"));
-        private MainForm _form;
+        protected MainForm _form;
 
-        public WinFormsTests(ServerFixture fixture)
+        protected MainWindowTests(ServerFixture fixture, string name)
         {
             _fixture = fixture;
-            Directory.CreateDirectory(Path.Combine(_dir, "Profiles"));
-            Directory.CreateDirectory(Path.Combine(_dir, "Icons"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Icons", "icons.bni"), Path.Combine(_dir, "Icons", "icons.bni"));
-            Environment.CurrentDirectory = _dir;
+            string dir = Path.Combine(Path.GetTempPath(), "asgard3-" + name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Profiles"));
+            Directory.CreateDirectory(Path.Combine(dir, "Icons"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Icons", "icons.bni"), Path.Combine(dir, "Icons", "icons.bni"));
+            Environment.CurrentDirectory = dir;
         }
 
         public void Dispose()
         {
+            foreach (var other in Application.OpenForms.Cast<Form>().Where(f => f != _form).ToList()) other.Close();
             if (_form != null)
             {
                 foreach (var bot in BotCore.Bots) bot.Con.Disconnect();
                 BotCore.ForceClose = true;
-                // One main window per program: its timers outlive the window otherwise.
-                foreach (var f in typeof(MainForm).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(System.Windows.Forms.Timer)))
-                    ((System.Windows.Forms.Timer)f.GetValue(_form))?.Stop();
                 _form.Close();
                 _form.Dispose();
             }
@@ -75,6 +71,19 @@ namespace Asgard3.Tests
                 Thread.Sleep(25);
             }
             Assert.True(check(), what);
+        }
+    }
+
+    /// <summary>
+    /// The Windows Forms program (001) as a user runs it: the main window starts in a scratch
+    /// folder, loads a saved profile, connects it to the stand-in server and chats with a second
+    /// client.
+    /// </summary>
+    [Collection("server")]
+    public class WinFormsTests : MainWindowTests
+    {
+        public WinFormsTests(ServerFixture fixture) : base(fixture, "winforms")
+        {
         }
 
         private T Find<T>(string name) where T : Control

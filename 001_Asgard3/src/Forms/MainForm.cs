@@ -275,6 +275,9 @@ namespace Asgard3.Forms
             StatusBarTimer.Interval = 2000;
             StatusBarTimer.Tick += StatusBarTimerTick;
             StatusBarTimer.Enabled = true;
+            // Disposed with the window, like the designer's timer, so neither ticks after it.
+            components.Add(StatusBarTimer);
+            components.Add(_autoTimer);
             
             if (!ConnectionFunctions.IsLinux())
             {
