@@ -88,6 +88,36 @@ namespace Asgard3.Tests
                     throw new Xunit.Sdk.XunitException("Did not see \"" + line + "\" in:\n" + string.Join("\n", Lines));
         }
 
+        /// <summary>
+        /// Accepts every clan invitation and clan creation invitation, as the invitation window
+        /// does on Accept.
+        /// </summary>
+        public ChatClient AcceptClanInvitations()
+        {
+            Client.HandleBattleNetClanEvents += (evt, o) =>
+            {
+                var answer = new MBNCSUtil.DataBuffer();
+                if (evt == BattleNetPacketID.SID_CLANCREATIONINVITATION)
+                {
+                    var args = (BattleNetClanCreationArgs)o[0];
+                    answer.InsertInt32(args.Cookie);
+                    answer.InsertInt32(args.Clantag);
+                    answer.InsertCString(args.Inviter);
+                }
+                else if (evt == BattleNetPacketID.SID_CLANINVITATIONRESPONSE)
+                {
+                    answer.InsertInt32((int)o[1]);
+                    answer.InsertInt32((int)o[2]);
+                    answer.InsertCString((string)o[4]);
+                }
+                else
+                    return;
+                answer.InsertByte(0x06);
+                Client.SendBnetPacket(evt, answer);
+            };
+            return this;
+        }
+
         public ChatClient Connect(string channel = "Asgard")
         {
             Client.Connect();

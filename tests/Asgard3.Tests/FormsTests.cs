@@ -140,21 +140,8 @@ namespace Asgard3.Tests
             using (var pia = new ChatClient(_fixture.Profile("pia", BattleNetGame.W3XP, "Clans")).Connect("Clans"))
             using (var quin = new ChatClient(_fixture.Profile("quin", BattleNetGame.W3XP, "Clans")).Connect("Clans"))
             {
-                foreach (var founder in new[] {pia.Client, quin.Client})
-                {
-                    var c = founder;
-                    c.HandleBattleNetClanEvents += (evt, o) =>
-                    {
-                        if (evt != BattleNetPacketID.SID_CLANCREATIONINVITATION) return;
-                        var args = (BattleNetClanCreationArgs)o[0];
-                        var answer = new DataBuffer();
-                        answer.InsertInt32(args.Cookie);
-                        answer.InsertInt32(args.Clantag);
-                        answer.InsertCString(args.Inviter);
-                        answer.InsertByte(0x06);
-                        c.SendBnetPacket(BattleNetPacketID.SID_CLANCREATIONINVITATION, answer);
-                    };
-                }
+                pia.AcceptClanInvitations();
+                quin.AcceptClanInvitations();
                 olaf.Client.CreateClan(new BattleNetClanInviteMultiple {ClanName = "Form Testers", ClanTag = "FT", Users = new[] {"pia", "quin"}});
                 Pump(() => olaf.Client.CurrentClan == "FT", "the clan is founded");
 

@@ -151,28 +151,8 @@ namespace Asgard3.Tests
             using (var mate = new ChatClient(server.Profile("opmate", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
             using (var recruit = new ChatClient(server.Profile("oprecruit", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
             {
-                foreach (var c in new[] { chief.Client, mate.Client, recruit.Client })
-                    c.HandleBattleNetClanEvents += (evt, o) =>
-                    {
-                        var answer = new DataBuffer();
-                        if (evt == BattleNetPacketID.SID_CLANCREATIONINVITATION)
-                        {
-                            var args = (BattleNetClanCreationArgs)o[0];
-                            answer.InsertInt32(args.Cookie);
-                            answer.InsertInt32(args.Clantag);
-                            answer.InsertCString(args.Inviter);
-                        }
-                        else if (evt == BattleNetPacketID.SID_CLANINVITATIONRESPONSE)
-                        {
-                            answer.InsertInt32((int)o[1]);
-                            answer.InsertInt32((int)o[2]);
-                            answer.InsertCString((string)o[4]);
-                        }
-                        else
-                            return;
-                        answer.InsertByte(0x06);
-                        c.SendBnetPacket(evt, answer);
-                    };
+                foreach (var c in new[] { chief, mate, recruit })
+                    c.AcceptClanInvitations();
                 host.Bot.Con.CreateClan(new BattleNetClanInviteMultiple { ClanName = "Op Clan", ClanTag = "OPC", Users = new[] { "opchief", "opmate" } });
                 Until(() => host.Bot.Con.ClanList?.Count == 3, "the clan founded");
 

@@ -95,17 +95,11 @@ namespace Asgard3.Tests
                 var seen = new List<string>();
                 foreach (var member in new[] { hugo, iris, jack })
                 {
-                    var c = member.Client;
+                    var c = member.AcceptClanInvitations().Client;
                     c.HandleBattleNetClanEvents += (evt, o) =>
                     {
                         lock (seen)
                             seen.Add(c.Settings.username + " " + evt + (o.Length > 0 && o[0] is BattleNetClanUser ? " " + ((BattleNetClanUser)o[0]).Name : ""));
-                        if (evt == BattleNetPacketID.SID_CLANCREATIONINVITATION)
-                        {
-                            // As the invitation window does on Accept.
-                            var args = (BattleNetClanCreationArgs)o[0];
-                            c.SendBnetPacket(BattleNetPacketID.SID_CLANCREATIONINVITATION, Buffer(args.Cookie, args.Clantag, args.Inviter, (byte)0x06));
-                        }
                         if (evt == BattleNetPacketID.SID_CLANINVITEMULTIPLE)
                             lock (seen)
                                 seen.Add("result " + o[0] + " " + string.Join(",", (List<string>)o[1]));

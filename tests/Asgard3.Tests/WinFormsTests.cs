@@ -319,21 +319,8 @@ namespace Asgard3.Tests
             using (var alice = new ChatClient(_fixture.Profile("wfalice", BattleNetGame.W3XP)))
             using (var bob = new ChatClient(_fixture.Profile("wfbob", BattleNetGame.W3XP)))
             {
-                foreach (var c in new[] {alice.Client, bob.Client})
-                {
-                    var me = c;
-                    me.HandleBattleNetClanEvents += (evt, o) =>
-                    {
-                        if (evt != BattleNetPacketID.SID_CLANCREATIONINVITATION) return;
-                        var args = (BattleNetClanCreationArgs)o[0];
-                        var answer = new DataBuffer();
-                        answer.InsertInt32(args.Cookie);
-                        answer.InsertInt32(args.Clantag);
-                        answer.InsertCString(args.Inviter);
-                        answer.InsertByte(0x06);
-                        me.SendBnetPacket(BattleNetPacketID.SID_CLANCREATIONINVITATION, answer);
-                    };
-                }
+                alice.AcceptClanInvitations();
+                bob.AcceptClanInvitations();
                 alice.Connect();
                 bob.Connect();
                 bot.MyDatabase.AddUser("wfalice", "test", DbFlags.Admin);
