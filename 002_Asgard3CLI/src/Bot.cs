@@ -664,14 +664,14 @@ namespace Asgard3_CLI
 
         public void ServerMatch() {
             // The server is looked up by IP, ignoring case.
-            Asgard3.Core.Database.Server current = Asgard3.Core.Database.ServerDatabase.Servers.Find(s => s.ServerIP.ToLower() == this.Pro.ConnectionSettings.bnet_server.ToLower());
+            Asgard3.Core.Database.Server current = Asgard3.Core.Database.ServerDatabase.Servers.Find(s => s.ServerIP.ToLower() == this.Pro.ConnectionSettings.bnet_server?.ToLower());
 
             if (current == null) {
                 // An unknown server gets a "Manual" entry whose tags are a single space. That is
                 // not empty, so FormatUserName still applies them.
                 current = new Asgard3.Core.Database.Server(
-                    this.Pro.ConnectionSettings.bnet_server.ToLower(),
-                    this.Pro.ConnectionSettings.bnet_server.ToLower(),
+                    this.Pro.ConnectionSettings.bnet_server?.ToLower(),
+                    this.Pro.ConnectionSettings.bnet_server?.ToLower(),
                     " ",
                     " ",
                     "Manual");

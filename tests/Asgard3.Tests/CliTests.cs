@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
 using Xunit;
@@ -38,6 +42,48 @@ namespace Asgard3.Tests
                 // Typed at the console: runs locally and answers into the channel.
                 Assert.True(host.Bot.IsCommand("/ver"));
                 stranger.WaitFor("Talk clibot: " + answer);
+            }
+        }
+
+        [Fact]
+        public void AProfileMadeByMakeConfigLoadsAndTheProgramGoesOn()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "asgard3-cli-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // Made, reloaded and listed; then a fresh start loads the saved file.
+                RunCli(dir, "/make-config", "/reload-profiles", "/profiles");
+                Assert.True(File.Exists(Path.Combine(dir, "Profiles", "default.xml")));
+                RunCli(dir, "/profiles");
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static void RunCli(string dir, params string[] commands)
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "bin", "Asgard3CLI.exe");
+            var lines = new List<string>();
+            var cli = new Process { StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\"")
+                { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true } };
+            cli.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data); };
+            try
+            {
+                cli.Start();
+                cli.BeginOutputReadLine();
+                foreach (var command in commands)
+                    cli.StandardInput.WriteLine(command);
+                Assert.True(SpinWait.SpinUntil(() => { lock (lines) return lines.Any(l => l != null && l.StartsWith("[0] ")); }, 30000), "/profiles lists the bot");
+                cli.StandardInput.WriteLine("/quit");
+                Assert.True(cli.WaitForExit(10000), "/quit ends the program");
+            }
+            finally
+            {
+                if (!cli.HasExited)
+                    cli.Kill();
             }
         }
     }

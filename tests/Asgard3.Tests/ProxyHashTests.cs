@@ -130,6 +130,47 @@ namespace Asgard3.Tests
             }
         }
 
+        [Fact]
+        public void AWarcraftIIIPasswordIsChangedWithLocalHashes()
+        {
+            using (new GameFolder(BattleNetGame.W3XP))
+            {
+                var profile = HashesProfile("hxchange", BattleNetGame.W3XP, 0x1C);
+                using (new ChatClient(profile).Connect())
+                {
+                }
+                profile.ChangePassword = true;
+                profile.NewPassword = "changed";
+                using (var bot = new ChatClient(profile).Connect())
+                {
+                    Assert.True(bot.Has("Logon PasswordChanged"));
+                    Assert.Equal("changed", profile.password);
+                    Assert.Contains("BNCS change password hxchange: changed", server.Server.GetLog());
+                }
+            }
+        }
+
+        [Fact]
+        public void WardenGoesToTheBnlsServerWithLocalHashes()
+        {
+            using (new GameFolder(BattleNetGame.STAR))
+            {
+                var profile = HashesProfile("hxwarden", BattleNetGame.STAR, 0xD3);
+                profile.bnls_port = server.Server.BnlsPort;
+                profile.warden = WardenType.BNLS;
+                server.Server.Warden = true;
+                try
+                {
+                    using (new ChatClient(profile).Connect())
+                        Assert.True(SpinWait.SpinUntil(() => server.Server.GetLog().Any(l => l.StartsWith("BNCS warden answer from hxwarden")), 10000));
+                }
+                finally
+                {
+                    server.Server.Warden = false;
+                }
+            }
+        }
+
         static void Proxied(ConnectionSettings profile, ProxyType type, int port, string user, string password)
         {
             profile.UseProxy = true;

@@ -344,11 +344,11 @@ namespace Asgard3.Core.BattleNetClient
         /// <summary>
         /// Sends one request to the BNLS server and waits for its answer with the same id; the
         /// BNLS connection is opened on first use and kept until Disconnect. With local hashes
-        /// the same requests are answered here.
+        /// the same requests are answered here, but for warden, which only the BNLS server does.
         /// </summary>
         internal DataReader BnlsRequest(BnlsPacketID id, DataBuffer data)
         {
-            if (Settings.connectiontype == ConnectionType.Hashes || Settings.connectiontype == ConnectionType.EMNet)
+            if ((Settings.connectiontype == ConnectionType.Hashes || Settings.connectiontype == ConnectionType.EMNet) && id != BnlsPacketID.BNLS_Warden)
                 return LocalHashes.Answer(this, id, data);
             lock (_bnlsLock)
             {

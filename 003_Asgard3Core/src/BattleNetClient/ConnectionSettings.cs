@@ -8,7 +8,7 @@ namespace Asgard3.Core.BattleNetClient
     /// </summary>
     public class ConnectionSettings
     {
-        public string username;
+        public string username = "";
         public string password;
         public string homechannel;
         public string email;

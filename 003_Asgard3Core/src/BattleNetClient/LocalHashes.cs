@@ -20,6 +20,12 @@ namespace Asgard3.Core.BattleNetClient
         /// </summary>
         static readonly ConditionalWeakTable<BattleNetClient, NLS> Sessions = new ConditionalWeakTable<BattleNetClient, NLS>();
 
+        /// <summary>
+        /// The new password's NLS of each client changing its password, from the change challenge
+        /// to its proof.
+        /// </summary>
+        static readonly ConditionalWeakTable<BattleNetClient, NLS> NewPasswords = new ConditionalWeakTable<BattleNetClient, NLS>();
+
         public static DataReader Answer(BattleNetClient client, BnlsPacketID id, DataBuffer data)
         {
             var request = new DataReader(data.GetData());
@@ -54,6 +60,23 @@ namespace Asgard3.Core.BattleNetClient
                     if (!Sessions.TryGetValue(client, out nls))
                         throw new InvalidOperationException("A logon proof was asked before the logon challenge.");
                     answer.InsertByteArray(nls.LoginProof(request.ReadByteArray(32), request.ReadByteArray(32)));
+                    break;
+                case BnlsPacketID.BNLS_CHANGECHALLENGE:
+                    // The old password logs on; the new one gets its own salt and verifier.
+                    string userName = request.ReadCString();
+                    nls = new NLS(userName, request.ReadCString());
+                    Sessions.Remove(client);
+                    Sessions.Add(client, nls);
+                    NewPasswords.Remove(client);
+                    NewPasswords.Add(client, new NLS(userName, request.ReadCString()));
+                    answer.InsertByteArray(nls.LoginChallenge());
+                    break;
+                case BnlsPacketID.BNLS_CHANGEPROOF:
+                    NLS changed;
+                    if (!Sessions.TryGetValue(client, out nls) || !NewPasswords.TryGetValue(client, out changed))
+                        throw new InvalidOperationException("A change proof was asked before the change challenge.");
+                    answer.InsertByteArray(nls.LoginProof(request.ReadByteArray(32), request.ReadByteArray(32)));
+                    answer.InsertByteArray(changed.CreateAccount());
                     break;
                 case BnlsPacketID.BNLS_CREATEACCOUNT:
                     answer.InsertByteArray(new NLS(request.ReadCString(), request.ReadCString()).CreateAccount());
