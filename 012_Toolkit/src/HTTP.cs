@@ -34,6 +34,7 @@ namespace Toolkit
                     }
                 }
                 while (count > 0);
+                response.Close();
             } 
             catch
             {

@@ -151,11 +151,15 @@ namespace Asgard3.Tests
             string web = Path.Combine(Path.GetTempPath(), "asgard3-web-" + Guid.NewGuid().ToString("N"));
             var pages = new Dictionary<string, string>
             {
-                { "www.google.com/search?hl=en&source=hp&q=+asgard+bot&aq=f&aql=&aqi=g9g-z1&oq=", "<html><body><h2 class=\"hd\">Search</h2><h2 class=\"r\"><a href=\"/\">Asgard - a chat bot</a></h2></body></html>" },
                 { "www.wolframalpha.com/input/?i=+pi", "<html><body><h2>Input:</h2><div class=\"output\"><img alt=\"pi\"></div><div class=\"output\"><img alt=\"3.14159\\n(decimal)\"></div></body></html>" },
                 { "translate.google.com/translate_t?hl=&ie=UTF-8&text=hello+world&sl=en&tl=es", "<html><body><span id=\"x\"></span><span id=\"result_box\"><span>hola mundo</span></span></body></html>" },
                 { "twitter.com/users/show/asgardbot.xml", "<user><name>Asgard</name><status><text>Now in the channel</text></status></user>" },
             };
+            // Four look-ups in a row to one site: each response is closed, so none waits for a connection.
+            string[] queries = { "asgard bot", "peru capital", "oslo", "lima" };
+            foreach (var query in queries)
+                pages.Add("www.google.com/search?hl=en&source=hp&q=+" + query.Replace(' ', '+') + "&aq=f&aql=&aqi=g9g-z1&oq=",
+                    "<html><body><h2 class=\"hd\">Search</h2><h2 class=\"r\"><a href=\"/\">About " + query + "</a></h2></body></html>");
             foreach (var page in pages)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(web, page.Key)));
@@ -174,8 +178,11 @@ namespace Asgard3.Tests
                 Assert.StartsWith("READY", proxy.StandardOutput.ReadLine());
                 WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
                 c[1].Client.EnqueueMessage(".google asgard bot");
-                c[0].Client.EnqueueMessage(".google asgard bot");
-                c[0].WaitFor("Talk toolkit: Google: Asgard - a chat bot");
+                foreach (var query in queries)
+                {
+                    c[0].Client.EnqueueMessage(".google " + query);
+                    c[0].WaitFor("Talk toolkit: Google: About " + query);
+                }
                 c[0].Client.EnqueueMessage(".wolfram pi");
                 c[0].WaitFor("Talk toolkit: Wolfram: 3.14159");
                 c[0].WaitFor("Talk toolkit: Wolfram: (decimal)");
@@ -183,7 +190,7 @@ namespace Asgard3.Tests
                 c[0].WaitFor("Talk toolkit: Translation: hola mundo");
                 c[0].Client.EnqueueMessage(".twitter asgardbot");
                 c[0].WaitFor("Talk toolkit: Twitter: Now in the channel");
-                Assert.Single(c[0].Lines.ToList(), l => l.StartsWith("Talk toolkit: Google"));
+                Assert.Equal(queries.Length, c[0].Lines.ToList().Count(l => l.StartsWith("Talk toolkit: Google")));
             }
             finally
             {

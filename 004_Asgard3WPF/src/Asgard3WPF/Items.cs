@@ -175,11 +175,11 @@ namespace Asgard3WPF
             {
                 switch(evt)
                 {
-                    case BattleNetChatEventID.Whisper:
-                        // Only whispers check the argument count. The other cases cast o[0], o[1]
+                    case BattleNetChatEventID.Talk:
+                        // Only channel talk checks the argument count. The other cases cast o[0], o[1]
                         // or o[3] directly, and a shorter array throws inside the dispatched
                         // action.
-                        if (o.Length < 3)
+                        if (o.Length != 4)
                             return;
 
                         UserItem user = (UserItem)o[0];
@@ -203,7 +203,7 @@ namespace Asgard3WPF
                             Chat.Add(new ChatItem() { message = "<"+(string)o[1]+">", user = user.User.Name });
                         }
                     break;
-                    case BattleNetChatEventID.Talk:
+                    case BattleNetChatEventID.Whisper:
 
                         user = (UserItem)o[0];
                         Chat.Add(new ChatItem() { message = (string)o[1], user = "From: " + user.User.Name });
