@@ -417,5 +417,71 @@ namespace Asgard3.Tests
             Assert.Equal(new[] {"wffb"}, BotCore.Bots.Select(x => x.Pro.ConfigFile));
             Assert.DoesNotContain(bot.MyTabPage, _form.Tab.TabPages.Cast<TabPage>());
         }
+
+        [Fact]
+        public void ALongLineWithoutSpacesGoesOutWholeAndInOrder()
+        {
+            Start(Profile("wfsplit"));
+            _form.Tab.SelectedTab = BotCore.Bots[0].MyTabPage;
+            using (var alice = new ChatClient(_fixture.Profile("wfsplitalice")).Connect())
+            {
+                Expect(alice, "wfsplit: ", "the bot in the channel");
+                string head = new string('a', 210), tail = new string('b', 90);
+                Type(head + tail);
+                Expect(alice, "Talk wfsplit: " + tail, "the rest of the line");
+                Assert.Equal(new[] {"Talk wfsplit: " + head, "Talk wfsplit: " + tail}, alice.Lines.ToArray().Where(l => l.StartsWith("Talk wfsplit:")));
+            }
+        }
+
+        [Fact]
+        public void AnOperatorsRowMovesToTheTopAndEachUserIsListedOnce()
+        {
+            var op = new ChatClient(_fixture.Profile("wfrowop", BattleNetGame.STAR, "Rows")).Connect("Rows");
+            var p = Profile("wfrow");
+            p.ConnectionSettings.homechannel = "Rows";
+            Start(p);
+            Bot bot = BotCore.Bots[0];
+            _form.Tab.SelectedTab = bot.MyTabPage;
+            var channel = Find<ucListView>("ucChannel").lstView;
+            Func<string[]> rows = () => channel.Items.Cast<ListViewItem>().Select(i => i.Name).ToArray();
+            Pump(() => rows().Length == 2, "both users listed");
+            int icon = channel.Items["wfrow"].ImageIndex;
+
+            // The operator leaves, so the bot gets the operator's flags and icon; then it comes back.
+            op.Dispose();
+            Pump(() => !rows().Contains("wfrowop") && channel.Items.Cast<ListViewItem>().Any(i => i.Name == "wfrow" && i.ImageIndex != icon), "the bot shown as the operator");
+            Assert.Equal(new[] {"wfrow"}, rows());
+            using (new ChatClient(_fixture.Profile("wfrowop", BattleNetGame.STAR, "Rows")).Connect("Rows"))
+            {
+                Pump(() => rows().Contains("wfrowop"), "the other user listed again");
+                Assert.Equal(new[] {"wfrow", "wfrowop"}, rows());
+            }
+        }
+
+        [Fact]
+        public void ExitWithAConnectedBotDisconnectsItWhileTheWindowIsThere()
+        {
+            Start(Profile("wfexit"));
+            Bot bot = BotCore.Bots[0];
+            // Bot > Exit asks first; Yes is clicked.
+            EventHandler yes = (s, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                if (box != null) box.DialogResult = DialogResult.Yes;
+            };
+            Application.Idle += yes;
+            try
+            {
+                BotCore.ForceClose = false;
+                _form.Close();
+            }
+            finally
+            {
+                Application.Idle -= yes;
+            }
+            Assert.True(_form.IsDisposed, "the window closed");
+            Assert.False(bot.Con.IsConnected);
+            Assert.Contains(_form.ConsoleRTF, c => c.Args.OfType<string>().Any(a => a.Contains("[wfexit] BNET Disconnected")));
+        }
     }
 }

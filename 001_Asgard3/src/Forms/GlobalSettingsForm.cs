@@ -28,7 +28,7 @@ namespace Asgard3.Forms
         };
 
         private readonly CheckBox[] _options = new CheckBox[Options.GetLength(0)];
-        private readonly TextBox _banFilters = new TextBox {Location = new Point(12, 98), Size = new Size(180, 180), Multiline = true, ScrollBars = ScrollBars.Vertical};
+        private readonly TextBox _banFilters = new TextBox {Location = new Point(12, 98), Size = new Size(180, 180), Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical};
         private readonly Label _rtbFont = new Label {Location = new Point(118, 17), Size = new Size(274, 20)};
         private readonly Label _listFont = new Label {Location = new Point(118, 47), Size = new Size(274, 20)};
         private Font _chatFont = Functions.GlobalConfig.RTBFont;

@@ -913,6 +913,7 @@ namespace Asgard3.Forms
                 {
                     foreach (var bot in BotCore.Bots)
                     {
+                        bot.Con.Disconnect();
                         FileManager.Enqueue(new FileUserProfileItem(bot.Pro));
                         BotCore.SaveChatHistroy(bot);
                     }
@@ -1282,7 +1283,7 @@ namespace Asgard3.Forms
                 }
                 else
                 {
-                    list.Insert(0, data.Substring(0, 210));
+                    list.Insert(0, data.Substring(210));
                     data = data.Substring(0, 210);
                 }
             }

@@ -571,15 +571,15 @@ namespace Asgard3.UserControls
             ping.Font = GlobalConfig.ListViewFont;
             item.SubItems.Add(ping);
             // This uses the same top-of-list test as AddUserToChannel. If a pinned user's icon
-            // index differs from the listed row's, the row is inserted again at index 0 instead of
-            // being updated in place. That keeps it at the top after a flag change.
+            // index differs from the listed row's, the row is moved to index 0 instead of being
+            // updated in place. That keeps it at the top after a flag change.
             if (((int) user.User.Flags & 0x02) == 0x02 || ((int) user.User.Flags & 0x01) == 0x01)
             {
                 var useritem = ucChannel.FindItem(item.Name);
                 if (useritem != null)
                 {
                     if (useritem.ImageIndex != item.ImageIndex)
-                        ucChannel.InsertItem(item, 0);
+                        ucChannel.UpdateItem(item, 0);
                     else
                         ucChannel.UpdateItem(item);
                 }
