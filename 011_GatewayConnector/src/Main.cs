@@ -209,9 +209,11 @@ namespace GatewayConnector
                 Host.AddChat(Color.Red, string.Format("Stopping Gateway Connector Server on Port {0}", ServerPort));
                 if (SyncServer.WorkerSockets != null)
                 {
-                    // A client that has just gone has no connection left to shut down.
-                    foreach (var wsck in SyncServer.WorkerSockets.Where(w => w.Value.socket.Connected))
-                        wsck.Value.socket.Shutdown(SocketShutdown.Both);
+                    // A client that has just gone has no connection left to shut down. The server's
+                    // receive thread removes gone clients meanwhile, so a copy is walked, which
+                    // leaves an empty slot for one removed while it was made.
+                    foreach (var wsck in SyncServer.WorkerSockets.Values.ToArray().Where(w => w != null && w.socket.Connected))
+                        wsck.socket.Shutdown(SocketShutdown.Both);
                 }
                 SyncServer.StopServer();
             }

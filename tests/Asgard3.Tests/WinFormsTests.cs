@@ -376,6 +376,8 @@ namespace Asgard3.Tests
             Start(a, b);
             Bot bot = BotCore.Bots.Single(x => x.Pro.ConfigFile == "wffa");
             _form.Tab.SelectedTab = bot.MyTabPage;
+            // A green tab means logged on; the others must come after the bot is in its channel, to be joins.
+            Pump(() => bot.Con.CurrentChannel == "Filters", "the bot in its channel");
             Func<string, ToolStripItem> menu = name => bot.MyMenus.DropDownItems[name] ?? Item(bot.MyMenus.DropDownItems, "Display").DropDownItems[name];
             Func<string, bool> shown = text => bot.Chat.Any(c => c.Args.OfType<string>().Any(s => s.Contains(text)));
 
@@ -421,10 +423,11 @@ namespace Asgard3.Tests
         [Fact]
         public void ALongLineWithoutSpacesGoesOutWholeAndInOrder()
         {
-            Start(Profile("wfsplit"));
-            _form.Tab.SelectedTab = BotCore.Bots[0].MyTabPage;
+            // alice is there first, so the bot lists her at once and leaves no join held after the test.
             using (var alice = new ChatClient(_fixture.Profile("wfsplitalice")).Connect())
             {
+                Start(Profile("wfsplit"));
+                _form.Tab.SelectedTab = BotCore.Bots[0].MyTabPage;
                 Expect(alice, "wfsplit: ", "the bot in the channel");
                 string head = new string('a', 210), tail = new string('b', 90);
                 Type(head + tail);

@@ -34,12 +34,16 @@ namespace Asgard3.Filter
         private void QueueTimerElapsed(object sender, ElapsedEventArgs e)
         {
             // The busy flag keeps a tick from starting another pass while the previous one is
-            // still running.
-            if (_list.Count == 0)
-                _queueTimer.Stop();
-            else
-                if (_isProcessing == false)
-                    Process();
+            // still running. The empty list stops the timer under the lock Enqueue adds under, so
+            // an event added meanwhile never waits behind a stopped timer.
+            lock (_list)
+                if (_list.Count == 0)
+                {
+                    _queueTimer.Stop();
+                    return;
+                }
+            if (_isProcessing == false)
+                Process();
         }
 
         /// <summary>
@@ -180,10 +184,13 @@ namespace Asgard3.Filter
                     _list.RemoveAll(item => item.UserId == fe.UserId && item.Event == BattleNetChatEventID.Join);
                 }
             }
-            _list.Add(fe); // add to queue
             // Enqueue restarts the timer, which stops itself when the list drains.
-            if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
-                _queueTimer.Start();
+            lock (_list)
+            {
+                _list.Add(fe); // add to queue
+                if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
+                    _queueTimer.Start();
+            }
         }
         #endregion
     }

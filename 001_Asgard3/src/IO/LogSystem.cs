@@ -47,6 +47,8 @@ namespace Asgard3.IO {
                 Directory.CreateDirectory(ConnectionFunctions.FormatDirectory(LogDirectory));
             }
 
+            // A timer of an earlier Init stops, so no two passes write the same log file at once.
+            _logTimer.Dispose();
             _logTimer = new Timer();
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so Process runs off the
             // threads that call AddLog.
