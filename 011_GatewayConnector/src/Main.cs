@@ -281,6 +281,8 @@ namespace GatewayConnector
                 }
             }
 
+            // The accept and the first data of a client come on two threads; one adds it.
+            lock (Clients)
             if (!Clients.ContainsKey(index))
             {
                 var client = new GatewayClient(index);
@@ -670,6 +672,7 @@ namespace GatewayConnector
         {
             Host.AddChat(Color.Red, string.Format("Gateway Connector Client: {0} Connected.", index));
 
+            lock (Clients)
             if (!Clients.ContainsKey(index))
             {
                 var client = new GatewayClient(index);
