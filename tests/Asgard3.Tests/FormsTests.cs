@@ -39,7 +39,9 @@ namespace Asgard3.Tests
             _form = new MainForm(new[] {"/noupdates"});
             _form.Show();
             if (!autoLoad) return null;
-            Pump(() => BotCore.Bots.Count == 1 && BotCore.Bots[0].Con.IsConnected && BotCore.Bots[0].MyTabPage.ImageIndex == (int)TabColors.Green, "the bot connects");
+            // A green tab means logged on; the bot is in chat once it is in its channel.
+            Pump(() => BotCore.Bots.Count == 1 && BotCore.Bots[0].Con.IsConnected && BotCore.Bots[0].MyTabPage.ImageIndex == (int)TabColors.Green
+                && BotCore.Bots[0].Con.CurrentChannel != null, "the bot connects and enters its channel");
             return BotCore.Bots[0];
         }
 

@@ -94,7 +94,7 @@ namespace Asgard3.Tests
 
         /// <summary>
         /// Saves the profiles (loaded, connected, with a tab), opens the main window on them and
-        /// waits for every tab to turn green.
+        /// waits for every tab to turn green (logged on) and every bot to be in its channel.
         /// </summary>
         private void Start(params ProfileDatabase[] profiles)
         {
@@ -104,7 +104,8 @@ namespace Asgard3.Tests
             }
             _form = new MainForm(new[] {"/noupdates"});
             _form.Show();
-            Pump(() => BotCore.Bots.Count == profiles.Count(p => p.BotSettings.AutoLoad) && BotCore.Bots.All(b => b.MyTabPage.ImageIndex == (int)TabColors.Green), "the bots' tabs turn green");
+            Pump(() => BotCore.Bots.Count == profiles.Count(p => p.BotSettings.AutoLoad) && BotCore.Bots.All(b => b.MyTabPage.ImageIndex == (int)TabColors.Green && b.Con.CurrentChannel != null),
+                "the bots' tabs turn green and the bots are in their channels");
         }
 
         private ProfileDatabase Profile(string name, BattleNetGame game = BattleNetGame.STAR, params string[] plugins)
@@ -376,8 +377,6 @@ namespace Asgard3.Tests
             Start(a, b);
             Bot bot = BotCore.Bots.Single(x => x.Pro.ConfigFile == "wffa");
             _form.Tab.SelectedTab = bot.MyTabPage;
-            // A green tab means logged on; the others must come after the bot is in its channel, to be joins.
-            Pump(() => bot.Con.CurrentChannel == "Filters", "the bot in its channel");
             Func<string, ToolStripItem> menu = name => bot.MyMenus.DropDownItems[name] ?? Item(bot.MyMenus.DropDownItems, "Display").DropDownItems[name];
             Func<string, bool> shown = text => bot.Chat.Any(c => c.Args.OfType<string>().Any(s => s.Contains(text)));
 
