@@ -42,7 +42,13 @@ namespace Asgard3.Tests
             foreach (var other in Application.OpenForms.Cast<Form>().Where(f => f != _form).ToList()) other.Close();
             if (_form != null)
             {
-                foreach (var bot in BotCore.Bots) bot.Con.Disconnect();
+                // The window goes, but the process stays for the next test: a bot left selected
+                // would go on drawing its users into the next test's window.
+                foreach (var bot in BotCore.Bots)
+                {
+                    bot.IsSelected = false;
+                    bot.Con.Disconnect();
+                }
                 BotCore.ForceClose = true;
                 _form.Close();
                 _form.Dispose();
@@ -414,9 +420,14 @@ namespace Asgard3.Tests
             Field<ToolStripMenuItem>(_form, "toolStripMenuItem2").PerformClick(); // Connect All
             Pump(() => BotCore.Bots.All(x => x.MyTabPage.ImageIndex == (int)TabColors.Green), "Connect All connects them again");
 
-            menu("Unload").PerformClick();
-            Assert.Equal(new[] {"wffb"}, BotCore.Bots.Select(x => x.Pro.ConfigFile));
-            Assert.DoesNotContain(bot.MyTabPage, _form.Tab.TabPages.Cast<TabPage>());
+            // The bot shown on the first profile tab is unloaded from its menu; the other bot's tab
+            // takes its place, and the unloaded bot no longer draws into the window's lists.
+            Bot first = ((TabPageEx)_form.Tab.TabPages[2]).Bot;
+            _form.Tab.SelectedTab = first.MyTabPage;
+            first.MyMenus.DropDownItems["Unload"].PerformClick();
+            Assert.Equal(new[] {"wffa", "wffb"}.Where(n => n != first.Pro.ConfigFile), BotCore.Bots.Select(x => x.Pro.ConfigFile));
+            Assert.DoesNotContain(first.MyTabPage, _form.Tab.TabPages.Cast<TabPage>());
+            Assert.False(first.IsSelected, "the unloaded bot is no longer the window's shown bot");
         }
 
         [Fact]
