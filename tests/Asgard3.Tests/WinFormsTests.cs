@@ -483,6 +483,8 @@ namespace Asgard3.Tests
                 if (box != null) box.DialogResult = DialogResult.Yes;
             };
             Application.Idle += yes;
+            string saved = Path.Combine("Profiles", "wfexit.xml");
+            File.Delete(saved);
             try
             {
                 BotCore.ForceClose = false;
@@ -493,6 +495,7 @@ namespace Asgard3.Tests
                 Application.Idle -= yes;
             }
             Assert.True(_form.IsDisposed, "the window closed");
+            Assert.True(File.Exists(saved), "the profile is saved before the window closes");
             Assert.False(bot.Con.IsConnected);
             Assert.Contains(_form.ConsoleRTF, c => c.Args.OfType<string>().Any(a => a.Contains("[wfexit] BNET Disconnected")));
         }

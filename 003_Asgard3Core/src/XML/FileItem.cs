@@ -27,13 +27,17 @@ namespace Asgard3.Core.XML
 
         /// <summary>
         /// A worker is started only when none is running. A running worker picks up items added
-        /// later.
+        /// later. IsProcessing is set as the worker is queued, so a caller waiting on it (the main
+        /// window's Exit) waits for this item even before the worker starts.
         /// </summary>
         public static void Enqueue(FileItem item)
         {
             Files.Enqueue(item);
             if (!IsProcessing)
+            {
+                IsProcessing = true;
                 ThreadPool.QueueUserWorkItem(new WaitCallback(Process));
+            }
         }
 
         /// <summary>
