@@ -107,7 +107,6 @@ namespace Asgard3.Classes
         public void Dispose()
         {
             Con.Disconnect();
-            IsSelected = false;
             Pro.IsLoaded = false;
 
             // Delegates
@@ -1345,7 +1344,6 @@ namespace Asgard3.Classes
                     BotCore.SaveChatHistroy(this);
                     if (MyTabPage != null)
                         BotCore.Main.Tab.Controls.Remove(MyTabPage);
-                    IsSelected = false;
                     Con.Disconnect();
                     Pro.IsLoaded = false;
                     BotCore.Bots.Remove(this);
@@ -1356,16 +1354,13 @@ namespace Asgard3.Classes
         }
         /// <summary>
         /// Saves history, removes the tab, disconnects, and removes this profile from the loaded
-        /// list. The bot is deselected here: when the next tab takes the shown tab's place, the
-        /// selected index stays and no tab change runs, and a selected bot would go on drawing its
-        /// users into the window's lists.
+        /// list.
         /// </summary>
         public void UnloadMe()
         {
             BotCore.SaveChatHistroy(this);
             if (MyTabPage != null)
                 BotCore.Main.Tab.Controls.Remove(MyTabPage);
-            IsSelected = false;
             Con.Disconnect();
             Pro.IsLoaded = false;
             BotCore.Bots.Remove(this);

@@ -427,7 +427,6 @@ namespace Asgard3.Classes
         public static void HideTab(Bot bot)
         {
             Main.Tab.TabPages.Remove(bot.MyTabPage);
-            bot.IsSelected = false;
             bot.MyTabPage.Dispose();
             bot.MyTabPage = null;
         }

@@ -372,6 +372,7 @@ namespace Asgard3.Forms
             this.tabControl1.Size = new System.Drawing.Size(1033, 22);
             this.tabControl1.TabIndex = 4;
             this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.TabControl1SelectedIndexChanged);
+            this.tabControl1.ControlRemoved += new System.Windows.Forms.ControlEventHandler(this.TabControl1ControlRemoved);
             // 
             // tabPage1
             // 

@@ -653,6 +653,17 @@ namespace Asgard3.Forms
             }
         }
 
+        /// <summary>
+        /// When the next tab takes the removed shown tab's place, the selected index stays and no
+        /// tab change runs, so the removed tab's bot is deselected here; a selected bot would go
+        /// on drawing its users into the lists.
+        /// </summary>
+        private void TabControl1ControlRemoved(object sender, ControlEventArgs e)
+        {
+            if (e.Control == LastActive)
+                LastActive.Bot.IsSelected = false;
+        }
+
         private void TabControl1SelectedIndexChanged(object sender, EventArgs e)
         {
             try
