@@ -151,7 +151,7 @@ namespace Asgard3.Tests
                 kim.Client.HandleNewsEvent += (sender, e) => news = e;
                 kim.Client.HandleMessageBox += (style, text, caption) => { lock (boxes) boxes.Add(caption + ": " + text); };
                 kim.Connect();
-                Until(() => news != null && profiles.Any(p => p.ProfileType == BattleNetProfileRequestType.UserLogon), "news and the account record");
+                Until(() => { lock (profiles) return news != null && profiles.Any(p => p.ProfileType == BattleNetProfileRequestType.UserLogon); }, "news and the account record");
                 Assert.Equal(DateTime.Now.Year, profiles.First().AccountCreated.Year);
                 Assert.Equal(2, news.Entries.Count);
                 Assert.StartsWith("Welcome to Battle.net", news.Entries.Single(e => e.Timestamp == DateTime.MinValue).News);
@@ -159,10 +159,10 @@ namespace Asgard3.Tests
                 kim.Client.SendBnetPacket(BattleNetPacketID.SID_WRITEUSERDATA, Buffer(1, 4, "kim",
                     "profile\\age", "profile\\sex", "profile\\location", "profile\\description", "31", "F", "Oslo", "Plays at night"));
                 kim.Client.RequestProfile("kim", BattleNetProfileRequestType.Standard);
-                Until(() => profiles.Any(p => p.ProfileType == BattleNetProfileRequestType.Standard), "kim's own profile");
+                Until(() => { lock (profiles) return profiles.Any(p => p.ProfileType == BattleNetProfileRequestType.Standard); }, "kim's own profile");
                 lee.Connect();
                 lee.Client.RequestProfile("kim", BattleNetProfileRequestType.Standard);
-                Until(() => profiles.Count(p => p.ProfileType == BattleNetProfileRequestType.Standard) == 2, "kim's profile seen by lee");
+                Until(() => { lock (profiles) return profiles.Count(p => p.ProfileType == BattleNetProfileRequestType.Standard) == 2; }, "kim's profile seen by lee");
                 var seen = profiles.Last(p => p.ProfileType == BattleNetProfileRequestType.Standard);
                 Assert.Equal(new[] { "kim", "31", "F", "Oslo", "Plays at night" }, new[] { seen.Username, seen.Age, seen.Sex, seen.Location, seen.Description });
                 Assert.True(seen.ReadOnly);
@@ -177,7 +177,7 @@ namespace Asgard3.Tests
                 lee.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_READUSERDATA, own);
 
                 kim.Client.EnqueueMessage("/messagebox Maintenance at noon");
-                Until(() => boxes.Contains("Battle.net: Maintenance at noon"), "the message box");
+                Until(() => { lock (boxes) return boxes.Contains("Battle.net: Maintenance at noon"); }, "the message box");
             }
         }
     }
