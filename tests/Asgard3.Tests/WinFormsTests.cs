@@ -179,7 +179,7 @@ namespace Asgard3.Tests
             Functions.SaveProfile(new ProfileDatabase
             {
                 ConfigFile = "guitest",
-                ConnectionSettings = _fixture.Profile("guitest"),
+                ConnectionSettings = _fixture.Profile("guitest", BattleNetGame.STAR, "Window"),
                 BotSettings = new BotSettings {AutoLoad = true, AutoConnect = true, GUI = true, Trigger = "."}
             });
             _form = new MainForm(new[] {"/noupdates"});
@@ -187,13 +187,20 @@ namespace Asgard3.Tests
             Pump(() => BotCore.Bots.Count == 1 && BotCore.Bots[0].MyTabPage.ImageIndex == (int)TabColors.Green, "the bot's tab turns green");
             Bot bot = BotCore.Bots[0];
             Assert.Equal(new[] {"Console", "Updates", "guitest"}, _form.Tab.TabPages.Cast<TabPage>().Select(t => t.Text.Trim()));
+            // The bot is in a channel of its own first, so the other user is a plain user there.
+            Pump(() => bot.Con.CurrentChannel == "Window", "the bot joins its home channel");
 
-            using (var alice = new ChatClient(_fixture.Profile("alicegui")).Connect())
+            using (var alice = new ChatClient(_fixture.Profile("alicegui", BattleNetGame.STAR, "Window")).Connect("Window"))
             {
                 _form.Tab.SelectedTab = bot.MyTabPage;
                 var channel = Find<ucListView>("ucChannel").lstView;
                 Pump(() => channel.Items.Count == 2, "the channel list shows both users");
                 Assert.All(channel.Items.Cast<ListViewItem>(), item => Assert.True(item.ImageIndex > 0));
+                // A user who has not talked since the bot saw it is drawn idle; a talk makes it active.
+                Func<bool> aliceGray = () => channel.Items["alicegui"].ForeColor == System.Drawing.Color.Gray;
+                Pump(aliceGray, "a user who has not talked is gray");
+                int ticks = 0;
+                bot.Channel.Timer.Tick += (s, e) => ticks++;
 
                 var input = Find<TextBox>("textBox1");
                 input.Text = "hello from the window";
@@ -205,6 +212,9 @@ namespace Asgard3.Tests
                 alice.Client.EnqueueMessage("/w guitest psst");
                 Pump(() => bot.Chat.Any(c => c.Args.Contains("hi window")) && bot.Whisper.Any(c => c.Args.OfType<string>().Any(s => s.Contains("psst"))),
                     "talk and whisper show in the chat");
+                ticks = 0;
+                Pump(() => ticks >= 2, "the idle timer ticks twice after the talk");
+                Assert.False(aliceGray(), "a user who has just talked is not gray");
 
                 bot.MyDatabase.AddUser("alicegui", "test", DbFlags.Template);
                 alice.Client.EnqueueMessage(".ver");

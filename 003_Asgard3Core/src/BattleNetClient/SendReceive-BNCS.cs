@@ -589,8 +589,7 @@ namespace Asgard3.Core.BattleNetClient
                 case BattleNetChatEventID.Talk:
                 case BattleNetChatEventID.Emote:
                     item = con.UserList.Find(name) ?? con.UserList.Add(user);
-                    item.LastTalk = DateTime.Now;
-                    item.IsIdle = false;
+                    item.LastMessageTime = DateTime.Now;
                     bool filtered = IsSpam(item, text);
                     if (filtered)
                         con.PassUserFiltered(item);
