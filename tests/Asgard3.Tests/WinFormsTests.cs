@@ -176,19 +176,15 @@ namespace Asgard3.Tests
         [Fact]
         public void SavedProfileLoadsConnectsChatsAndAnswersCommands()
         {
-            Functions.SaveProfile(new ProfileDatabase
+            // The bot is in a channel of its own first, so the other user is a plain user there.
+            Start(new ProfileDatabase
             {
                 ConfigFile = "guitest",
                 ConnectionSettings = _fixture.Profile("guitest", BattleNetGame.STAR, "Window"),
                 BotSettings = new BotSettings {AutoLoad = true, AutoConnect = true, GUI = true, Trigger = "."}
             });
-            _form = new MainForm(new[] {"/noupdates"});
-            _form.Show();
-            Pump(() => BotCore.Bots.Count == 1 && BotCore.Bots[0].MyTabPage.ImageIndex == (int)TabColors.Green, "the bot's tab turns green");
             Bot bot = BotCore.Bots[0];
             Assert.Equal(new[] {"Console", "Updates", "guitest"}, _form.Tab.TabPages.Cast<TabPage>().Select(t => t.Text.Trim()));
-            // The bot is in a channel of its own first, so the other user is a plain user there.
-            Pump(() => bot.Con.CurrentChannel == "Window", "the bot joins its home channel");
 
             using (var alice = new ChatClient(_fixture.Profile("alicegui", BattleNetGame.STAR, "Window")).Connect("Window"))
             {
