@@ -500,6 +500,7 @@ namespace Operator {
 		private void HandleKickBan(String command, UserItem user, String message, CommandLocation cl) {
 			// The short aliases k and b are sent as the server's /kick and /ban.
 			command = command == "K" ? "KICK" : command == "B" ? "BAN" : command;
+			if (String.IsNullOrEmpty(message)) return;
 			String[] inputConvert = message.Split(" ".ToCharArray(), 2);
 			if (inputConvert.Length != 2)
 				inputConvert = new[] { message, null };
@@ -533,7 +534,7 @@ namespace Operator {
 			// or banned by its own name, and protected users are silently left out.
 			if (username.Contains("*")) {
 				foreach (UserItem user in this.Bot.Client.UserList.UsersInChannel) {
-					if (WildCardCheck(username, user.User.UnformattedName) && !CanDoCommand(user.User.UnformattedName, disallowed, cl))
+					if (WildCardCheck(username, user.User.UnformattedName) && (disallowed == DbFlags.All || !CanDoCommand(user.User.UnformattedName, disallowed, cl)))
 						DoKickBan(u, command, user.User.UnformattedName, message, disallowed, cl);
 				}
 				return;
@@ -592,11 +593,10 @@ namespace Operator {
 					Bot.Client.EnqueueMessage("/unban *" + message);
 				else
 					Bot.Client.EnqueueMessage("/unban " + message);
-				// This looks up the requester, not the unbanned name, and returns before the ban
-				// list is updated when the requester is not in the list.
-				UserItem userTemp = Bot.Client.UserList.Find(user.User);
-				if (userTemp == null) return;
-				userTemp.IsFiltered = false;
+				// The unbanned user, when in the channel, is no longer filtered.
+				UserItem userTemp = Bot.Client.UserList.Find(message);
+				if (userTemp != null)
+					userTemp.IsFiltered = false;
 				lock (Bans) {
 					Bans.Remove(message);
 				}
@@ -822,12 +822,12 @@ namespace Operator {
 		#endregion
 		#region HandleSay
 		/// <summary>
-		/// Leading slashes are stripped only for users with CommandExploit. A message made only of
+		/// Leading slashes are stripped for users without CommandExploit. A message made only of
 		/// slashes is dropped.
 		/// </summary>
 		private void HandleSay(String command, UserItem u, String message, CommandLocation from) {
 			if (!CanDoCommand(u, Bot.CommandFlags[command], from)) return;
-			if (CanDoCommand(u, DbFlags.CommandExploit, from))
+			if (!CanDoCommand(u, DbFlags.CommandExploit, from))
 				while (message.StartsWith("/")) {
 					if (message.Length == 1)
 						return;
@@ -1168,7 +1168,7 @@ namespace Operator {
 			this.AddCommand("memberinfo", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandleMemberInfo);
 			this.AddCommand("sfc", DbFlags.OwnerAccess | DbFlags.Program, this.HandleSafeListClan);
 			this.AddCommand("safelistclan", DbFlags.OwnerAccess | DbFlags.Program, this.HandleSafeListClan);
-			this.AddCommand("removemember", DbFlags.OwnerAccess | DbFlags.PrefixBanned, this.HandleClanRemove);
+			this.AddCommand("removemember", DbFlags.OwnerAccess | DbFlags.PrefixOperatorAccess, this.HandleClanRemove);
 			this.AddCommand("bancount", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandleBanCount);
 			this.AddCommand("ping", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandlePing);
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANRANKCHANGE, this.ParseClanRankChange);

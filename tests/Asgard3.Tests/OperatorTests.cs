@@ -48,9 +48,11 @@ namespace Asgard3.Tests
         [Fact]
         public void DatabaseAndChannelCommandsAnswerOnlyUsersWithTheirFlags()
         {
-            using (var host = Bot("opbot", "OpRoom", BattleNetGame.STAR, "opowner:A", "opjunior:J"))
+            using (var host = Bot("opbot", "OpRoom", BattleNetGame.STAR, "opowner:A", "opjunior:J", "opprefix:X"))
             using (var owner = new ChatClient(server.Profile("opowner", channel: "OpRoom")).Connect("OpRoom"))
             using (var stranger = new ChatClient(server.Profile("opstranger", channel: "OpRoom")).Connect("OpRoom"))
+            using (var prefix = new ChatClient(server.Profile("opprefix", channel: "OpRoom")).Connect("OpRoom"))
+            using (var wild = new ChatClient(server.Profile("opwildone", channel: "OpRoom")).Connect("OpRoom"))
             {
                 foreach (var command in new[] { ".bancount", ".whois opowner", ".commands", ".say hi" })
                     stranger.Client.EnqueueMessage("/w opbot " + command);
@@ -81,8 +83,23 @@ namespace Asgard3.Tests
 
                 owner.Client.EnqueueMessage("/w opbot .say hello room");
                 stranger.WaitFor("Talk opbot: hello room");
-                Assert.True(host.Bot.IsCommand("/force say /forced"));
-                stranger.WaitFor("Talk opbot: forced");
+                // A user without CommandExploit says a command as plain text; the console's is run.
+                prefix.Client.EnqueueMessage("/w opbot .say /me waves");
+                stranger.WaitFor("Talk opbot: me waves");
+                Assert.True(host.Bot.IsCommand("/force say /me forced"));
+                stranger.WaitFor("Emote opbot: forced");
+
+                // From the console: a kick with no name does nothing, a wildcard kicks whom it
+                // matches, and an unban takes the name off the ban list.
+                Assert.True(host.Bot.IsCommand("/k"));
+                Assert.True(host.Bot.IsCommand("/k opwild* bye"));
+                owner.WaitFor("InformationEvent : opwildone was kicked out of the channel by opbot (bye).");
+                Assert.True(host.Bot.IsCommand("/ban opwildone"));
+                owner.WaitFor("InformationEvent : opwildone was banned by opbot.");
+                Assert.True(host.Bot.IsCommand("/unban opwildone"));
+                owner.WaitFor("InformationEvent : opwildone was unbanned by opbot.");
+                owner.Client.EnqueueMessage("/w opbot .bancount");
+                owner.WaitFor("Whisper opbot: Ban Count: 0");
 
                 owner.Client.EnqueueMessage("/w opbot .k opstranger bye");
                 owner.WaitFor("InformationEvent : opstranger was kicked out of the channel by opbot (bye).");
@@ -146,10 +163,11 @@ namespace Asgard3.Tests
         [Fact]
         public void ClanCommandsReachTheClanAndTheirAnswersComeBack()
         {
-            using (var host = Bot("opclan", "OpClans", BattleNetGame.W3XP, "opchief:A"))
+            using (var host = Bot("opclan", "OpClans", BattleNetGame.W3XP, "opchief:A", "opbarred:Z"))
             using (var chief = new ChatClient(server.Profile("opchief", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
             using (var mate = new ChatClient(server.Profile("opmate", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
             using (var recruit = new ChatClient(server.Profile("oprecruit", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
+            using (var barred = new ChatClient(server.Profile("opbarred", BattleNetGame.W3XP, "OpClans")).Connect("OpClans"))
             {
                 foreach (var c in new[] { chief, mate, recruit })
                     c.AcceptClanInvitations();
@@ -164,9 +182,12 @@ namespace Asgard3.Tests
                 WaitStart(chief, "Whisper opclan: opmate is in Clan OPC (Op Clan) with the rank of Grunt and joined on");
                 chief.Client.EnqueueMessage("/w opclan .invite oprecruit");
                 chief.WaitFor("Whisper opclan: Clan invite response: Invitation_accepted, regarding: oprecruit.");
+                // A user with the banned prefix may not remove members.
+                barred.Client.EnqueueMessage("/w opclan .removemember oprecruit");
                 chief.Client.EnqueueMessage("/w opclan .removemember oprecruit");
                 chief.WaitFor("Whisper opclan: Remove Clan Member oprecruit has Removed.");
                 Assert.DoesNotContain(mate.Lines.ToList(), l => l.StartsWith("Whisper opclan"));
+                Assert.DoesNotContain(barred.Lines.ToList(), l => l.StartsWith("Whisper opclan"));
             }
         }
 
