@@ -201,29 +201,33 @@ namespace GatewayConnector
                     int current = 0;
                     try
                     {
+                        // The clients' slots, which have gaps where clients have gone.
+                        int[] slots;
+                        lock (lockWorkers)
+                            slots = new List<int>(WorkerSockets.Keys).ToArray();
 
-                        while (current != WorkerSockets.Count)
+                        while (current != slots.Length)
                         {
 
-                            IpData ipInfo = m_IpData[RemoteIP(WorkerSockets[current].socket)];
+                            IpData ipInfo = m_IpData[RemoteIP(WorkerSockets[slots[current]].socket)];
                             if (ipInfo.IsIPBanned())
                             {
                                 // Disconnect client
 
 
-                                WorkerSockets[current].socket.Shutdown(SocketShutdown.Both);
-                                passClientDisconnected(current);
-                                
+                                WorkerSockets[slots[current]].socket.Shutdown(SocketShutdown.Both);
+                                passClientDisconnected(slots[current]);
+                                current++;
 
                             }
                             else
                             {
-                                TimeSpan timeSince = TimeSpan.FromTicks(DateTime.Now.Ticks - WorkerSockets[current].lastActive.Ticks);
+                                TimeSpan timeSince = TimeSpan.FromTicks(DateTime.Now.Ticks - WorkerSockets[slots[current]].lastActive.Ticks);
 
                                 if (timeSince.TotalMinutes > 1) // Idle limit is 60 seconds
                                 {
-                                    WorkerSockets[current].socket.Shutdown(SocketShutdown.Both);
-                                    passClientDisconnected(current);
+                                    WorkerSockets[slots[current]].socket.Shutdown(SocketShutdown.Both);
+                                    passClientDisconnected(slots[current]);
                                 } 
 
                                 current++;
@@ -278,14 +282,17 @@ namespace GatewayConnector
         {
             try
             {
-                IpData ip = m_IpData[RemoteIP(WorkerSockets[index].socket)];
-                ip.Sockets.Remove(WorkerSockets[index]);
-                ip.CurrentConnections--;
-
-                if (!m_OpenClients.Contains(index)) // Avoid freeing the same slot twice
+                lock (lockWorkers)
                 {
-                    m_OpenClients.Add(index);
-                    WorkerSockets.Remove(index);
+                    IpData ip = m_IpData[RemoteIP(WorkerSockets[index].socket)];
+                    ip.Sockets.Remove(WorkerSockets[index]);
+                    ip.CurrentConnections--;
+
+                    if (!m_OpenClients.Contains(index)) // Avoid freeing the same slot twice
+                    {
+                        m_OpenClients.Add(index);
+                        WorkerSockets.Remove(index);
+                    }
                 }
                 if (Event_ClientDisconnected != null)
                 {
@@ -330,50 +337,53 @@ namespace GatewayConnector
         #region shared
         int CreateClient(IAsyncResult asyn)
         {
-            int index = m_ClientCount;
-
-            if (m_OpenClients.Count > 0)
+            lock (lockWorkers)
             {
-                index = (int)m_OpenClients[0];
-                m_OpenClients.Remove(index);
-            }
-            else
-            {
-                m_ClientCount++;
-            }
+                int index = m_ClientCount;
 
-            Socket tempSkt = m_MainSocket.EndAccept(asyn);
-            string ipRemote = RemoteIP(tempSkt);
+                if (m_OpenClients.Count > 0)
+                {
+                    index = (int)m_OpenClients[0];
+                    m_OpenClients.Remove(index);
+                }
+                else
+                {
+                    m_ClientCount++;
+                }
 
-            IpData ipStore;
-            // Check if IP already has a connection.
-            if (m_IpData.ContainsKey(ipRemote))
-            {
-                ipStore = m_IpData[ipRemote];
-                ipStore.AddConnectAttempt(CurrentCycle);
-                ipStore.Sockets.Add(tempSkt);
-                ipStore.CurrentConnections++;
+                Socket tempSkt = m_MainSocket.EndAccept(asyn);
+                string ipRemote = RemoteIP(tempSkt);
 
-            }
-            else // Add to ip list
-            {
-                ipStore = new IpData(this);
-                ipStore.CurrentConnections++;
-                ipStore.AddConnectAttempt(CurrentCycle);
-                m_IpData.Add(ipRemote, ipStore);
-            }
+                IpData ipStore;
+                // Check if IP already has a connection.
+                if (m_IpData.ContainsKey(ipRemote))
+                {
+                    ipStore = m_IpData[ipRemote];
+                    ipStore.AddConnectAttempt(CurrentCycle);
+                    ipStore.Sockets.Add(tempSkt);
+                    ipStore.CurrentConnections++;
 
-            // Add worker socket
-            if (WorkerSockets.ContainsKey(index))
-            {
-                WorkerSockets[index] = new WorkerSocket(tempSkt, DateTime.Now, ipStore, index);
-            }
-            else
-            {
-                WorkerSockets.Add(index, new WorkerSocket(tempSkt, DateTime.Now, ipStore, index));
-            }
+                }
+                else // Add to ip list
+                {
+                    ipStore = new IpData(this);
+                    ipStore.CurrentConnections++;
+                    ipStore.AddConnectAttempt(CurrentCycle);
+                    m_IpData.Add(ipRemote, ipStore);
+                }
 
-            return index;
+                // Add worker socket
+                if (WorkerSockets.ContainsKey(index))
+                {
+                    WorkerSockets[index] = new WorkerSocket(tempSkt, DateTime.Now, ipStore, index);
+                }
+                else
+                {
+                    WorkerSockets.Add(index, new WorkerSocket(tempSkt, DateTime.Now, ipStore, index));
+                }
+
+                return index;
+            }
         }
 
         public void WaitForData(SocketPacket sckPck)
@@ -500,7 +510,7 @@ namespace GatewayConnector
                                     new byte[1] { theSockId.tempbuffer[0] }, ipStore);
 
                         Array.Copy(theSockId.tempbuffer, 1, theSockId.tempbuffer, 0, theSockId.tempbuffer.Length - 1);
-                        Array.Resize(ref theSockId.tempbuffer, theSockId.tempbuffer.Length + iRx - 1);
+                        Array.Resize(ref theSockId.tempbuffer, theSockId.tempbuffer.Length - 1);
                     }
                     else
                     {
@@ -526,8 +536,8 @@ namespace GatewayConnector
                         byte[] temparray = new byte[1];
                         Array.Copy(theSockId.tempbuffer, 0, temparray, 0, 1);
                         passDataReceived(theSockId.socket, theSockId.index, new byte[1] { theSockId.tempbuffer[0] }, ipStore);
-                        Array.Copy(theSockId.tempbuffer, 1, theSockId.tempbuffer, 0, theSockId.tempbuffer.Length - 5);
-                        Array.Resize(ref theSockId.tempbuffer, theSockId.tempbuffer.Length + iRx - 5);
+                        Array.Copy(theSockId.tempbuffer, 1, theSockId.tempbuffer, 0, theSockId.tempbuffer.Length - 1);
+                        Array.Resize(ref theSockId.tempbuffer, theSockId.tempbuffer.Length - 1);
                     }
 
                 }
@@ -592,15 +602,15 @@ namespace GatewayConnector
 
                             packetLength = PacketFound(theSockId);
                         }
+                        theSockId.tempbuffer = new byte[0];
                         break;
                     }
                 default:
                     {
-
+                        theSockId.tempbuffer = new byte[0];
                         break;
                     }
             }
-            theSockId.tempbuffer = new byte[0];
             theSockId.databuffer = new byte[1024];
 
             WaitForData(theSockId);
@@ -649,9 +659,11 @@ namespace GatewayConnector
             }
             catch (SocketException)
             {
+                m_MainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
             }
             catch (Exception)
             {
+                m_MainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
             }
         }
 

@@ -16,6 +16,8 @@ namespace GatewayConnector
         public bool TelnetUsernameStatus { get; set; }
         public bool X29 { get; set; }
         public bool X3A { get; set; }
+        public bool LoggedOn { get; set; }
+        public NlsCheck Nls { get; set; }
 
         public GatewayClient(int index)
         {

@@ -424,6 +424,13 @@ namespace GatewayConnector
                                 else if (data.Length > 1)
                                 {
                                     Send(instance, Encoding.ASCII.GetBytes("Password:"));
+                                    // The password is the bot's account's, as the name is.
+                                    if (!String.Equals(text, Host.Client.Settings.password, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        Send(instance, "Login incorrect.");
+                                        instance.TelnetUsernameStatus = false;
+                                        return;
+                                    }
                                     instance.TelnetPasswordStatus = true;
                                     instance.TelnetLoginStatus = true;
 
@@ -750,7 +757,7 @@ namespace GatewayConnector
         private void Handle_0x0C(Socket sck, int index, DataReader reader, IpData ip, GatewayClient client) //- SID_JOINCHANNEL (BW Only)
         {
             var joinType = reader.ReadInt32();
-            if (Host.Client.IsConnected)
+            if (Host.Client.IsConnected && client.LoggedOn)
             {
                 var channel = reader.ReadCString();
                 if (!String.IsNullOrEmpty(Host.Client.CurrentChannel))
@@ -803,7 +810,7 @@ namespace GatewayConnector
 
         private void Handle_0x0E(Socket sck, int index, DataReader reader, IpData ip, GatewayClient client) //- SID_CHATCOMMAND (BW Only)
         {
-            if (Host.Client.IsConnected)
+            if (Host.Client.IsConnected && client.LoggedOn)
             {
                 string command = reader.ReadCString();
                 Host.Client.EnqueueMessage(command);
@@ -870,9 +877,10 @@ namespace GatewayConnector
             client.Username = !String.IsNullOrEmpty(Host.Client.UniqueUserName)
                 ? Host.Client.UniqueUserName
                 : Host.Client.Settings.username;
+            client.LoggedOn = PasswordHashMatches(pbcchash, checksumType, serverToken);
 
             var packet = new BncsPacket(0x29);
-            packet.InsertInt32(1);
+            packet.InsertInt32(client.LoggedOn ? 1 : 0);
 
             Send(client, packet.GetData());
         }
@@ -920,9 +928,10 @@ namespace GatewayConnector
             client.Username = !String.IsNullOrEmpty(Host.Client.UniqueUserName)
                 ? Host.Client.UniqueUserName
                 : Host.Client.Settings.username;
+            client.LoggedOn = PasswordHashMatches(pbcchash, checksumType, serverToken);
 
             var packet = new BncsPacket(0x3a);
-            packet.InsertInt32(0);
+            packet.InsertInt32(client.LoggedOn ? 0 : 2);
 
             Send(client, packet.GetData());
         }
@@ -954,21 +963,24 @@ namespace GatewayConnector
         {
             var clientPublicKey = reader.ReadByteArray(32);
             client.Username = reader.ReadCString().Trim();
+            client.Nls = new NlsCheck(client.Username, Host.Client.Settings.password, clientPublicKey);
             client.Username = !String.IsNullOrEmpty(Host.Client.UniqueUserName)
                 ? Host.Client.UniqueUserName
                 : Host.Client.Settings.username;
 
             var packet = new BncsPacket(0x53);
             packet.InsertInt32(0);
-            packet.InsertByteArray(new byte[64]);
+            packet.InsertByteArray(client.Nls.Salt);
+            packet.InsertByteArray(client.Nls.ServerKey);
 
             Send(client, packet.GetData());
         }
 
         private void Handle_0x54(Socket sck, int index, DataReader reader, IpData ip, GatewayClient client) //- SID_AUTH_ACCOUNTLOGONPROOF 
         {
+            client.LoggedOn = client.Nls != null && client.Nls.Verify(reader.ReadByteArray(20));
             var packet = new BncsPacket(0x54);
-            packet.InsertInt32(0);
+            packet.InsertInt32(client.LoggedOn ? 0 : 2);
             packet.InsertByteArray(new byte[20]);
             packet.InsertCString("");
 
@@ -976,6 +988,14 @@ namespace GatewayConnector
         }
 
 
+
+        /// <summary>
+        /// The old logons' password hash, XSha1(client token, server token, XSha1(password)), is the bot's password's.
+        /// </summary>
+        private bool PasswordHashMatches(byte[] hash, int clientToken, int serverToken)
+        {
+            return OldAuth.DoubleHashPassword(Encoding.ASCII.GetBytes(Host.Client.Settings.password.ToLower()), clientToken, serverToken).SequenceEqual(hash);
+        }
 
         #endregion
 

@@ -66,7 +66,12 @@ namespace Asgard3.Tests
                     text.WaitText("Enter your login name and password.");
                     text.Line("someone");
                     text.WaitText("Username: gwbot");
-                    text.Line("anything");
+                    // The password is the bot's account's.
+                    text.Line("wrong");
+                    text.WaitText("Login incorrect.");
+                    Assert.DoesNotContain("1007 CHANNEL", text.Text);
+                    text.Line("someone");
+                    text.Line("secret");
                     text.WaitText("1007 CHANNEL \"GateRoom\"");
                     text.WaitText("1001 USER gwother 0002 [STAR]");
                     text.WaitText("1001 USER gwbot");
@@ -106,9 +111,9 @@ namespace Asgard3.Tests
 
                 using (var bin = new RawClient(port))
                 {
-                    bin.Send(1);
+                    // The protocol byte and the first packet come in one segment.
                     // SID_CLIENTID is answered with its own id (the first commit answered it as 0x50).
-                    bin.Send(Bncs(0x05, new DataBuffer()));
+                    bin.Send(new byte[] { 1 }.Concat(Bncs(0x05, new DataBuffer())).ToArray());
                     bin.WaitPacket(0x05);
                     var info = new DataBuffer();
                     info.InsertInt32(0);
@@ -120,16 +125,42 @@ namespace Asgard3.Tests
                     var check = new DataBuffer();
                     check.InsertInt32(0);
                     check.InsertInt32(0);
-                    bin.Send(Bncs(0x51, check));
+                    // A packet split over two reads.
+                    bin.Send(Bncs(0x51, check).Take(6).ToArray());
+                    bin.Send(Bncs(0x51, check).Skip(6).ToArray());
                     Assert.Equal(0, BitConverter.ToInt32(bin.WaitPacket(0x51), 4));
+
+                    // A wrong password hash is refused, and chat waits for a logon.
+                    var wrong = new DataBuffer();
+                    wrong.InsertInt32(1);
+                    wrong.InsertInt32(2);
+                    wrong.InsertByteArray(new byte[20]);
+                    wrong.InsertCString("someone");
+                    bin.Send(Bncs(0x29, wrong));
+                    Assert.Equal(0, BitConverter.ToInt32(bin.WaitPacket(0x29), 4));
+                    var early = new DataBuffer();
+                    early.InsertCString("said before logon");
+                    bin.Send(Bncs(0x0E, early));
 
                     var logon = new DataBuffer();
                     logon.InsertInt32(1);
                     logon.InsertInt32(2);
-                    logon.InsertByteArray(new byte[20]);
+                    logon.InsertByteArray(OldAuth.DoubleHashPassword(Encoding.ASCII.GetBytes("secret"), 1, 2));
                     logon.InsertCString("someone");
                     bin.Send(Bncs(0x3A, logon));
                     Assert.Equal(0, BitConverter.ToInt32(bin.WaitPacket(0x3A), 4));
+
+                    // An NLS logon's proof is checked against the password too.
+                    var nls = new NLS("someone", "secret");
+                    var challenge = new DataBuffer();
+                    challenge.InsertByteArray(nls.LoginChallenge());
+                    challenge.InsertCString("someone");
+                    bin.Send(Bncs(0x53, challenge));
+                    byte[] keys = bin.WaitPacket(0x53);
+                    var proof = new DataBuffer();
+                    proof.InsertByteArray(nls.LoginProof(keys.Skip(8).Take(32).ToArray(), keys.Skip(40).Take(32).ToArray()));
+                    bin.Send(Bncs(0x54, proof));
+                    Assert.Equal(0, BitConverter.ToInt32(bin.WaitPacket(0x54), 4));
 
                     var enter = new DataBuffer();
                     enter.InsertCString("");
@@ -150,6 +181,7 @@ namespace Asgard3.Tests
                     say.InsertCString("hi from binary");
                     bin.Send(Bncs(0x0E, say));
                     other.WaitFor("Talk gwbinbot: hi from binary");
+                    Assert.DoesNotContain(other.Lines.ToList(), l => l.Contains("said before logon"));
                 }
                 Assert.Contains("ff 0e", File.ReadAllText(Path.Combine(host.Folder, "Logs", "Plugins", "GatewayConnection", "gwbinbot", "0.log")));
             }
@@ -209,7 +241,7 @@ namespace Asgard3.Tests
                 Send(Encoding.ASCII.GetBytes(line + "\r\n"));
             }
 
-            string Text
+            public string Text
             {
                 get { lock (received) return Encoding.ASCII.GetString(received.ToArray()); }
             }
