@@ -825,6 +825,7 @@ namespace Asgard3_CLI
             // The loop runs over a copy so it stays valid even if Unload changes Plugins.
             foreach (IPlugin item in this.Plugins.ToList()) {
                 item.Unload();
+                this.Plugins.Remove(item);
             }
 
             this.LoadPlugins();
@@ -860,6 +861,7 @@ namespace Asgard3_CLI
             m.AddRange(this.Plugins.Where(p => !this.Pro.Plugins.Contains(p.Filename)));
             foreach (IPlugin plugin in m) {
                 plugin.Unload();
+                this.Plugins.Remove(plugin);
             }
 
             m.Clear();
@@ -915,10 +917,10 @@ namespace Asgard3_CLI
                     break;
 
                 case FormatUserNameType.StrippedContains:
-                    // This tests Contains but cuts tag1's length from the end of the name.
+                    // tag1 is taken out of the name wherever it appears.
                     if (lower.Contains(lowerTag1))
                     {
-                        return username.Substring(0, username.Length - lowerTag1.Length);
+                        return username.Remove(lower.IndexOf(lowerTag1, StringComparison.Ordinal), lowerTag1.Length);
                     }
                     break;
             }

@@ -137,7 +137,6 @@ namespace Asgard3_CLI {
                     if (r.ContentLength != file.Length || r.LastModified.CompareTo(dateTime) >= 0) {
                         if (i.Type == UpdateType.Optional) return false;
                         if (i.Type != UpdateType.Optional) {
-                            File.Delete(ConnectionFunctions.FormatDirectory(i.FilePath));
                             DownloadFile(i);
                             return true;
                         }
@@ -154,7 +153,10 @@ namespace Asgard3_CLI {
             if (!IsInsideBaseFolder(i.FilePath)) return;
             try {
                 Console.WriteLine(Resources.DownloadingFile, ConnectionFunctions.FormatDirectory(i.FilePath));
-                MyWeb.DownloadFile(i.FileURL, ConnectionFunctions.FormatDirectory(i.FilePath));
+                // The download goes beside the file, which it replaces only once it has arrived.
+                MyWeb.DownloadFile(i.FileURL, ConnectionFunctions.FormatDirectory(i.FilePath) + ".download");
+                File.Copy(ConnectionFunctions.FormatDirectory(i.FilePath) + ".download", ConnectionFunctions.FormatDirectory(i.FilePath), true);
+                File.Delete(ConnectionFunctions.FormatDirectory(i.FilePath) + ".download");
             } catch (WebException) { }
         }
     }

@@ -69,7 +69,7 @@ namespace Asgard3_CLI {
             ServerDatabase.Init();
             if (ConnectionFunctions.IsLinux()) {
                 foreach (var item in Functions.RelocatedPlugins()) {
-                    File.Copy(item, ConnectionFunctions.FormatDirectory("Plugins\\" + item));
+                    File.Copy(item, ConnectionFunctions.FormatDirectory("Plugins\\" + item), true);
                     File.Delete(ConnectionFunctions.FormatDirectory(item));
                 }
             }

@@ -234,9 +234,10 @@ namespace Asgard3.Core
             for (var i = 0; i != files.Length; i++)
             {
                 var b = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
-                if (files[i].ToLower().StartsWith("lockdown-IX86"))
+                if (b[b.Length - 1].ToLower().StartsWith("lockdown-ix86"))
                 {
                     var name = b[b.Length - 1];
+                    retVal.Add(name);
                 }
             }
             return retVal;

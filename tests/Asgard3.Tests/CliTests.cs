@@ -42,6 +42,10 @@ namespace Asgard3.Tests
                 // Typed at the console: runs locally and answers into the channel.
                 Assert.True(host.Bot.IsCommand("/ver"));
                 stranger.WaitFor("Talk clibot: " + answer);
+
+                // A lockdown file in the working folder is listed by its name.
+                File.WriteAllText(Path.Combine(host.Folder, "lockdown-IX86-00.mpq"), "");
+                Assert.Equal(new List<string> { "lockdown-IX86-00.mpq" }, Functions.RelocatedLockdown());
             }
         }
 

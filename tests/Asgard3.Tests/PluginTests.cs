@@ -119,6 +119,10 @@ namespace Asgard3.Tests
         [Fact]
         public void ExamplePluginAddsItsUserPacesChatAndListsTheChannel()
         {
+            // A reader with nothing left gives -1 for a number.
+            var reader = new CommandReader("7");
+            Assert.Equal(7, reader.GetNumber());
+            Assert.Equal(-1, reader.GetNumber());
             var (host, c) = Join("example", "ExamplePlugin.dll", new[] { "exwatch" });
             try
             {
@@ -216,6 +220,9 @@ namespace Asgard3.Tests
                     c[0].WaitFor("Whisper winamp: Winamp - (" + step.Split(':')[1]);
                 }
                 Assert.Equal(7, c[0].Lines.Count(l => l.StartsWith("Whisper winamp:")));
+                // A reload starts the plugin again, so its command is there after it.
+                host.Bot.ReloadPlugins();
+                Assert.True(host.Bot.Commands.ContainsKey("WINAMP"));
             }
             finally
             {

@@ -202,6 +202,10 @@ namespace Asgard3.Tests
             // The server list download (https, refused here) leaves the cached list alone and is not retried.
             Assert.Equal(servers, File.ReadAllText(Local("bnetdocs_servers.json")));
             Assert.Equal(1, Requests("CONNECT bnetdocs.org:443"));
+            // A download that fails keeps the copy it was to replace.
+            Keep("kept.bin", "old\n");
+            Asgard3_CLI.BotCore.DownloadFile(new UpdateItem { FilePath = "kept.bin", FileURL = "http://files.example/gone.bin" });
+            Assert.Equal("old\n", File.ReadAllText(Local("kept.bin")));
         }
 
         [Fact]

@@ -1559,11 +1559,12 @@ namespace Asgard3.Classes
         /// </summary>
         public void ReloadPlugins()
         {
-            // ToList snapshots the list while iterating. The plugins are unloaded but not removed,
-            // so IsPluginLoaded still sees them and LoadPlugins will not re-add them.
+            // ToList snapshots the list while iterating. Each plugin is unloaded and removed, so
+            // LoadPlugins starts it again.
             foreach (IPlugin plug in Plugins.ToList())
             {
                 plug.Unload();
+                Plugins.Remove(plug);
                 Chat.Add(new ChatItemInternalMessage(this, "Unloading plugin " + plug.Name));
             }
             LoadPlugins();
@@ -1596,12 +1597,13 @@ namespace Asgard3.Classes
             }
             enabled.Clear();
 
-            // Plugins no longer listed in the profile are unloaded here but stay in the Plugins
+            // Plugins no longer listed in the profile are unloaded here and leave the Plugins
             // list.
             enabled.AddRange(Plugins.Where(p => !Pro.Plugins.Contains(p.Filename)));
             foreach (IPlugin p in enabled)
             {
                 p.Unload();
+                Plugins.Remove(p);
                 Chat.Add(new ChatItemInternalMessage(this, "Unloading plugin " + p.Name));
             }
             enabled.Clear();
@@ -1636,9 +1638,8 @@ namespace Asgard3.Classes
 					if (!text.EndsWith(tag1) && !text.EndsWith(tag2)) return username + Pro.ServerTag1;
 					break;
 				case FormatUserNameType.StrippedContains:
-					// FmtEmpty tests Contains but still cuts tag1's length from the end of the
-					// name.
-					if (text.Contains(tag1)) return username.Substring(0, username.Length - tag1.Length);
+					// FmtEmpty takes tag1 out of the name wherever it appears.
+					if (text.Contains(tag1)) return username.Remove(text.IndexOf(tag1, StringComparison.Ordinal), tag1.Length);
 					break;
 			}
             return username;

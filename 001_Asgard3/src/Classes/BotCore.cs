@@ -228,7 +228,6 @@ namespace Asgard3.Classes
                         }
                         if (i.Type != UpdateType.Bot)
                         {
-                            File.Delete(i.FilePath);
                             DownloadFile(i);
                             return true;
                         }
@@ -256,7 +255,10 @@ namespace Asgard3.Classes
             Main.AddText(Main.UpdateRTF, Color.Green, "Downloading " + i.FilePath);
             try
             {
-                MyWeb.DownloadFile(i.FileURL, i.FilePath);
+                // The download goes beside the file, which it replaces only once it has arrived.
+                MyWeb.DownloadFile(i.FileURL, i.FilePath + ".download");
+                File.Copy(i.FilePath + ".download", i.FilePath, true);
+                File.Delete(i.FilePath + ".download");
             }
             catch (WebException err)
             {

@@ -274,7 +274,7 @@ namespace Asgard3.Core.Database
             // is compared in lower case.
             return Data.ToLower().Replace("#uswest", null).Replace("#useast", null).Replace("#asia", null)
             .Replace("#europe", null).Replace("#lordaeron", null).Replace("#azeroth", null).Replace("#northrend", null)
-            .Replace("#kalimdor", null).Replace("#custom", null).Replace("#custom3", null).Replace("*", null).Replace("%", " ");
+            .Replace("#kalimdor", null).Replace("#custom3", null).Replace("#custom", null).Replace("*", null).Replace("%", " ");
         }
 
         public bool WildCardCheck(string Tag, string Data)

@@ -51,8 +51,8 @@ namespace Asgard3.Core.Plugin
             {
                 string rv = m_message;
                 m_message = null;
-                // Throws when the message is null, so check ParameterCount before calling.
-                return rv.Trim();
+                // Gives null when nothing is left to read.
+                return rv?.Trim();
             }
         }
         /// <summary>

@@ -32,11 +32,14 @@ namespace Asgard3.Core.XML
         /// </summary>
         public static void Enqueue(FileItem item)
         {
-            Files.Enqueue(item);
-            if (!IsProcessing)
+            lock (Files)
             {
-                IsProcessing = true;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(Process));
+                Files.Enqueue(item);
+                if (!IsProcessing)
+                {
+                    IsProcessing = true;
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Process));
+                }
             }
         }
 
@@ -45,13 +48,17 @@ namespace Asgard3.Core.XML
         /// </summary>
         public static void Process(Object arg)
         {
-            if (Files.Count == 0)
+            FileItem fi;
+            lock (Files)
             {
-                IsProcessing = false;
-                return;
+                if (Files.Count == 0)
+                {
+                    IsProcessing = false;
+                    return;
+                }
+                IsProcessing = true;
+                fi = Files.Dequeue();
             }
-            IsProcessing = true;
-            FileItem fi = Files.Dequeue();
             fi.Save();
             Process(null);
         }

@@ -349,11 +349,10 @@ namespace Asgard3WPF
                     else
                         break;
     
-                // The name is cut by the length of ServerTag1 from the end whenever the tag
-                // appears anywhere in the name.
+                // ServerTag1 is taken out of the name wherever it appears.
                 case FormatUserNameType.StrippedContains:
                     if (username_Low.Contains(Server1Low))
-                        return username.Substring(0, username.Length - Server1Low.Length);
+                        return username.Remove(username_Low.IndexOf(Server1Low, StringComparison.Ordinal), Server1Low.Length);
                     else
                         break;
 

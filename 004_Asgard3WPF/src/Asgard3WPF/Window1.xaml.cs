@@ -237,7 +237,7 @@ namespace Asgard3WPF
 
         private void textBox1_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && Selected != null)
             {
                 // Marking Return handled keeps the TextBox from processing it further.
                 e.Handled = true;
@@ -267,7 +267,7 @@ namespace Asgard3WPF
         private void bProfile()
         {
             // Steps back with wrap-around. With 3 profiles, index 0 goes to 2, and 2 goes to 1.
-            if(comboBox1.SelectedIndex != 0)
+            if(comboBox1.SelectedIndex > 0)
             {
                 comboBox1.SelectedIndex--;
             }
@@ -293,12 +293,12 @@ namespace Asgard3WPF
 
         private void ConnectProfile()
         {
-            Selected.Connect();
+            Selected?.Connect();
         }
 
         private void DisconnectProfile()
         {
-            Selected.client.Disconnect();
+            Selected?.client.Disconnect();
         }
 
         private void PageUpCommand_Click(object sender, RoutedEventArgs e)
