@@ -498,8 +498,8 @@ namespace Asgard3_CLI
 
         void HandleCommand(UserItem user, string message, CommandLocation receivedFrom) {
             // A null trigger turns off every command path below, including the "\\" and bot-name
-            // prefixes. An empty trigger is different: StartsWith("") is true, so every chat line
-            // is handed to CommandParse.
+            // prefixes. An empty trigger turns off only the trigger prefix; the "\\" and bot-name
+            // prefixes still work.
             if (this.Pro.BotSettings.Trigger == null) {
                 return;
             }
@@ -514,7 +514,7 @@ namespace Asgard3_CLI
                 else
                     this.Respond(user, user.User.Name + " (" + this.MyDatabase.FindUser(user.User.Name).Flags.ToNormalizedString() + ") My trigger is " + this.Pro.BotSettings.Trigger, receivedFrom);
 
-            if (message.StartsWith(this.Pro.BotSettings.Trigger)) {
+            if (this.Pro.BotSettings.Trigger.Length > 0 && message.StartsWith(this.Pro.BotSettings.Trigger)) {
                 // The configured trigger is cut off the front; TrimStart with an empty char array
                 // trims leading whitespace, so "!  about" and "!about" both reach CommandParse as
                 // "about".
@@ -545,8 +545,9 @@ namespace Asgard3_CLI
         public void CommandParse(UserItem user, CommandLocation commandLocation, string message)  {
             // A line with ';' is split into chains, and each chain is parsed on its own with the
             // same user and location. Every chain passes its own rights check, so "about;reload"
-            // can run the first and refuse the second.
-            if (message.Contains(";")) {
+            // can run the first and refuse the second. A createclan line is not split, as ';'
+            // separates its fields.
+            if (message.Contains(";") && !message.StartsWith("createclan ", StringComparison.OrdinalIgnoreCase)) {
                 string[] chains = message.Split(";".ToCharArray());
 
                 foreach (string chain in chains) {

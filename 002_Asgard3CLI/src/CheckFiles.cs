@@ -63,7 +63,7 @@ namespace Asgard3_CLI {
                         }
                         var fileChanged = File.GetLastWriteTimeUtc(file.FilePath) < file.Created;
                         var crc32 = new Crc32();
-                        using (var fs = File.Open(file.FilePath, FileMode.Open)) crc32.ComputeHash(fs);
+                        using (var fs = File.OpenRead(file.FilePath)) crc32.ComputeHash(fs);
                         if (file.Crc32 != 0) {
                             if (file.Crc32 != crc32.CrcValue || (fileChanged && file.Type == UpdateType.Patch))
                                 BotCore.CheckForUpdate(file);

@@ -47,6 +47,16 @@ namespace Asgard3.Tests
                 File.WriteAllText(Path.Combine(host.Folder, "lockdown-IX86-00.mpq"), "");
                 Assert.Equal(new List<string> { "lockdown-IX86-00.mpq" }, Functions.RelocatedLockdown());
             }
+            // createclan's fields are split on ';', so its line is not split into commands.
+            using (var host = new ConsoleHost(server.Profile("cliclan", BattleNetGame.W3XP, "CliClans"), new string[0], "clichief:R"))
+            using (var chief = new ChatClient(server.Profile("clichief", BattleNetGame.W3XP, "CliClans")).AcceptClanInvitations().Connect("CliClans"))
+            using (var mate = new ChatClient(server.Profile("climate", BattleNetGame.W3XP, "CliClans")).AcceptClanInvitations().Connect("CliClans"))
+            {
+                host.Bot.Con.Connect();
+                Assert.True(SpinWait.SpinUntil(() => host.Bot.Con.CurrentChannel == "CliClans", 10000), "the bot in its channel");
+                chief.Client.EnqueueMessage("/w cliclan .createclan clichief climate;CLI;Cli Clan");
+                Assert.True(SpinWait.SpinUntil(() => host.Bot.Con.CurrentClan == "CLI", 10000), "the clan founded");
+            }
         }
 
         [Fact]

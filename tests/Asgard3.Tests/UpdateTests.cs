@@ -246,6 +246,16 @@ namespace Asgard3.Tests
             Assert.Equal(50005, new FileInfo(Local("Plugins/GatewayConnector.dll")).Length);
             Assert.Equal(Old, File.GetLastWriteTime(Local("Plugins/SimpleQueueSystem.dll")));
             Assert.Equal(1, Requests("SimpleQueueSystem.dll"));
+
+            // A download that fails keeps the copy it was to replace.
+            BotCore.DownloadFile(new UpdateItem {FilePath = "Files\\same.bin", FileURL = "http://files.example/Files/gone.bin", Type = UpdateType.Other});
+            Assert.Equal("same\n", File.ReadAllText(Local("Files/same.bin")));
+            // A listed file that another program holds open is still checked.
+            using (File.OpenRead(Local("Files/same.bin")))
+            {
+                Click("Check For Bot Updates");
+                Pump(() => _form.UpdateRTF.ToList().Count(c => c.Args.OfType<string>().Any(s => s.Contains("File check complete!"))) == 2, "the check with a file held open ends");
+            }
         }
 
         [Fact]

@@ -377,7 +377,17 @@ namespace Asgard3.Tests
                 Pump(() => bot.Chat.Count() < 3, "clear empties the chat");
                 alice.Client.EnqueueMessage(".packetjoin Elsewhere");
                 Pump(() => bot.Con.CurrentChannel == "Elsewhere", "packetjoin joins the channel");
+                // With no trigger a plain line is no command, and "\\" still runs one.
+                bot.Pro.BotSettings.Trigger = "";
+                alice.Client.EnqueueMessage("/w wfcmd about");
+                alice.Client.EnqueueMessage("/w wfcmd \\\\timestamp ({0}) ");
+                Expect(alice, "Time Stamp Format: ({0})", "\\\\ runs a command without a trigger");
+                Assert.DoesNotContain(alice.Lines.ToArray(), l => l.Contains(Functions.BotVersion));
             }
+            // A plugin's SaveProfile from the window's thread writes the profile.
+            bot.Pro.BotSettings.LineLimit = 123;
+            new PluginInterface(bot, null).SaveProfile(bot.Pro);
+            Assert.Equal(123, BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "wfcmd.xml")}).BotSettings.LineLimit);
         }
 
         [Fact]
@@ -474,6 +484,21 @@ namespace Asgard3.Tests
             {
                 Pump(() => rows().Contains("wfrowop"), "the other user listed again");
                 Assert.Equal(new[] {"wfrow", "wfrowop"}, rows());
+            }
+            // A user who talks and is handed the operator's flags while the join is held is shown
+            // joining first.
+            using (var op2 = new ChatClient(_fixture.Profile("wfrowop2", BattleNetGame.STAR, "Order")).Connect("Order"))
+            using (var dave = new ChatClient(_fixture.Profile("wfrowdave", BattleNetGame.STAR, "Order")))
+            {
+                bot.Con.EnqueueMessage("/join Order");
+                Pump(() => bot.Con.CurrentChannel == "Order", "the bot in the other channel");
+                dave.Connect("Order");
+                dave.Client.EnqueueMessage("first words");
+                op2.Client.EnqueueMessage("/designate wfrowdave");
+                op2.Client.EnqueueMessage("/join Elsewhere");
+                Func<Data.Chat.ChatItem[]> daves = () => bot.Chat.ToArray().Where(c => c.Item?.User.Name == "wfrowdave").ToArray();
+                Pump(() => daves().Length == 2, "dave's join and talk shown");
+                Assert.IsType<Data.Chat.ChatItemUserJoin>(daves()[0]);
             }
         }
 

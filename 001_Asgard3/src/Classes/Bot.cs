@@ -1053,7 +1053,7 @@ namespace Asgard3.Classes
             // The prefixes are tried in a fixed order: the configured trigger, then a literal
             // double backslash, then the bot's formatted name. Only the first match is parsed. The
             // trigger match is case-sensitive, while the bot-name match compares in lowercase.
-            if (message.StartsWith(Pro.BotSettings.Trigger))
+            if (Pro.BotSettings.Trigger.Length > 0 && message.StartsWith(Pro.BotSettings.Trigger))
             {
                 CommandParse(user, receivedFrom, message.Substring(Pro.BotSettings.Trigger.Length).TrimStart());
             }

@@ -112,7 +112,7 @@ namespace Asgard3.Classes
                 var downloadTime = File.GetLastWriteTimeUtc(file.FilePath) < file.Created;
 
                 var crc = new Core.Crc32();
-                using (var fs = File.Open(file.FilePath, FileMode.Open))
+                using (var fs = File.OpenRead(file.FilePath))
                 {
                     crc.ComputeHash(fs);
                 }

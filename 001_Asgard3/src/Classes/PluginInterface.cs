@@ -299,6 +299,7 @@ namespace Asgard3.Classes
                 BotCore.Main.Invoke(new BotCore.EmptyDelegate(() => BotCore.SaveProfile(pd)));
                 return;
             }
+            BotCore.SaveProfile(pd);
         }
 
         public void Respond(UserItem u, string message, CommandLocation commandLocation)

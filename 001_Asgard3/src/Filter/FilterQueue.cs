@@ -33,17 +33,19 @@ namespace Asgard3.Filter
         /// <param name="e"></param>
         private void QueueTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            // The busy flag keeps a tick from starting another pass while the previous one is
-            // still running. The empty list stops the timer under the lock Enqueue adds under, so
-            // an event added meanwhile never waits behind a stopped timer.
+            // The pass runs under the lock Enqueue and SwitchedChannels take, so a tick that
+            // comes while the previous pass is still running waits for it, and no other thread
+            // changes the list during a pass. The empty list stops the timer under the same lock,
+            // so an event added meanwhile never waits behind a stopped timer.
             lock (_list)
                 if (_list.Count == 0)
                 {
                     _queueTimer.Stop();
                     return;
                 }
-            if (_isProcessing == false)
-                Process();
+            lock (_list)
+                if (_isProcessing == false)
+                    Process();
         }
 
         /// <summary>
@@ -78,9 +80,12 @@ namespace Asgard3.Filter
             // check if it is a join
             if (fe.Event == BattleNetChatEventID.Join)
             {
-                // Every event held for this user, the join first, is processed in list order and
-                // then removed.
+                // Every event held for this user is processed, the join first and the others in
+                // list order, and then removed. A flags update that replaced the held join was
+                // queued after the events held behind that join, so the join is moved to the front.
                 var evts = _list.FindAll(evt => evt.UserId == fe.UserId);
+                evts.Remove(fe);
+                evts.Insert(0, fe);
                 for (var i = 0; i < evts.Count; i++)
                 {
                     var evt = evts[i];
@@ -102,10 +107,13 @@ namespace Asgard3.Filter
         {
             // Pending joins and leaves from the old channel are dropped; the rest are handled once
             // and then cleared.
-            _list.RemoveAll(evt => evt.Event == BattleNetChatEventID.Join || evt.Event == BattleNetChatEventID.Leave);
-            foreach (var evt in _list)
-                evt.Process(Instance);
-            _list.Clear();
+            lock (_list)
+            {
+                _list.RemoveAll(evt => evt.Event == BattleNetChatEventID.Join || evt.Event == BattleNetChatEventID.Leave);
+                foreach (var evt in _list)
+                    evt.Process(Instance);
+                _list.Clear();
+            }
         }
 
         #region Main Queue Item Handling
@@ -146,50 +154,55 @@ namespace Asgard3.Filter
         /// <param name="fe"></param>
         public void Enqueue(FilterEvent fe)
         {
-            // do not process the last event again
-            if (_lastevent != null && _lastevent == fe)
-                return;
-            // Only the most recent instance is remembered, so only the same object queued twice in
-            // a row is skipped.
-            _lastevent = fe;
-            // check for a user leaving the room
-            if (fe.Event == BattleNetChatEventID.Leave)
-            {
-                // check to see if the user still has an event in the bottom which needs to be handled
-                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
-                if (evts.Count > 0) // if so remove them from our list
-                {
-                    // A user who leaves while their join is still held loses all held events and
-                    // none are processed, not even the leave.
-                    _list.RemoveAll(evt => evt.UserId == fe.UserId);
-                    return;
-                }
-            }
-            // handle non user join events
-            if (fe.Event != BattleNetChatEventID.Join)
-            {
-                var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
-                if (evts.Count == 0)
-                {
-                    // With no held join for this user, the event is handled right away instead of
-                    // being queued.
-                    fe.Process(Instance); // assume we have flags processed and can clear out the others
-                    return;
-                }
-                if (fe.Event == BattleNetChatEventID.UserFlags)
-                {
-                    // A flags update becomes the user's join and replaces the held one, so
-                    // HandleFlags runs rather than HandleJoin.
-                    fe.Event = BattleNetChatEventID.Join;
-                    _list.RemoveAll(item => item.UserId == fe.UserId && item.Event == BattleNetChatEventID.Join);
-                }
-            }
-            // Enqueue restarts the timer, which stops itself when the list drains.
+            // The whole add runs under the lock the timer's pass takes, so the held events it
+            // looks at cannot change under it.
             lock (_list)
             {
-                _list.Add(fe); // add to queue
-                if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
-                    _queueTimer.Start();
+                // do not process the last event again
+                if (_lastevent != null && _lastevent == fe)
+                    return;
+                // Only the most recent instance is remembered, so only the same object queued twice in
+                // a row is skipped.
+                _lastevent = fe;
+                // check for a user leaving the room
+                if (fe.Event == BattleNetChatEventID.Leave)
+                {
+                    // check to see if the user still has an event in the bottom which needs to be handled
+                    var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
+                    if (evts.Count > 0) // if so remove them from our list
+                    {
+                        // A user who leaves while their join is still held loses all held events and
+                        // none are processed, not even the leave.
+                        _list.RemoveAll(evt => evt.UserId == fe.UserId);
+                        return;
+                    }
+                }
+                // handle non user join events
+                if (fe.Event != BattleNetChatEventID.Join)
+                {
+                    var evts = _list.FindAll(evt => evt.Event == BattleNetChatEventID.Join && fe.UserId == evt.UserId);
+                    if (evts.Count == 0)
+                    {
+                        // With no held join for this user, the event is handled right away instead of
+                        // being queued.
+                        fe.Process(Instance); // assume we have flags processed and can clear out the others
+                        return;
+                    }
+                    if (fe.Event == BattleNetChatEventID.UserFlags)
+                    {
+                        // A flags update becomes the user's join and replaces the held one, so
+                        // HandleFlags runs rather than HandleJoin.
+                        fe.Event = BattleNetChatEventID.Join;
+                        _list.RemoveAll(item => item.UserId == fe.UserId && item.Event == BattleNetChatEventID.Join);
+                    }
+                }
+                // Enqueue restarts the timer, which stops itself when the list drains.
+                lock (_list)
+                {
+                    _list.Add(fe); // add to queue
+                    if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
+                        _queueTimer.Start();
+                }
             }
         }
         #endregion

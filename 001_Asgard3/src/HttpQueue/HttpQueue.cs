@@ -46,16 +46,19 @@ namespace Asgard3.HttpQueue
                 ThreadPool.QueueUserWorkItem(Handle, item);
             else
             {
-                if (IsProcessing)
-                    Q.Enqueue(item);
-                else
-                {
-                    // The flag is set before work is scheduled so a second call in between only
-                    // adds to the queue.
-                    IsProcessing = true;
-                    Q.Enqueue(item);
-                    ThreadPool.QueueUserWorkItem(Handle);
-                }
+                // Q and the two flags are read and changed under the lock on Q, as the pool and
+                // timer threads that finish a request change them too.
+                lock (Q)
+                    if (IsProcessing)
+                        Q.Enqueue(item);
+                    else
+                    {
+                        // The flag is set before work is scheduled so a second call in between only
+                        // adds to the queue.
+                        IsProcessing = true;
+                        Q.Enqueue(item);
+                        ThreadPool.QueueUserWorkItem(Handle);
+                    }
             }
         }
 
@@ -70,19 +73,22 @@ namespace Asgard3.HttpQueue
         /// <param name="obj"></param>
         private static void ForceTimeout(object obj)
         {
-            if (TimerTimeout == null)
-                return;
-            // The timer is disposed on its first tick, so a request gets one 5000 ms window.
-            TimerTimeout.Dispose();
-            TimerTimeout = null;
-            // The hung request is dropped without waiting for its response, and the next queued
-            // item is started.
-            IsRequesting = false;
-            var item = (HttpItem) obj;
-            if (Q.Count > 0)
-                Handle(null);
-            else
-                IsProcessing = false;
+            lock (Q)
+            {
+                if (TimerTimeout == null)
+                    return;
+                // The timer is disposed on its first tick, so a request gets one 5000 ms window.
+                TimerTimeout.Dispose();
+                TimerTimeout = null;
+                // The hung request is dropped without waiting for its response, and the next queued
+                // item is started.
+                IsRequesting = false;
+                var item = (HttpItem) obj;
+                if (Q.Count > 0)
+                    Handle(null);
+                else
+                    IsProcessing = false;
+            }
         }
 
         /// <summary>
@@ -99,31 +105,32 @@ namespace Asgard3.HttpQueue
             else
             {
 
-                if (IsRequesting == false)
-                {
-                    // Only one queued request runs at a time; the timeout or the response starts
-                    // the next one.
-                    IsRequesting = true;
-                    var item = Q.Dequeue();
-                    if (item == null)
-                        return;
-                    var request = item.Request;
-                    // A new timeout timer is started for each request; this assignment replaces
-                    // any earlier one.
-                    TimerTimeout = new Timer(ForceTimeout, item, 5000, 5000);
-                    if (item.UseHttpQueue && item.Request != null)
-                        request.BeginGetResponse(HttpResponse, item);
-                    else
+                lock (Q)
+                    if (IsRequesting == false)
                     {
-                        // Items that skip the queue or have no request run right away, then the
-                        // queue moves on.
-                        item.Process();
-                        if (Q.Count > 0)
-                            Handle(null);
+                        // Only one queued request runs at a time; the timeout or the response starts
+                        // the next one.
+                        IsRequesting = true;
+                        var item = Q.Dequeue();
+                        if (item == null)
+                            return;
+                        var request = item.Request;
+                        // A new timeout timer is started for each request; this assignment replaces
+                        // any earlier one.
+                        TimerTimeout = new Timer(ForceTimeout, item, 5000, 5000);
+                        if (item.UseHttpQueue && item.Request != null)
+                            request.BeginGetResponse(HttpResponse, item);
                         else
-                            IsProcessing = false;
+                        {
+                            // Items that skip the queue or have no request run right away, then the
+                            // queue moves on.
+                            item.Process();
+                            if (Q.Count > 0)
+                                Handle(null);
+                            else
+                                IsProcessing = false;
+                        }
                     }
-                }
             }
         }
 
@@ -137,11 +144,17 @@ namespace Asgard3.HttpQueue
             // The item is processed before IsRequesting is cleared, so the next item does not
             // start until this one finishes.
             item.Process();
-            IsRequesting = false;
-            if (Q.Count > 0)
-                Handle(null);
-            else
-                IsProcessing = false;
+            lock (Q)
+            {
+                // The answered request's timeout timer is stopped, so it cannot end a later one.
+                TimerTimeout?.Dispose();
+                TimerTimeout = null;
+                IsRequesting = false;
+                if (Q.Count > 0)
+                    Handle(null);
+                else
+                    IsProcessing = false;
+            }
         }
     }
 }

@@ -81,16 +81,20 @@ namespace Asgard3.IO {
         ///     The args.
         /// </param>
         public static void AddLog(Bot bot, params object[] args) {
-            if(!LogItems.ContainsKey(bot.Pro.ConfigFile)) {
-                var newItem = new LogItemBot(bot);
-                LogItems.Add(bot.Pro.ConfigFile, newItem);
-            }
+            // Bot threads add and the timer's thread writes under the lock on Queue, which also
+            // covers the items and each item's own queue.
+            lock(Queue) {
+                if(!LogItems.ContainsKey(bot.Pro.ConfigFile)) {
+                    var newItem = new LogItemBot(bot);
+                    LogItems.Add(bot.Pro.ConfigFile, newItem);
+                }
 
-            LogItem workingLog = LogItems[bot.Pro.ConfigFile];
-            workingLog.Enqueue(args);
-            // Each call queues another reference to the item, and each dequeue makes one Process
-            // call on it.
-            Queue.Enqueue(workingLog);
+                LogItem workingLog = LogItems[bot.Pro.ConfigFile];
+                workingLog.Enqueue(args);
+                // Each call queues another reference to the item, and each dequeue makes one Process
+                // call on it.
+                Queue.Enqueue(workingLog);
+            }
         }
 
         /// <summary>
@@ -105,14 +109,16 @@ namespace Asgard3.IO {
         public static void AddDebugLog(Bot bot, params object[] args) {
             string botName = "Debug_" + bot.Pro.ConfigFile;
 
-            if(!LogItems.ContainsKey(botName)) {
-                var newItem = new LogItemDebug(bot);
-                LogItems.Add(botName, newItem);
-            }
+            lock(Queue) {
+                if(!LogItems.ContainsKey(botName)) {
+                    var newItem = new LogItemDebug(bot);
+                    LogItems.Add(botName, newItem);
+                }
 
-            LogItem workingLog = LogItems[botName];
-            workingLog.Enqueue(args);
-            Queue.Enqueue(workingLog);
+                LogItem workingLog = LogItems[botName];
+                workingLog.Enqueue(args);
+                Queue.Enqueue(workingLog);
+            }
         }
 
         /// <summary>
@@ -127,21 +133,21 @@ namespace Asgard3.IO {
             // pass at the same time.
             _logTimer.Stop();
 
-            LogItem item = Queue.Dequeue();
+            // The queue drains in a loop, each entry taken and written under the lock AddLog adds
+            // under. The timer restarts only once the queue is empty.
+            while(Queue.Count > 0) {
+                lock(Queue) {
+                    LogItem item = Queue.Dequeue();
 
-            if(item == null) {
-                return;
+                    if(item == null) {
+                        return;
+                    }
+
+                    item.Process();
+                }
             }
 
-            item.Process();
-
-            if(Queue.Count > 0) {
-                // Each remaining queue entry adds one level of recursion. The timer restarts only
-                // once the queue is empty.
-                Process();
-            } else {
-                _logTimer.Start();
-            }
+            _logTimer.Start();
         }
 
         void System.IDisposable.Dispose() {
