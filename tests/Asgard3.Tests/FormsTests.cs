@@ -84,6 +84,14 @@ namespace Asgard3.Tests
             Click(form, "Apply");
             Assert.Empty(BotCore.Bots);
             Assert.False(Functions.Profiles[0].IsLoaded);
+
+            // With both fixed tabs hidden and no bot loaded no tab is selected; the tab change and
+            // the status bar's tick pass over it.
+            Menu("toggleConsoleTabToolStripMenuItem");
+            Menu("toggleUpdatesTabToolStripMenuItem");
+            Assert.Null(_form.Tab.SelectedTab);
+            typeof(MainForm).GetMethod("StatusBarTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] {null, EventArgs.Empty});
+            _form.UpdateProfiles(); // as a bot's tab colour changes or a bot unloads
         }
 
         [Fact]

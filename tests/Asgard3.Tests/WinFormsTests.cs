@@ -222,6 +222,18 @@ namespace Asgard3.Tests
 
             bot.MyMenus.DropDownItems["Disconnect"].PerformClick();
             Pump(() => bot.MyTabPage.ImageIndex == (int)TabColors.Red, "Disconnect turns the tab red");
+
+            // Redrawn chat shows Polish letters and RTF's own characters as they were written.
+            var box = new RTBControl();
+            var doc = new Data.Chat.ChatDocument(null, box) {IsSelected = true};
+            doc.Add(new Data.Chat.ChatItemInternalMessage(null, "zażółć {gęślą} jaźń"));
+            doc.Add(new Data.Chat.ChatItemInternalMessage(null, @"ŻÓŁĆ \ ĄĘŚŹŃ"));
+            doc.RegenerateData();
+            Assert.Equal(new[] {"zażółć {gęślą} jaźń", @"ŻÓŁĆ \ ĄĘŚŹŃ"}, box.RTB.Lines.Where(l => l != "").Select(l => l.Substring(l.IndexOf(" - ") + 3)));
+            // Lowering the line limit drops whole lines from the top.
+            box.RTB.Text = "one\ntwo\nthree\nfour\nfive\n";
+            box.LineLimit = 2;
+            Assert.Equal(new[] {"four", "five", ""}, box.RTB.Lines);
         }
             [Fact]
         public void ProfileManagerAddsEditsClonesRenamesAndRemovesProfiles()
@@ -292,6 +304,13 @@ namespace Asgard3.Tests
             Field<Button>(pm, "grt_btn_Clone").PerformClick();
             Assert.Equal("pmuser", BotCore.LoadXml<ProfileDatabase>(new UpdateItem {FilePath = Path.Combine("Profiles", "pm2.xml")}).ConnectionSettings.username);
 
+            // A rename to another profile's name changes nothing.
+            pick("pm2");
+            Answer("pm1");
+            Field<Button>(pm, "grt_btn_Rename").PerformClick();
+            Assert.True(File.Exists(Path.Combine("Profiles", "pm2.xml")), "the profile keeps its file");
+            Assert.Equal(new[] {"pm1", "pm2"}, Functions.Profiles.Select(p => p.ConfigFile));
+
             pick("pm2");
             Answer("pm3");
             Field<Button>(pm, "grt_btn_Rename").PerformClick();
@@ -324,6 +343,27 @@ namespace Asgard3.Tests
                 Pump(() => friends.Items.ContainsKey("wfcarl") && friends.Items["wfcarl"].SubItems[2].Text == "CHAT", "carl listed as a friend in chat");
             }
             Pump(() => friends.Items["wfcarl"].SubItems[2].Text == "OFFLINE", "the friend's update shows him offline");
+            // Safelist, Clear Flags and Ban go on past a selected friend who is not in the channel.
+            using (new ChatClient(_fixture.Profile("wfdora")).Connect())
+            {
+                Pump(() => channel.Items.ContainsKey("wfdora"), "dora in the channel list");
+                channel.Items["wfdora"].Selected = true;
+                Field<ToolStripMenuItem>(lists, "toolStripMenuItem14").PerformClick(); // Friend
+                Pump(() => friends.Items.ContainsKey("wfdora"), "dora listed as a friend");
+                lists.MyTabs.SelectedIndex = 1;
+                friends.Items["wfcarl"].Selected = true;
+                friends.Items["wfdora"].Selected = true;
+                Field<ToolStripMenuItem>(lists, "safelistToolStripMenuItem").PerformClick();
+                Assert.Equal(DbFlags.Sacred, bot.MyDatabase.FindUser("wfdora")?.Flags);
+                Field<ToolStripMenuItem>(lists, "clearFlagsToolStripMenuItem").PerformClick();
+                Assert.Null(bot.MyDatabase.FindUser("wfdora"));
+                Field<ToolStripMenuItem>(lists, "toolStripMenuItem13").PerformClick(); // Ban
+                Assert.Equal(DbFlags.Banned, bot.MyDatabase.FindUser("wfdora")?.Flags);
+                friends.SelectedItems.Clear();
+                friends.Items["wfdora"].Selected = true;
+                Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
+                Pump(() => !friends.Items.ContainsKey("wfdora"), "Unfriend removes her");
+            }
             lists.MyTabs.SelectedIndex = 1;
             friends.Items["wfcarl"].Selected = true;
             Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
@@ -459,6 +499,27 @@ namespace Asgard3.Tests
                 Type(head + tail);
                 Expect(alice, "Talk wfsplit: " + tail, "the rest of the line");
                 Assert.Equal(new[] {"Talk wfsplit: " + head, "Talk wfsplit: " + tail}, alice.Lines.ToArray().Where(l => l.StartsWith("Talk wfsplit:")));
+
+                // A line whose only space is early, one over 420 characters without spaces and one
+                // whose space lies past 210 in a line over 420 go out whole, in pieces of at most 210.
+                Func<string[]> talk = () => alice.Lines.ToArray().Where(l => l.StartsWith("Talk wfsplit: ")).Select(l => l.Substring(14)).ToArray();
+                Type("hello " + new string('c', 300));
+                Type(new string('d', 500));
+                Type(new string('e', 300) + " " + new string('f', 199));
+                Pump(() => talk().Length >= 10, "the pieces of the three lines");
+                Assert.Equal(new[] {head, tail, "hello " + new string('c', 204), new string('c', 96), new string('d', 210), new string('d', 210), new string('d', 80),
+                    new string('e', 210), new string('e', 90), " " + new string('f', 199)}, talk());
+
+                // Enter on the Updates tab sends nothing; with both fixed tabs hidden the bot's tab
+                // is the first, and its line goes out.
+                _form.Tab.SelectedTab = _form.UpdateTab;
+                Type("on updates");
+                Field<ToolStripMenuItem>(_form, "toggleConsoleTabToolStripMenuItem").PerformClick();
+                Field<ToolStripMenuItem>(_form, "toggleUpdatesTabToolStripMenuItem").PerformClick();
+                _form.Tab.SelectedTab = BotCore.Bots[0].MyTabPage;
+                Type("on the first tab");
+                Pump(() => talk().Contains("on the first tab"), "the line typed on the first tab");
+                Assert.DoesNotContain("on updates", talk());
             }
         }
 

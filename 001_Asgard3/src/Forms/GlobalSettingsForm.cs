@@ -92,7 +92,7 @@ namespace Asgard3.Forms
             }
             Functions.SaveGlobalConfig();
             // New chat lines take the font's size from the settings and its name from the header.
-            RTFLib.RTFHeader = @"{\rtf1\ansi\ansicpg1252\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 " + config.RTBFont.Name + ";}}";
+            RTFLib.RTFHeader = @"{\rtf1\ansi\ansicpg1250\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 " + config.RTBFont.Name + ";}}";
             BotCore.Main.SetFont();
             Close();
         }

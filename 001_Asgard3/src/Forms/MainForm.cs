@@ -314,7 +314,7 @@ namespace Asgard3.Forms
                 Font font = new Font("Verdana", 18, FontStyle.Regular);
                 Functions.GlobalConfig.RTBFont = font;
                 rtbControl1.Font = font;
-                RTFLib.RTFHeader = @"{\rtf1\ansi\ansicpg1252\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 " + Functions.GlobalConfig.RTBFont.Name + ";}}";
+                RTFLib.RTFHeader = @"{\rtf1\ansi\ansicpg1250\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 " + Functions.GlobalConfig.RTBFont.Name + ";}}";
             }
 
             if (Functions.GlobalConfig.ListViewFont == null)
@@ -417,6 +417,10 @@ namespace Asgard3.Forms
                     
             }
             TabPageEx p = (tabControl1.SelectedTab as TabPageEx);
+            if (p == null)
+            {
+                return;
+            }
             if (p.PageType == TabPageExPageType.BattleNetProfile)
             {
                 toolStripStatusLabel1.Text = $"Banned: {p.Bot.BanCount}";
@@ -486,7 +490,7 @@ namespace Asgard3.Forms
                 return;
             }
             TabPageEx p = (tabControl1.SelectedTab as TabPageEx);
-            if (p.PageType != TabPageExPageType.BattleNetProfile)
+            if (p?.PageType != TabPageExPageType.BattleNetProfile)
             {
                 return;
             }
@@ -686,7 +690,6 @@ namespace Asgard3.Forms
             }
             catch
             {
-                TabControl1SelectedIndexChanged(sender, e);
             }
         }
 
@@ -705,7 +708,7 @@ namespace Asgard3.Forms
             }
 
             TabPageEx p1 = (TabPageEx)tabControl1.SelectedTab;
-            if (TabViews.ContainsKey(p1.PageType))
+            if (p1 != null && TabViews.ContainsKey(p1.PageType))
             {
                 TabViews[p1.PageType](p1);
             }
@@ -720,7 +723,7 @@ namespace Asgard3.Forms
                 return;
             }
             TabPageEx tab = (tabControl1.SelectedTab as TabPageEx);
-            if (tab.PageType == TabPageExPageType.Console)
+            if (tab?.PageType == TabPageExPageType.Console)
             {
                ConsoleProfiles();
             }
@@ -764,7 +767,7 @@ namespace Asgard3.Forms
         public void MenuChanged(Bot b)
         {
             TabPageEx p = (tabControl1.SelectedTab as TabPageEx);
-            if (p.PageType != TabPageExPageType.BattleNetProfile)
+            if (p?.PageType != TabPageExPageType.BattleNetProfile)
             {
                 return;
             }
@@ -1131,9 +1134,9 @@ namespace Asgard3.Forms
             {
                 return;
             }
-            // Text typed while the first tab is selected is discarded without sending. Console is
-            // normally kept at index 0.
-            if (tabControl1.SelectedIndex == 0)
+            // Text typed while no bot's tab is selected (Console, Updates) is discarded without
+            // sending.
+            if ((tabControl1.SelectedTab as TabPageEx)?.PageType != TabPageExPageType.BattleNetProfile)
             {
                 // Marking the key as handled stops the multiline box from inserting the Enter as a
                 // new line.
@@ -1279,12 +1282,13 @@ namespace Asgard3.Forms
                 if (data.Contains(" "))
                 {
                     // Searches for a space from Length - 210 onward, so the tail piece is at most
-                    // 210 characters whenever first is not capped. The cut keeps the space at the
-                    // start of the tail piece rather than dropping it.
+                    // 210 characters. Without such a space, or past the last multiple of 210, the
+                    // cut falls on that multiple. The cut keeps the space at the start of the tail
+                    // piece rather than dropping it.
                     int first = data.IndexOf(" ", data.Length - 210, StringComparison.Ordinal);
-                    if (first > 210)
+                    if (first > (data.Length - 1) / 210 * 210 || first < 0)
                     {
-                        first = 210;
+                        first = (data.Length - 1) / 210 * 210;
                     }
                     // The tail is removed from data by length. The loop then keeps cutting from
                     // the new end until 210 characters or fewer remain.
@@ -1294,8 +1298,8 @@ namespace Asgard3.Forms
                 }
                 else
                 {
-                    list.Insert(0, data.Substring(210));
-                    data = data.Substring(0, 210);
+                    list.Insert(0, data.Substring((data.Length - 1) / 210 * 210));
+                    data = data.Substring(0, (data.Length - 1) / 210 * 210);
                 }
             }
             // Whatever is left, 210 characters or fewer, becomes the first piece. An empty string
@@ -1333,7 +1337,7 @@ namespace Asgard3.Forms
                 b.MyTabPage.Text = b.TabProfileName;
                 b.MyMenus.DropDownItems[0].Text = b.TabProfileName;
             }
-            if (GetSelectedTab().PageType == TabPageExPageType.Console)
+            if (GetSelectedTab()?.PageType == TabPageExPageType.Console)
             {
                 ConsoleProfiles();
             }

@@ -1105,7 +1105,8 @@ namespace Asgard3.Forms
             {
                 // File.Copy refuses to overwrite, so a rename that only changes letter case lands
                 // in the catch. There the file goes through Temp\Temp.xml: copy out, delete the
-                // original, then copy back under the new casing.
+                // original, then copy back under the new casing. Any other failed copy, such as
+                // onto another profile's file, ends the rename and keeps the original.
                 string configFile = ConnectionFunctions.FormatDirectory("Profiles\\" + profile.ConfigFile + ".xml");
                 string newConfigFile = ConnectionFunctions.FormatDirectory("Profiles\\" + newName + ".xml");
 
@@ -1127,6 +1128,10 @@ namespace Asgard3.Forms
                             File.Copy(configFile, "Temp\\Temp.xml");
                             File.Delete(configFile);
                             File.Copy("Temp\\Temp.xml", newConfigFile);
+                        }
+                        else
+                        {
+                            return;
                         }
                     }
                 }

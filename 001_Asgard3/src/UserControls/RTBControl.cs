@@ -68,10 +68,10 @@ namespace Asgard3.UserControls {
                     return;
                 }
 
-                int curAdd = 0;
+                int curAdd = 1;
 
                 for(int i = 0; i < target; i++) {
-                    curAdd = rtbMain.Lines[i].Length + 2;
+                    curAdd += rtbMain.Lines[i].Length + 1;
                 }
 
                 rtbMain.SelectionStart = 0;

@@ -892,7 +892,7 @@ namespace Asgard3.UserControls
                 var user =
                     curbot.Con.UserList.UsersInChannel.Find(u => u.User.Name == username);
                 if (user == null)
-                    return;
+                    continue;
                 user.LockFilterStatus(false);
                 UpdateUserInChannel(user, curbot);
             }
@@ -916,7 +916,7 @@ namespace Asgard3.UserControls
                 var user =
                     curbot.Con.UserList.UsersInChannel.Find(u => u.User.Name == username);
                 if (user == null)
-                    return;
+                    continue;
                 user.LockFilterStatus(true);
                 UpdateUserInChannel(user, curbot);
             }
@@ -936,7 +936,7 @@ namespace Asgard3.UserControls
                 var user =
                     curbot.Con.UserList.UsersInChannel.Find(u => u.User.Name == username);
                 if (user == null)
-                    return;
+                    continue;
                 user.LockFilterStatus(false);
                 UpdateUserInChannel(user, curbot);
             }

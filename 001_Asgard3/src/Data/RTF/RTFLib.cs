@@ -2,7 +2,7 @@ namespace Asgard3.Data.RTF
 {
     public static class RTFLib
     {
-        public static string RTFHeader = @"{\rtf1\ansi\ansicpg1252\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 Verdana;}}";
+        public static string RTFHeader = @"{\rtf1\ansi\ansicpg1250\deff0\deflang1033{\fonttbl{\f0\fnil\fcharset0 Verdana;}}";
 
 
         private static string EncodeCharacters(string text)
@@ -41,8 +41,8 @@ namespace Asgard3.Data.RTF
                 var msg = (string) args[i + 1];
                 if (i == 0)
                 {
-                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg).Replace(@"\",
-                        @"\\").Replace(@"{", @"\{").Replace(@"}", @"\}");
+                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg?.Replace(@"\",
+                        @"\\").Replace(@"{", @"\{").Replace(@"}", @"\}"));
                     if (i == 0 && args.Length == 2)
                     {
                         s += @"\par";
@@ -50,15 +50,15 @@ namespace Asgard3.Data.RTF
                 }
                 else if (i + 2 == args.Length)
                 {
-                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg).Replace(@"\", @"\\")
+                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg?.Replace(@"\", @"\\")
                         .Replace(@"{", @"\{")
-                        .Replace(@"}", @"\}") + @"\par";
+                        .Replace(@"}", @"\}")) + @"\par";
                 }
                 else if (i != 0 && i + 2 != args.Length)
                 {
-                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg).Replace(@"\", @"\\")
+                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg?.Replace(@"\", @"\\")
                         .Replace(@"{", @"\{")
-                        .Replace(@"}", @"\}");
+                        .Replace(@"}", @"\}"));
                 }
             }
             return s.Replace("\n", @"\par");
@@ -74,15 +74,15 @@ namespace Asgard3.Data.RTF
                 var msg = (string) args[i + 1];
                 if (i + 2 == args.Length)
                 {
-                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg)
+                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg?
                         .Replace(@"\", @"\\").Replace("{", @"\{")
-                        .Replace("}", @"\}") + @"\par";
+                        .Replace("}", @"\}")) + @"\par";
                 }
                 else
                 {
-                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg).Replace(@"\", @"\\")
+                    s += Asgard3.Classes.BotCore.GetColorId(color) + " " + EncodeCharacters(msg?.Replace(@"\", @"\\")
                         .Replace(@"{", @"\{")
-                        .Replace(@"}", @"\}");
+                        .Replace(@"}", @"\}"));
                 }
             }
             return s.Replace("\n", @"\par");
