@@ -197,12 +197,9 @@ namespace Asgard3.Filter
                     }
                 }
                 // Enqueue restarts the timer, which stops itself when the list drains.
-                lock (_list)
-                {
-                    _list.Add(fe); // add to queue
-                    if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
-                        _queueTimer.Start();
-                }
+                _list.Add(fe); // add to queue
+                if (_queueTimer.Enabled == false) // if our queue is not enabled start the timer
+                    _queueTimer.Start();
             }
         }
         #endregion
