@@ -84,6 +84,7 @@ namespace SimpleQueueSystem
                     // Clearing the client's queue reference before unloading stops messages from
                     // being routed to this queue.
                     Host.Client.QueueSystem = null;
+                    MyQ.Stop();
                     Host.RemovePluginMenu(MyMenu);
                     Host.UnloadPlugin();
                     return;
@@ -97,6 +98,7 @@ namespace SimpleQueueSystem
             Host.RemoveCommand("clearqueue");
             // Commands are removed first so none can reach the queue after it is detached.
             Host.Client.QueueSystem = null;
+            MyQ.Stop();
             Host.RemovePluginMenu(MyMenu);
             Host.UnloadPlugin();
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Timers;
 using Asgard3.Core.BattleNetClient;
 using Asgard3.Core.Plugin;
@@ -41,6 +42,7 @@ namespace SimpleQueueSystem
         /// Refills 10 ms of credit per tick, capped at 16000, and then stops until a send uses
         /// credit.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void QueueTimerTick(object sender, System.EventArgs e)
         {
             if (_queueTime >= 16000)
@@ -52,6 +54,7 @@ namespace SimpleQueueSystem
             _queueTime += 10;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ProcessQueueTick(object sender, System.EventArgs e)
         {
             if (_queueTime < 16000)
@@ -59,7 +62,10 @@ namespace SimpleQueueSystem
                 // Restarts the refill whenever credit is below the cap.
                 QueueTimer.Start();
             }
-            // The ticks come on pool threads and may overlap, so one at a time takes the head.
+            // The ticks come on pool threads and may overlap, so one at a time (and with the refill)
+            // takes the head; it is raised once the lock on the list is left, so a handler that waits
+            // on the window's thread never holds up an Enqueue made there.
+            string ready = null;
             lock (QueueList)
             {
                 if (QueueList.Count == 0)
@@ -74,9 +80,11 @@ namespace SimpleQueueSystem
                     // For example, with 700 left, the next 3800 message waits for about 310
                     // refill ticks.
                     _queueTime -= wtime;
-                    MessageReady(msg);
+                    ready = msg;
                 }
             }
+            if (ready != null)
+                MessageReady(ready);
         }
 
         /// <summary>
@@ -121,10 +129,20 @@ namespace SimpleQueueSystem
 
         public void ClearQueue()
         {
-            QueueList.Clear();
+            lock (QueueList)
+                QueueList.Clear();
         }
 
         public event QueuedMessageReadyCallback MessageReady;
+
+        /// <summary>
+        /// Stops both timers when the plugin unloads.
+        /// </summary>
+        internal void Stop()
+        {
+            ProcessQueue.Stop();
+            QueueTimer.Stop();
+        }
 
         /// <summary>
         /// Packets skip the queue and are raised at once.

@@ -28,6 +28,8 @@ namespace AsgardQueueSharingSystem
         public string CurrentChannel = String.Empty;
         public UserItem lastUser;
         public CommandLocation CommandLocation;
+        private BattleNetClient.DelegateSocketEvent _socketEvent;
+        private BattleNetClient.DelegateHandleBattleNetChatEvents _chatEvents;
         #endregion
 
         #region public properities
@@ -139,7 +141,7 @@ namespace AsgardQueueSharingSystem
 
             // Losing Battle.net also closes the queue server link, so a disconnected bot is not
             // left attached to a shared queue.
-            host.Client.HandleSocketEvent += (sck, @event, user, message) =>
+            host.Client.HandleSocketEvent += _socketEvent = (sck, @event, user, message) =>
             {
                 if (sck == ServiceType.BNET)
                 {
@@ -151,7 +153,7 @@ namespace AsgardQueueSharingSystem
                 }
             };
 
-            host.Client.HandleBattleNetChatEvents += (id, objects) =>
+            host.Client.HandleBattleNetChatEvents += _chatEvents = (id, objects) =>
             {
                 if (AutoConnect)
                 {
@@ -340,8 +342,8 @@ namespace AsgardQueueSharingSystem
         }
 
         /// <summary>
-        /// Removes every command alias registered in Initialize and detaches MyQ from the client.
-        /// The QueueSystem timers are not stopped here.
+        /// Removes every command alias and both client handlers registered in Initialize, closes
+        /// the queue server link, stops the QueueSystem timers and detaches MyQ from the client.
         /// </summary>
         private void DoUnload()
         {
@@ -356,7 +358,13 @@ namespace AsgardQueueSharingSystem
             Host.RemoveCommand("qm");
             Host.RemoveCommand("qd");
             Host.RemoveCommand("qs");
+            Host.Client.HandleSocketEvent -= _socketEvent;
+            Host.Client.HandleBattleNetChatEvents -= _chatEvents;
+            MyQ.Stop();
             Host.Client.QueueSystem = null;
+            // Detached first, so the disconnect notice goes out without the queue.
+            if (QueueClient.IsConnected)
+                QueueClient.MClient.Disconnect();
             Host.RemovePluginMenu(MyMenu);
             Host.UnloadPlugin();
         }

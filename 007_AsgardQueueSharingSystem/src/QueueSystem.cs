@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Timers;
 using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
@@ -73,8 +74,8 @@ namespace AsgardQueueSharingSystem
                                   
             Instance = main;
             Host = host;
-            // These timers fire on thread-pool threads. The queues are plain Queue<T> and are used
-            // both from these ticks and from Enqueue without locking.
+            // These timers fire on thread-pool threads. The queues are plain Queue<T>; they and the
+            // credits are used from these ticks and from Enqueue under one lock on _queueList.
             _processQueue.Interval = 1;
             _queueTimer.Interval = 10;
             _processQueue.Elapsed += ProcessQueueTick;
@@ -93,7 +94,8 @@ namespace AsgardQueueSharingSystem
             string messageToAdd = ProcessMessage(message);
             if (String.IsNullOrEmpty(messageToAdd)) return;
             // An identical ban that is still waiting is dropped.
-            if (_banList.Contains(messageToAdd)) return;
+            lock (_queueList)
+                if (_banList.Contains(messageToAdd)) return;
             // While connected, commands other than /designate, /join and /rejoin go to the server.
             // Only the master sends them; other bots drop them and receive them back through
             // FromServer.
@@ -106,6 +108,7 @@ namespace AsgardQueueSharingSystem
             }
             else
             {
+                lock (_queueList)
                 if (messageToAdd.ToLower().StartsWith("/ignore") || messageToAdd.ToLower().StartsWith("/ban"))
                 {
                     // Bans go to their own list without a duplicate check. /ignore lines are added
@@ -132,14 +135,16 @@ namespace AsgardQueueSharingSystem
                     return;
             }
             else
-                _queueList.Clear();
+                lock (_queueList)
+                    _queueList.Clear();
         }
 
         public event QueuedMessageReadyCallback MessageReady;
 
         public void EnqueuePacket(byte[] data)
         {
-            _packetQueue.Enqueue(data);
+            lock (_queueList)
+                _packetQueue.Enqueue(data);
         }
 
         public event QueuedPacketReadyCallback PacketReady;
@@ -150,6 +155,7 @@ namespace AsgardQueueSharingSystem
 
         private void QueueTimerTick(object sender, EventArgs e)
         {
+            lock (_queueList)
             if (_credits >= Maximum)
             {
                 // The budget is full: clamp it, stop regrowth, and mark _loadQueue so WaitTime may
@@ -176,6 +182,8 @@ namespace AsgardQueueSharingSystem
         }
 
 
+        // One tick at a time, so what one tick takes goes out before the next tick's.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ProcessQueueTick(object sender, EventArgs e)
         {
 
@@ -191,88 +199,104 @@ namespace AsgardQueueSharingSystem
 
             // Restarts regrowth once any send has taken the budget below Maximum.
             if (_credits < Maximum) _queueTimer.Start();
-            if (_queueList.Count == 0 && _packetQueue.Count == 0 && _banList.Count == 0) return;
-            int wait;
-            if (_packetQueue.Count > 0)
+            // The queues and credits are read and spent under the lock Enqueue takes; the packet or
+            // line chosen is raised once the lock is left, so a handler that waits on another
+            // thread (the window's) never holds up an Enqueue made there.
+            byte[] packet = null;
+            string line = null;
+            try
             {
-                byte[] data = _packetQueue.Peek();
-
-                if (data != null)
+                lock (_queueList)
                 {
-                    // 25 is added to the packet length before pricing, e.g. a 40-byte packet is
-                    // priced as length 65.
-                    wait = WaitTime(data.Count() + 25);
-                    if (_credits - wait >= 0)
+                    if (_queueList.Count == 0 && _packetQueue.Count == 0 && _banList.Count == 0) return;
+                    int wait;
+                    if (_packetQueue.Count > 0)
                     {
-                        data = _packetQueue.Dequeue();
-                        _credits -= wait;
-                        _consecutiveSends++;
-                        PacketReady(data);
-                        // After the first packet sent this stays at 10 ms, so the 1 ms interval
-                        // set in the constructor applies only until then.
-                        _processQueue.Interval = 10;
-                        return;
-                    }
-                }
-                else
-                {
-                    // A null packet is discarded without cost.
-                    _packetQueue.Dequeue();
-                    return;
-                }
-            }
+                        byte[] data = _packetQueue.Peek();
 
-
-            // Chat lines wait until every packet has gone.
-            if (_queueList.Count > 0 && _packetQueue.Count == 0)
-            {
-                string message = _queueList.Peek();
-
-                if (!string.IsNullOrEmpty(message))
-                {
-                    wait = WaitTime(message.Length);
-                    if (_credits - wait >= 0)
-                    {
-                        message = _queueList.Dequeue();
-                        if (String.IsNullOrEmpty(message)) return;
-                        _credits -= wait;
-                        _consecutiveSends++;
-                        MessageReady(message);
-                        return;
-                    }
-                }
-                else
-                {
-                    _queueList.Dequeue();
-                    return;
-                }
-            }
-            if (_banList.Count > 0 && _queueList.Count == 0 && _packetQueue.Count == 0)
-            {
-                string queue = _banList.Peek();
-                if (!string.IsNullOrEmpty(queue))
-                {
-                    wait = WaitTime(queue.Length);
-                    if (_credits - wait >= 0)
-                    {
-                        // The ban is dequeued before the check; if its target is gone it is
-                        // dropped and no credits are spent.
-                        queue = _banList.Dequeue();
-                        string updated;
-                        if (IsInChannel(queue, out updated))
+                        if (data != null)
                         {
-                            _credits -= wait;
-                            _consecutiveSends++;
-                            // The original text is sent, not the updated value holding the
-                            // unformatted name.
-                            MessageReady(queue);
+                            // 25 is added to the packet length before pricing, e.g. a 40-byte packet is
+                            // priced as length 65.
+                            wait = WaitTime(data.Count() + 25);
+                            if (_credits - wait >= 0)
+                            {
+                                data = _packetQueue.Dequeue();
+                                _credits -= wait;
+                                _consecutiveSends++;
+                                packet = data;
+                                // After the first packet sent this stays at 10 ms, so the 1 ms interval
+                                // set in the constructor applies only until then.
+                                _processQueue.Interval = 10;
+                                return;
+                            }
+                        }
+                        else
+                        {
+                            // A null packet is discarded without cost.
+                            _packetQueue.Dequeue();
+                            return;
+                        }
+                    }
+
+
+                    // Chat lines wait until every packet has gone.
+                    if (_queueList.Count > 0 && _packetQueue.Count == 0)
+                    {
+                        string message = _queueList.Peek();
+
+                        if (!string.IsNullOrEmpty(message))
+                        {
+                            wait = WaitTime(message.Length);
+                            if (_credits - wait >= 0)
+                            {
+                                message = _queueList.Dequeue();
+                                if (String.IsNullOrEmpty(message)) return;
+                                _credits -= wait;
+                                _consecutiveSends++;
+                                line = message;
+                                return;
+                            }
+                        }
+                        else
+                        {
+                            _queueList.Dequeue();
+                            return;
+                        }
+                    }
+                    if (_banList.Count > 0 && _queueList.Count == 0 && _packetQueue.Count == 0)
+                    {
+                        string queue = _banList.Peek();
+                        if (!string.IsNullOrEmpty(queue))
+                        {
+                            wait = WaitTime(queue.Length);
+                            if (_credits - wait >= 0)
+                            {
+                                // The ban is dequeued before the check; if its target is gone it is
+                                // dropped and no credits are spent.
+                                queue = _banList.Dequeue();
+                                string updated;
+                                if (IsInChannel(queue, out updated))
+                                {
+                                    _credits -= wait;
+                                    _consecutiveSends++;
+                                    // The original text is sent, not the updated value holding the
+                                    // unformatted name.
+                                    line = queue;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            _banList.Dequeue();
                         }
                     }
                 }
-                else
-                {
-                    _banList.Dequeue();
-                }
+            }
+            finally
+            {
+                if (packet != null) PacketReady(packet);
+                if (line != null) MessageReady(line);
             }
         }
         #endregion
@@ -407,6 +431,7 @@ namespace AsgardQueueSharingSystem
         {
             string realmessage = ProcessMessage(message);
             if (String.IsNullOrEmpty(realmessage)) return;
+            lock (_queueList)
             if (realmessage.ToLower().StartsWith("/ignore") || realmessage.ToLower().StartsWith("/ban"))
             {
                 if (realmessage.ToLower().StartsWith("/ban"))
@@ -423,10 +448,22 @@ namespace AsgardQueueSharingSystem
             else _queueList.Enqueue(realmessage);
         }
 
+        /// <summary>
+        /// Stops both timers when the plugin unloads.
+        /// </summary>
+        internal void Stop()
+        {
+            _processQueue.Stop();
+            _queueTimer.Stop();
+        }
+
         internal void Cq()
         {
-            _queueList.Clear();
-            _banList.Clear();
+            lock (_queueList)
+            {
+                _queueList.Clear();
+                _banList.Clear();
+            }
         }
     }
 }

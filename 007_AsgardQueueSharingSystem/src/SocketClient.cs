@@ -146,6 +146,8 @@ namespace AsgardQueueSharingSystem
                 // resulting exception is reported as a disconnect plus error.
                 var ip = ResolveIp(server);
                 Sck = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                // Bytes of a packet the last link dropped halfway are not part of the new stream.
+                _tempBuffer = new byte[0];
                 Sck.BeginConnect(ip, port, _socketConnected, Sck);
             }
             catch (SocketException se)
@@ -357,8 +359,10 @@ namespace AsgardQueueSharingSystem
 
         public void Dispose()
         {
-            // Only unhooks the timer handler; the socket and timer themselves are not closed here.
+            // Unhooks the timer handler, then releases the timer and closes the socket.
             _timer.Elapsed -= TimerElapsed;
+            _timer.Dispose();
+            if (Sck != null) Sck.Close();
         }
 
         #endregion

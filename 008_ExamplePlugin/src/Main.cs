@@ -173,6 +173,7 @@ namespace ExamplePlugin
 
         public void Unload()
         {
+            Host.UserDatabase.HandleDatabaseMessage -= new UserDatabaseList.DelDatabaseHandle(UserDatabase_HandleDatabaseMessage);
             Host.RemovePluginMenu(myMenu);
             Host.UnloadPlugin();
         }

@@ -51,15 +51,16 @@ namespace ExamplePlugin
         }
         private void QueueTimer_Tick(object sender, EventArgs e)
         {
-            // The ticks come on pool threads and may overlap, so one at a time sends the head.
+            // The ticks come on pool threads and may overlap, so one at a time takes the head; it is
+            // raised once the lock is left, so a handler that waits on the window's thread never
+            // holds up an Enqueue made there.
+            string ready = null;
             lock (QueueList)
             if (QueueList.Count > 0)
             {
                 if (CanSend)
                 {
-                    // The message is raised before it is removed, and only when at least one
-                    // handler is attached, otherwise this throws.
-                    MessageReady(QueueList[0]);
+                    ready = QueueList[0];
                     QueueList.RemoveAt(0);
                 }
             }
@@ -68,6 +69,8 @@ namespace ExamplePlugin
                 // The timer stops once the queue is empty and Enqueue starts it again.
                 QueueTimer.Stop();
             }
+            if (ready != null)
+                MessageReady(ready);
         }
 
         public void Enqueue(string message)
@@ -84,7 +87,8 @@ namespace ExamplePlugin
 
         public void ClearQueue()
         {
-            QueueList.Clear();
+            lock (QueueList)
+                QueueList.Clear();
         }
 
         public event QueuedMessageReadyCallback MessageReady;

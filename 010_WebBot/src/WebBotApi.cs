@@ -234,7 +234,8 @@ namespace WebBot
         /// </summary>
         public void Restart()
         {
-            WebQueue.Clear();
+            lock (WebQueue)
+                WebQueue.Clear();
             BeingProcessed.Clear();
             WebStatus = false;
             Enabled = true;
@@ -321,7 +322,9 @@ namespace WebBot
                     return;
                 if (WebQueue.Count > 0 && !WebStatus)
                 {
-                    var p = WebQueue.Dequeue();
+                    WebBotUrl p;
+                    lock (WebQueue)
+                        p = WebQueue.Dequeue();
                     WebStatus = true;
                     p.Process().BeginGetResponse(HandleWebRequest, p);
                     BeingProcessed.Add(p);
@@ -679,7 +682,9 @@ namespace WebBot
         /// <param name="item">The item.</param>
         private void Enqueue(WebBotUrl item)
         {
-            WebQueue.Enqueue(item);
+            // Chat events, the timer and web replies come on different threads.
+            lock (WebQueue)
+                WebQueue.Enqueue(item);
         }
 
         /// <summary>

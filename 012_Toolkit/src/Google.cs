@@ -24,6 +24,8 @@ namespace Toolkit
             string strResponse = "Unhandled response type";
 
             HtmlDocument doc = new HtmlDocument();
+            // A page without matching nodes (or no page) selects an empty list, not null.
+            doc.OptionEmptyCollection = true;
             doc.LoadHtml(strHTML);
 
             foreach (HtmlNode node in doc.DocumentNode.SelectNodes("//h2[@class]"))

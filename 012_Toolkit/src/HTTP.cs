@@ -21,6 +21,9 @@ namespace Toolkit
 
                 string tempString = null;
                 int count = 0;
+                // The pages are UTF-8; one decoder keeps a character split between two reads whole.
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buf.Length)];
 
                 do
                 {
@@ -28,7 +31,7 @@ namespace Toolkit
 
                     if (count != 0)
                     {
-                        tempString = System.Text.Encoding.ASCII.GetString(buf, 0, count);
+                        tempString = new string(chars, 0, decoder.GetChars(buf, 0, count, chars, 0));
 
                         sb.Append(tempString);
                     }

@@ -130,12 +130,14 @@ namespace Toolkit
             }
 
             //Remove language phrase from the query
-            query = query.Trim().Substring(args[0].Length + 1);
+            query = query.Trim().Substring(Math.Min(args[0].Length + 1, query.Trim().Length));
 
             string strHTML = HTTP.Get("http://translate.google.com/translate_t?hl=&ie=UTF-8&text=" + HttpUtility.UrlEncode(query) + "&sl=en&tl=" + strLanguage);
             string strResponse = "Unhandled response type";
 
             HtmlDocument doc = new HtmlDocument();
+            // A page without matching nodes (or no page) selects an empty list, not null.
+            doc.OptionEmptyCollection = true;
             doc.LoadHtml(strHTML);
 
             foreach (HtmlNode node in doc.DocumentNode.SelectNodes("//span[@id]"))

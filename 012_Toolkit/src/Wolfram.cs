@@ -25,6 +25,8 @@ namespace Toolkit
             string strResponse = "Unhandled response type";
 
             HtmlDocument doc = new HtmlDocument();
+            // A page without matching nodes (or no page) selects an empty list, not null.
+            doc.OptionEmptyCollection = true;
             doc.LoadHtml(strHTML);
 
             bool bMatchInput = !strHTML.Contains("Input interpretation:") && !strHTML.Contains("Input:");

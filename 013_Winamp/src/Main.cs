@@ -31,7 +31,7 @@ namespace Winamp
 
         public string URL
         {
-            get { return "http://downloads.example/downloads/asgard3/plugins/webbot.dll"; }
+            get { return "http://downloads.example/downloads/asgard3/plugins/Winamp.dll"; }
         }
 
         public void Initialize(IHost host)

@@ -158,6 +158,7 @@ namespace Asgard3.Tests
                 { "www.wolframalpha.com/input/?i=+pi", "<html><body><h2>Input:</h2><div class=\"output\"><img alt=\"pi\"></div><div class=\"output\"><img alt=\"3.14159\\n(decimal)\"></div></body></html>" },
                 { "translate.google.com/translate_t?hl=&ie=UTF-8&text=hello+world&sl=en&tl=es", "<html><body><span id=\"x\"></span><span id=\"result_box\"><span>hola mundo</span></span></body></html>" },
                 { "twitter.com/users/show/asgardbot.xml", "<user><name>Asgard</name><status><text>Now in the channel</text></status></user>" },
+                { "translate.google.com/translate_t?hl=&ie=UTF-8&text=hello+sir&sl=en&tl=es", "<html><body><span id=\"result_box\"><span>hola se\u00f1or</span></span></body></html>" },
             };
             // Four look-ups in a row to one site: each response is closed, so none waits for a connection.
             string[] queries = { "asgard bot", "peru capital", "oslo", "lima" };
@@ -195,6 +196,15 @@ namespace Asgard3.Tests
                 c[0].Client.EnqueueMessage(".twitter asgardbot");
                 c[0].WaitFor("Talk toolkit: Twitter: Now in the channel");
                 Assert.Equal(queries.Length, c[0].Lines.ToList().Count(l => l.StartsWith("Talk toolkit: Google")));
+                // Text past ASCII comes through; no page, or a language without text, is answered.
+                c[0].Client.EnqueueMessage(".translate spanish hello sir");
+                c[0].WaitFor("Talk toolkit: Translation: hola se\u00f1or");
+                c[0].Client.EnqueueMessage(".google nowhere");
+                c[0].WaitFor("Talk toolkit: Google: Unhandled response type");
+                c[0].Client.EnqueueMessage(".wolfram nowhere");
+                c[0].WaitFor("Talk toolkit: Wolfram: Unhandled response type");
+                c[0].Client.EnqueueMessage(".translate spanish");
+                c[0].WaitFor("Talk toolkit: Translation: Unhandled response type");
             }
             finally
             {

@@ -61,6 +61,19 @@ namespace Asgard3.Tests
                     two.Bot.Con.Connect();
                     watcher.WaitFor("Join qbot2: RATS");
 
+                    // A link that drops inside a packet leaves nothing behind for the next link.
+                    var broken = new TcpListener(IPAddress.Loopback, 0);
+                    broken.Start();
+                    string brokenAddress = "127.0.0.1:" + ((IPEndPoint)broken.LocalEndpoint).Port;
+                    Assert.True(one.Bot.IsCommand("/qc " + brokenAddress + " sharepw"));
+                    using (Socket link = broken.AcceptSocket())
+                    {
+                        link.Receive(new byte[512]);
+                        link.Send(new byte[] { 0xFF, 0x03 });
+                    }
+                    broken.Stop();
+                    Said(watcher, "Disconnected from queue server: " + brokenAddress);
+
                     string address = "127.0.0.1:" + queue.Port;
                     Assert.True(one.Bot.IsCommand("/qc " + address + " sharepw"));
                     Assert.True(two.Bot.IsCommand("/qc " + address + " sharepw"));
@@ -99,6 +112,12 @@ namespace Asgard3.Tests
                     Logged(queue, "CLOSE", 2);
                     Assert.True(two.Bot.IsCommand("/qs"));
                     Assert.Equal("qbot2", Said(watcher, "No active connection."));
+
+                    // Unloading the plugin closes its link.
+                    Assert.True(two.Bot.IsCommand("/qc " + address + " sharepw"));
+                    Logged(queue, "LOGIN", 3);
+                    two.Bot.Plugins.Single().Unload();
+                    Logged(queue, "CLOSE", 3);
                 }
             }
             finally

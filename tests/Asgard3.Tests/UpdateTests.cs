@@ -219,6 +219,8 @@ namespace Asgard3.Tests
             File.Copy(Path.Combine(plugins, "ExamplePlugin.dll"), Local("Plugins/Example.dll"));
             File.Copy(Path.Combine(plugins, "GatewayConnector.dll"), Local("Plugins/GatewayConnector.dll"));
             File.Copy(Path.Combine(plugins, "SimpleQueueSystem.dll"), Local("Plugins/SimpleQueueSystem.dll"));
+            File.Copy(Path.Combine(plugins, "Winamp.dll"), Local("Plugins/Winamp.dll"));
+            Serve("http://downloads.example/downloads/asgard3/plugins/Winamp.dll", "winamp");
             foreach (string dll in Directory.GetFiles(Local("Plugins")))
                 File.SetLastWriteTime(dll, Old);
             Serve("http://downloads.example/asgard3/plugins/ExamplePlugin.dll", "example");
@@ -246,6 +248,7 @@ namespace Asgard3.Tests
             Assert.Equal(50005, new FileInfo(Local("Plugins/GatewayConnector.dll")).Length);
             Assert.Equal(Old, File.GetLastWriteTime(Local("Plugins/SimpleQueueSystem.dll")));
             Assert.Equal(1, Requests("SimpleQueueSystem.dll"));
+            Assert.Equal("winamp", File.ReadAllText(Local("Plugins/Winamp.dll")));
 
             // A download that fails keeps the copy it was to replace.
             BotCore.DownloadFile(new UpdateItem {FilePath = "Files\\same.bin", FileURL = "http://files.example/Files/gone.bin", Type = UpdateType.Other});
