@@ -343,27 +343,29 @@ namespace Asgard3.Tests
                 Pump(() => friends.Items.ContainsKey("wfcarl") && friends.Items["wfcarl"].SubItems[2].Text == "CHAT", "carl listed as a friend in chat");
             }
             Pump(() => friends.Items["wfcarl"].SubItems[2].Text == "OFFLINE", "the friend's update shows him offline");
-            // Safelist, Clear Flags and Ban go on past a selected friend who is not in the channel.
+            // Safelist, Clear Flags and Ban go on past a selected friend who is not in the channel
+            // (both are gone from it here, so the ban makes no one leave while the lists are drawn).
             using (new ChatClient(_fixture.Profile("wfdora")).Connect())
             {
                 Pump(() => channel.Items.ContainsKey("wfdora"), "dora in the channel list");
                 channel.Items["wfdora"].Selected = true;
                 Field<ToolStripMenuItem>(lists, "toolStripMenuItem14").PerformClick(); // Friend
                 Pump(() => friends.Items.ContainsKey("wfdora"), "dora listed as a friend");
-                lists.MyTabs.SelectedIndex = 1;
-                friends.Items["wfcarl"].Selected = true;
-                friends.Items["wfdora"].Selected = true;
-                Field<ToolStripMenuItem>(lists, "safelistToolStripMenuItem").PerformClick();
-                Assert.Equal(DbFlags.Sacred, bot.MyDatabase.FindUser("wfdora")?.Flags);
-                Field<ToolStripMenuItem>(lists, "clearFlagsToolStripMenuItem").PerformClick();
-                Assert.Null(bot.MyDatabase.FindUser("wfdora"));
-                Field<ToolStripMenuItem>(lists, "toolStripMenuItem13").PerformClick(); // Ban
-                Assert.Equal(DbFlags.Banned, bot.MyDatabase.FindUser("wfdora")?.Flags);
-                friends.SelectedItems.Clear();
-                friends.Items["wfdora"].Selected = true;
-                Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
-                Pump(() => !friends.Items.ContainsKey("wfdora"), "Unfriend removes her");
             }
+            Pump(() => !channel.Items.ContainsKey("wfdora"), "dora gone from the channel list");
+            lists.MyTabs.SelectedIndex = 1;
+            friends.Items["wfcarl"].Selected = true;
+            friends.Items["wfdora"].Selected = true;
+            Field<ToolStripMenuItem>(lists, "safelistToolStripMenuItem").PerformClick();
+            Assert.Equal(DbFlags.Sacred, bot.MyDatabase.FindUser("wfdora")?.Flags);
+            Field<ToolStripMenuItem>(lists, "clearFlagsToolStripMenuItem").PerformClick();
+            Assert.Null(bot.MyDatabase.FindUser("wfdora"));
+            Field<ToolStripMenuItem>(lists, "toolStripMenuItem13").PerformClick(); // Ban
+            Assert.Equal(DbFlags.Banned, bot.MyDatabase.FindUser("wfdora")?.Flags);
+            friends.SelectedItems.Clear();
+            friends.Items["wfdora"].Selected = true;
+            Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
+            Pump(() => !friends.Items.ContainsKey("wfdora"), "Unfriend removes her");
             lists.MyTabs.SelectedIndex = 1;
             friends.Items["wfcarl"].Selected = true;
             Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
