@@ -65,11 +65,12 @@ namespace Asgard3.Tests
         /// </summary>
         internal static void Pump(Func<bool> done, string what)
         {
-            // The client's thread may add to a list while it is read here: that read is retried.
+            // The client's thread may add to a list while it is read here (a copy then throws
+            // "Collection was modified" or finds its array too short): that read is retried.
             Func<bool> check = () =>
             {
                 try { return done(); }
-                catch (InvalidOperationException) { return false; }
+                catch (Exception e) when (e is InvalidOperationException || e is ArgumentException) { return false; }
             };
             for (int i = 0; i < 400 && !check(); i++)
             {
