@@ -530,10 +530,11 @@ namespace Operator {
 				Respond(u, "Error invalid username length.", cl);
 				return;
 			}
-			// A wildcard is expanded against users currently in the channel. Each match is kicked
-			// or banned by its own name, and protected users are silently left out.
+			// A wildcard is expanded against a copy of the users now in the channel (a kick removes
+			// one from it). Each match is kicked or banned by its own name, and protected users are
+			// silently left out.
 			if (username.Contains("*")) {
-				foreach (UserItem user in this.Bot.Client.UserList.UsersInChannel) {
+				foreach (UserItem user in this.Bot.Client.UserList.UsersInChannel.ToList()) {
 					if (WildCardCheck(username, user.User.UnformattedName) && (disallowed == DbFlags.All || !CanDoCommand(user.User.UnformattedName, disallowed, cl)))
 						DoKickBan(u, command, user.User.UnformattedName, message, disallowed, cl);
 				}
