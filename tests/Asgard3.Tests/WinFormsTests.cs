@@ -345,7 +345,8 @@ namespace Asgard3.Tests
             }
             Pump(() => friends.Items["wfcarl"].SubItems[2].Text == "OFFLINE", "the friend's update shows him offline");
             // Safelist, Clear Flags and Ban go on past a selected friend who is not in the channel
-            // (both are gone from it here, so the ban makes no one leave while the lists are drawn).
+            // (both are gone from it, and shown offline, before the friends list is drawn: the
+            // client's thread changes its rows).
             using (new ChatClient(_fixture.Profile("wfdora")).Connect())
             {
                 Pump(() => channel.Items.ContainsKey("wfdora"), "dora in the channel list");
@@ -353,7 +354,7 @@ namespace Asgard3.Tests
                 Field<ToolStripMenuItem>(lists, "toolStripMenuItem14").PerformClick(); // Friend
                 Pump(() => friends.Items.ContainsKey("wfdora"), "dora listed as a friend");
             }
-            Pump(() => !channel.Items.ContainsKey("wfdora"), "dora gone from the channel list");
+            Pump(() => !channel.Items.ContainsKey("wfdora") && friends.Items["wfdora"].SubItems[2].Text == "OFFLINE", "dora gone from the channel and shown offline");
             lists.MyTabs.SelectedIndex = 1;
             friends.Items["wfcarl"].Selected = true;
             friends.Items["wfdora"].Selected = true;
@@ -363,14 +364,11 @@ namespace Asgard3.Tests
             Assert.Null(bot.MyDatabase.FindUser("wfdora"));
             Field<ToolStripMenuItem>(lists, "toolStripMenuItem13").PerformClick(); // Ban
             Assert.Equal(DbFlags.Banned, bot.MyDatabase.FindUser("wfdora")?.Flags);
-            friends.SelectedItems.Clear();
-            friends.Items["wfdora"].Selected = true;
-            Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
-            Pump(() => !friends.Items.ContainsKey("wfdora"), "Unfriend removes her");
+            // Both stay selected, so Unfriend removes both.
             lists.MyTabs.SelectedIndex = 1;
             friends.Items["wfcarl"].Selected = true;
             Field<ToolStripMenuItem>(lists, "toolStripMenuItem15").PerformClick(); // Unfriend
-            Pump(() => friends.Items.Count == 0, "Unfriend removes him");
+            Pump(() => friends.Items.Count == 0, "Unfriend removes them");
 
             using (var alice = new ChatClient(_fixture.Profile("wfalice", BattleNetGame.W3XP)))
             using (var bob = new ChatClient(_fixture.Profile("wfbob", BattleNetGame.W3XP)))
