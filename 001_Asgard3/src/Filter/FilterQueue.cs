@@ -38,14 +38,15 @@ namespace Asgard3.Filter
             // changes the list during a pass. The empty list stops the timer under the same lock,
             // so an event added meanwhile never waits behind a stopped timer.
             lock (_list)
+            {
                 if (_list.Count == 0)
                 {
                     _queueTimer.Stop();
                     return;
                 }
-            lock (_list)
                 if (_isProcessing == false)
                     Process();
+            }
         }
 
         /// <summary>
