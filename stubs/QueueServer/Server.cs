@@ -1,4 +1,4 @@
-// Stand-in for the queue-sharing server of plugin 007 (an outside program that can't be had): bots log in
+// Stand-in for the queue-sharing server of the AsgardQueueSharingSystem plugin (an outside program that can't be had): bots log in
 // with a password that names their group, one bot of the group is its master, and each line the master
 // sends is handed to the group's bots in turn.
 using System;

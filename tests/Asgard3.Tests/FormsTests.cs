@@ -15,7 +15,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// The windows 001 opens from its menus and from the bot's events, used as a user does, against
+    /// The windows Asgard3.exe opens from its menus and from the bot's events, used as a user does, against
     /// the stand-in server.
     /// </summary>
     [Collection("server")]

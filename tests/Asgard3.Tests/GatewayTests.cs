@@ -14,7 +14,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Plugin 011 (GatewayConnector) in the console program: raw TCP clients reach the bot's channel through it.
+    /// The GatewayConnector plugin in the console program: raw TCP clients reach the bot's channel through it.
     /// </summary>
     [Collection("server")]
     public class GatewayTests

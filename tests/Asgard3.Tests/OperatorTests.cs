@@ -8,7 +8,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Plugin 009 (Operator.dll) loaded into the console program, against the stand-in server.
+    /// The Operator plugin (Operator.dll) loaded into the console program, against the stand-in server.
     /// </summary>
     [Collection("server")]
     public class OperatorTests

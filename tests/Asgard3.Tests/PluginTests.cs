@@ -13,7 +13,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Plugins 005, 006, 008, 012 and 013, each loaded by a profile that lists it into the console
+    /// The AutoAnswerTrivia, SimpleQueueSystem, ExamplePlugin, Toolkit and Winamp plugins, each loaded by a profile that lists it into the console
     /// program and used from other accounts in the channel.
     /// </summary>
     [Collection("server")]

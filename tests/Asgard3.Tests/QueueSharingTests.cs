@@ -9,7 +9,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Plugin 007 loaded into console bots: its credit queue, shared between bots through the stand-in
+    /// The AsgardQueueSharingSystem plugin loaded into console bots: its credit queue, shared between bots through the stand-in
     /// queue server.
     /// </summary>
     [Collection("server")]

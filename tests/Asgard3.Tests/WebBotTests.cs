@@ -17,7 +17,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Plugin 010 loaded into the console program, its web service played by the web stand-in.
+    /// The WebBot plugin loaded into the console program, its web service played by the web stand-in.
     /// </summary>
     [Collection("server")]
     public class WebBotTests

@@ -18,7 +18,7 @@ using Xunit;
 namespace Asgard3.Tests
 {
     /// <summary>
-    /// Starts 001's main window in a scratch folder holding the icon file, and closes it and every
+    /// Starts Asgard3.exe's main window in a scratch folder holding the icon file, and closes it and every
     /// window it opened again. Needs a display (xvfb-run).
     /// </summary>
     public abstract class MainWindowTests : IDisposable
@@ -82,7 +82,7 @@ namespace Asgard3.Tests
     }
 
     /// <summary>
-    /// The Windows Forms program (001) as a user runs it: the main window starts in a scratch
+    /// The Windows Forms program as a user runs it: the main window starts in a scratch
     /// folder, loads a saved profile, connects it to the stand-in server and chats with a second
     /// client.
     /// </summary>
