@@ -185,8 +185,8 @@ namespace Operator {
 			}
 		}
 		#endregion
-		#region ParseInivte
-		private void ParseInivte(DataReader dr) {
+		#region ParseInvite
+		private void ParseInvite(DataReader dr) {
 			Int32 Cookie = dr.ReadInt32();
 			ClanInviteResponseResult result = (ClanInviteResponseResult)dr.ReadByte();
 			if(this.Cookies.ContainsKey(Cookie)) {
@@ -1173,7 +1173,7 @@ namespace Operator {
 			this.AddCommand("bancount", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandleBanCount);
 			this.AddCommand("ping", DbFlags.OwnerAccess | DbFlags.CommandAccess, this.HandlePing);
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANRANKCHANGE, this.ParseClanRankChange);
-			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANINVITATION, this.ParseInivte);
+			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANINVITATION, this.ParseInvite);
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_PROFILE, this.ParseProfile);
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANMEMBERINFORMATION, this.ParseMemberInfo);
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANREMOVEMEMBER, this.ParseRemoveMember);
