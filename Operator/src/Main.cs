@@ -161,12 +161,12 @@ namespace Operator {
 			Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANREMOVEMEMBER, buffer);
 		}
 		#endregion
-		#region MyTimerElapsed
+		#region ExpireCookies
 		/// <summary>
 		/// Cookies older than 45 seconds are dropped so unanswered requests do not pile up.
 		/// A copy of the values is enumerated, since removing from Cookies while enumerating it throws.
 		/// </summary>
-		private void MyTimerElapsed(object sender, ElapsedEventArgs e) {
+		private void ExpireCookies(object sender, ElapsedEventArgs e) {
 			foreach (Cookie cookie in Cookies.Values.ToList()) {
 				if (cookie.Time.Seconds > 45) {
 					cookie.Remove(this);
@@ -1179,7 +1179,7 @@ namespace Operator {
 			this.Bot.Client.OverrideBattleNetPacket(BattleNetPacketID.SID_CLANREMOVEMEMBER, this.ParseRemoveMember);
 			// Two timer handlers: one expires cookies, the other rechecks everyone in the channel
 			// on each tick.
-			this.Bot.Client.MyTimer.Elapsed += this.MyTimerElapsed;
+			this.Bot.Client.MyTimer.Elapsed += this.ExpireCookies;
 			this.Bot.AddChat(Color.Gold, "Ready to work!");
 			this.Bot.Client.MyTimer.Elapsed += this.MyTimer_Elapsed;
 		}
