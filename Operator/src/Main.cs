@@ -217,8 +217,8 @@ namespace Operator {
 			DataBuffer sendBuff = new DataBuffer();
 			sendBuff.InsertInt32(cook.Clan);
 			DataReader backRead = new DataReader(sendBuff.GetData());
-			String BackClan = backRead.ReadDwordString(0);
-			Respond(cook.Requester, cook.CommandLocation, "{0} is in Clan {1} ({2}) with the rank of {3} and joined on {4} {5}", cook.Username, BackClan, clanName, clanRank, joinDate.ToLongDateString(), joinDate.ToLongTimeString());
+			String clanTag = backRead.ReadDwordString(0);
+			Respond(cook.Requester, cook.CommandLocation, "{0} is in Clan {1} ({2}) with the rank of {3} and joined on {4} {5}", cook.Username, clanTag, clanName, clanRank, joinDate.ToLongDateString(), joinDate.ToLongTimeString());
 			this.Cookies.Remove(Cookie);
 		}
 		#endregion
@@ -510,12 +510,12 @@ namespace Operator {
 				// Callers with no exact database entry get no reply. Owners cannot act on other
 				// owners. Junior operators cannot act on owners or on Sanctuary users. Anyone else
 				// is ignored.
-				DbUser UserFind = this.Bot.UserDatabase.FindUser(user.User.Name);
-				if (UserFind == null)
+				DbUser caller = this.Bot.UserDatabase.FindUser(user.User.Name);
+				if (caller == null)
 					return;
-				if (UserFind.HasFlag(DbFlags.OwnerAccess))
+				if (caller.HasFlag(DbFlags.OwnerAccess))
 					DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.OwnerAccess, cl);
-				else if (UserFind.HasFlag(DbFlags.JuniorOperator))
+				else if (caller.HasFlag(DbFlags.JuniorOperator))
 					DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.OwnerAccess | DbFlags.Sanctuary, cl);
 			}
 		}
@@ -646,7 +646,7 @@ namespace Operator {
 		/// include one. Setting None removes the entry. The database is saved after every change.
 		/// </summary>
 		private void SetAccess(UserItem user, CommandLocation cl, String username, DbFlags flags, DbFlags disallowed) {
-			DbUser FindUser = Bot.UserDatabase.FindUser(username);
+			DbUser existing = Bot.UserDatabase.FindUser(username);
 			if (Bot.UserDatabase.CanUser(username, disallowed)) {
 				Respond(user, "Access Denied!", cl);
 				return;
@@ -656,10 +656,10 @@ namespace Operator {
 				return;
 			}
 			if (flags == DbFlags.None) {
-				if (FindUser != null)
+				if (existing != null)
 					Bot.UserDatabase.RemoveUser(username);
 			} else {
-				if (FindUser == null) {
+				if (existing == null) {
 					Bot.UserDatabase.AddUser(username, user.User.Name, flags);
 				} else {
 					Bot.UserDatabase.UpdateUser(username, flags);
@@ -1005,8 +1005,8 @@ namespace Operator {
 			} else if (PingBan && IsPingBanned(user)) {
 				return;
 			} else if(!String.IsNullOrEmpty(user.User.Clan)) {
-				String temp = FormatForTagCheck(user.User.Clan);
-				if(this.Bot.UserDatabase.FindUsersByFlag(DbFlags.UserBan).Any(u => temp == FormatForTagCheck(u.Username) )) {
+				String clanTag = FormatForTagCheck(user.User.Clan);
+				if(this.Bot.UserDatabase.FindUsersByFlag(DbFlags.UserBan).Any(u => clanTag == FormatForTagCheck(u.Username) )) {
 					BanUser(user, "ClanBanned");
 				}
 			}
@@ -1057,11 +1057,11 @@ namespace Operator {
 		/// are not added to the ban list.
 		/// </summary>
 		protected void BanUser(UserItem userItem, String reason) {
-			String temp = userItem.BanUser(reason);
-			if(temp != null) {
+			String banCommand = userItem.BanUser(reason);
+			if(banCommand != null) {
 				if (!Bans.Contains(userItem.User.UnformattedName))
 					Bans.Add(userItem.User.UnformattedName);
-				Bot.Client.EnqueueMessage(temp);
+				Bot.Client.EnqueueMessage(banCommand);
 			}
 		}
 
