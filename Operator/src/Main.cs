@@ -333,8 +333,8 @@ namespace Operator {
 		#region HandleCommands
 		private void HandleCommands(String command, UserItem user, String message, CommandLocation cl) {
 			if (!CanDoCommand(user, Bot.CommandFlags[command], cl)) return;
-			List<String> CommandsTemp = Bot.CommandDictionary.Keys.Where(s => CanDoCommand(user, this.Bot.CommandFlags[s], cl)).ToList();
-			this.ShowCommands(user, cl, CommandsTemp);
+			List<String> commands = Bot.CommandDictionary.Keys.Where(s => CanDoCommand(user, this.Bot.CommandFlags[s], cl)).ToList();
+			this.ShowCommands(user, cl, commands);
 		}
 		#endregion
 		#region HandleSysInfo
@@ -841,27 +841,27 @@ namespace Operator {
 		/// <summary>
 		/// Same batching as ShowTempDb with eight commands per line. The passed list is consumed.
 		/// </summary>
-		private void ShowCommands(UserItem u, CommandLocation cl, List<String> tempDb) {
-			Respond(u, String.Format("You can do the following command(s) [{0}]", tempDb.Count), cl);
+		private void ShowCommands(UserItem u, CommandLocation cl, List<String> commands) {
+			Respond(u, String.Format("You can do the following command(s) [{0}]", commands.Count), cl);
 			Int32 count = 1;
-			String users = null;
-			while (tempDb.Count > 0) {
+			String line = null;
+			while (commands.Count > 0) {
 				if (count == 1) {
-					users = "Commands: " + users + tempDb[0] + ", ";
+					line = "Commands: " + line + commands[0] + ", ";
 					count++;
 				} else if (count > 1 && count < 8) {
-					users = users + tempDb[0] + ", ";
+					line = line + commands[0] + ", ";
 					count++;
 				} else if (count == 8) {
-					users = users + tempDb[0];
-					Respond(u, users, cl);
-					users = "";
+					line = line + commands[0];
+					Respond(u, line, cl);
+					line = "";
 					count = 1;
 				}
-				tempDb.RemoveAt(0);
+				commands.RemoveAt(0);
 			}
-			if (!String.IsNullOrEmpty(users))
-				Respond(u, users.Substring(0, users.Length - 2), cl);
+			if (!String.IsNullOrEmpty(line))
+				Respond(u, line.Substring(0, line.Length - 2), cl);
 		}
 		#endregion
 		#region Response Handling
