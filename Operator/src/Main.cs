@@ -360,47 +360,47 @@ namespace Operator {
 				p.Start();
 				// Output comes after the first colon, for example "Description:\tDistro X" becomes
 				// "Distro X".
-				String operatingSystem = p.StandardOutput.ReadToEnd().Trim();
-				if (operatingSystem.Contains(":"))
-					operatingSystem = operatingSystem.Split(":".ToCharArray(), 2)[1].Trim();
-				Respond(user, cl, "OS - {0}", operatingSystem);
+				String output = p.StandardOutput.ReadToEnd().Trim();
+				if (output.Contains(":"))
+					output = output.Split(":".ToCharArray(), 2)[1].Trim();
+				Respond(user, cl, "OS - {0}", output);
 				String[] runInfo = File.ReadAllLines("/proc/cpuinfo");
 				foreach (String replyData in runInfo) {
 					if (replyData.ToLower().Contains("model name"))
-						operatingSystem = replyData;
+						output = replyData;
 				}
-				if (operatingSystem.Contains(":"))
-					operatingSystem = operatingSystem.Split(":".ToCharArray(), 2)[1].Trim();
-				Respond(user, cl, "CPU - {0}", operatingSystem);
+				if (output.Contains(":"))
+					output = output.Split(":".ToCharArray(), 2)[1].Trim();
+				Respond(user, cl, "CPU - {0}", output);
 				p = new System.Diagnostics.Process();
 				p.StartInfo.UseShellExecute = false;
 				p.StartInfo.RedirectStandardOutput = true;
 				p.StartInfo.FileName = "head";
 				p.StartInfo.Arguments = "-1 /proc/meminfo";
 				p.Start();
-				operatingSystem = p.StandardOutput.ReadToEnd().Trim();
-				if (operatingSystem.Contains(":"))
-					operatingSystem = operatingSystem.Split(":".ToCharArray(), 2)[1].Trim();
-				Respond(user, cl, "Memory - {0}", operatingSystem);
+				output = p.StandardOutput.ReadToEnd().Trim();
+				if (output.Contains(":"))
+					output = output.Split(":".ToCharArray(), 2)[1].Trim();
+				Respond(user, cl, "Memory - {0}", output);
 				p = new System.Diagnostics.Process();
 				p.StartInfo.UseShellExecute = false;
 				p.StartInfo.RedirectStandardOutput = true;
 				p.StartInfo.FileName = "lspci";
 				p.StartInfo.Arguments = "";
 				p.Start();
-				operatingSystem = p.StandardOutput.ReadToEnd().Trim();
-				runInfo = operatingSystem.Split(Environment.NewLine.ToCharArray());
-				operatingSystem = "";
+				output = p.StandardOutput.ReadToEnd().Trim();
+				runInfo = output.Split(Environment.NewLine.ToCharArray());
+				output = "";
 				foreach (String replyData in runInfo) {
 					if (replyData.ToLower().Contains("vga"))
-						operatingSystem = replyData;
+						output = replyData;
 				}
 				// Only the last line containing "vga" is used, taking the text after its last
 				// colon. Without a colon nothing is reported.
-				if (operatingSystem.Contains(":")) {
-					String[] dataSplit = operatingSystem.Split(":".ToCharArray());
+				if (output.Contains(":")) {
+					String[] dataSplit = output.Split(":".ToCharArray());
 					if (dataSplit.Length > 0) {
-						operatingSystem = dataSplit[(dataSplit.Length - 1)].Trim();
+						output = dataSplit[(dataSplit.Length - 1)].Trim();
 					} else {
 						return;
 					}
@@ -408,7 +408,7 @@ namespace Operator {
 				} else {
 					return;
 				}
-				Respond(user, cl, "Video Card - {0}", operatingSystem);
+				Respond(user, cl, "Video Card - {0}", output);
 			}
 		}
 		#endregion
