@@ -275,11 +275,10 @@ namespace WebBot
                 {
                     SendWebBotChatOnly(Color.Turquoise, "News entry {0} on {1} {2}", NewsCount++, news.Timestamp.ToLongDateString(), news.Timestamp.ToLongTimeString());
                 }
-                var newses = news.News.Split("\n".ToCharArray());
-                for (int j = 0; j < newses.Length; j++)
+                var lines = news.News.Split("\n".ToCharArray());
+                for (int j = 0; j < lines.Length; j++)
                 {
-                    var sender1 = newses[j];
-                    SendWebBotChatOnly(Color.Gray, sender1);
+                    SendWebBotChatOnly(Color.Gray, lines[j]);
                 }
             }
         }
