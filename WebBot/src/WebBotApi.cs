@@ -187,8 +187,8 @@ namespace WebBot
         /// <summary>
         /// Initializes a new instance of the <see cref="WebBotApi"/> class.
         /// </summary>
-        /// <param name="main">The main.</param>
-        public WebBotApi(Plugin main)
+        /// <param name="plugin">The plugin.</param>
+        public WebBotApi(Plugin plugin)
         {
             //Object declaration
             NewsCount = 1;
@@ -213,7 +213,7 @@ namespace WebBot
             ChatEvents.Add(BattleNetChatEventID.WhisperSent, ChatHandleWhisperTo);
 
             //Host assignment
-            Plugin = main;
+            Plugin = plugin;
 
             //Object assignment
             WebQueue = new Queue<WebBotUrl>();
@@ -239,7 +239,7 @@ namespace WebBot
             BeingProcessed.Clear();
             WebStatus = false;
             Enabled = true;
-            Login_99();
+            SendLogin();
         }
 
         private void Client_HandleBattleNetProfile(BattleNetProfile userprofile)
@@ -500,7 +500,7 @@ namespace WebBot
         /// <summary>
         /// Send login
         /// </summary>
-        private void Login_99()
+        private void SendLogin()
         {
             var message = new WebBotFunction(Login, FunctionID.Login);
             Enqueue(message);
