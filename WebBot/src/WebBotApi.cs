@@ -422,7 +422,7 @@ namespace WebBot
         {
             if (!Login.ProcessCommands)
                 return false;
-            string command = null, commands = null;
+            string arguments = null, command = null;
             if (!message.StartsWith("/"))
                 return false;
             char[] c = " ".ToCharArray();
@@ -431,26 +431,26 @@ namespace WebBot
                 var strs = message.Split(c, 2);
                 if (strs.Length == 0)
                 {
-                    command = null;
-                    commands = message.ToLower().Substring(1);
+                    arguments = null;
+                    command = message.ToLower().Substring(1);
                 }
                 else
                 {
-                    command = strs[1];
-                    commands = strs[0].ToLower().Substring(1);
+                    arguments = strs[1];
+                    command = strs[0].ToLower().Substring(1);
                 }
             }
             else
             {
-                commands = message.ToLower().Substring(1);
+                command = message.ToLower().Substring(1);
             }
 
-            if (string.IsNullOrEmpty(commands))
+            if (string.IsNullOrEmpty(command))
                 return false;
-            if (Host.CommandDictionary.ContainsKey(commands.ToUpper()))
+            if (Host.CommandDictionary.ContainsKey(command.ToUpper()))
             {
-                Host.CommandDictionary[commands.ToUpper()](commands.ToUpper(), new UserItem(
-                    new BattleNetFormatUser("null", 0, BattleNetUserFlags.Normal, null)), command, CommandLocation.Channel);
+                Host.CommandDictionary[command.ToUpper()](command.ToUpper(), new UserItem(
+                    new BattleNetFormatUser("null", 0, BattleNetUserFlags.Normal, null)), arguments, CommandLocation.Channel);
                 return true;
             }
             return false;
