@@ -19,7 +19,7 @@ namespace WebBot
         /// <summary>
         /// On Click event
         /// </summary>
-        private EventHandler e { get; set; }
+        private EventHandler ClickHandler { get; set; }
 
         public Settings Set { get; set; }
 
@@ -29,17 +29,17 @@ namespace WebBot
             Plugin = plugin;
             // One shared handler serves every entry; the click is routed by the item Name given as
             // the first argument to NewToolMenu, so those names must match the case labels below.
-            e = new EventHandler(myMenus_Click);
+            ClickHandler = new EventHandler(myMenus_Click);
 
             myMenu.Text = "WebBot";
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("ViewWebBot", "View WebBot", e));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("ViewWebBot", "View WebBot", ClickHandler));
             myMenu.DropDownItems.Add(new ToolStripSeparator());
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Connect", "Connect", e));
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Disconnect", "Disconnect", e));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Connect", "Connect", ClickHandler));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Disconnect", "Disconnect", ClickHandler));
             myMenu.DropDownItems.Add(new ToolStripSeparator());
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Settings", "Settings", e));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Settings", "Settings", ClickHandler));
             myMenu.DropDownItems.Add(new ToolStripSeparator());
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Unload", "Unload Me", e));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Unload", "Unload Me", ClickHandler));
 
             // The menu is handed to the host here, so constructing a Menu has a visible side
             // effect.
