@@ -50,13 +50,13 @@ namespace AutoAnswerTrivia
             // Regs is tried in the order AddRegex was called, and only the first matching pattern
             // is handled. That is why the constructor's order sets priority between overlapping
             // patterns.
-            foreach (System.Text.RegularExpressions.Regex s in Regs)
+            foreach (System.Text.RegularExpressions.Regex reg in Regs)
             {
-                if (s.IsMatch(text))
+                if (reg.IsMatch(text))
                 {
-                    if (RegHandler.ContainsKey(s))
+                    if (RegHandler.ContainsKey(reg))
                     {
-                        RegHandler[s](text, s);
+                        RegHandler[reg](text, reg);
                         break;
                     }
                 }
