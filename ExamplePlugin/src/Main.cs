@@ -52,11 +52,11 @@ namespace ExamplePlugin
             Host.Client.QueueSystem = new QueueSystem();
             // One handler serves both menu items; myMenus_Click tells them apart by the item's
             // Name, which is the first argument to NewToolMenu.
-            EventHandler t = new EventHandler(myMenus_Click);
+            EventHandler menuClick = new EventHandler(myMenus_Click);
 
             myMenu.Text = "Example Plugin";
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Testing", "Users in Channel", t));
-            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Unload", "Unload Me", t));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Testing", "Users in Channel", menuClick));
+            myMenu.DropDownItems.Add(PluginFunctions.NewToolMenu("Unload", "Unload Me", menuClick));
             Host.SetPluginMenu(myMenu);
 
             // Subscribe before AddUser and Save so any database message they raise is echoed to
@@ -65,9 +65,9 @@ namespace ExamplePlugin
             // Grants every flag except Admin by clearing that single bit from the full mask.
             host.UserDatabase.AddUser("Robin", "Example Plugin", DbFlags.AllFlags & ~DbFlags.Admin);
             Host.UserDatabase.Save();
-            // The lookup assumes AddUser succeeded; ub is dereferenced without a null check.
-            DbUser ub = host.UserDatabase.FindUser("Robin");
-            Host.AddChat(Color.Yellow, string.Format("{0}:{1}", ub.Username, ub.Flags));
+            // The lookup assumes AddUser succeeded; user is dereferenced without a null check.
+            DbUser user = host.UserDatabase.FindUser("Robin");
+            Host.AddChat(Color.Yellow, string.Format("{0}:{1}", user.Username, user.Flags));
         }
 
         #endregion
@@ -144,8 +144,8 @@ namespace ExamplePlugin
 
         private void myMenus_Click(object sender, EventArgs e)
         {
-            ToolStripMenuItem t = (ToolStripMenuItem)sender;
-            switch (t.Name)
+            ToolStripMenuItem item = (ToolStripMenuItem)sender;
+            switch (item.Name)
             {
                 case "Testing":
                     // Lists whoever is in the current channel at click time, one chat line per
