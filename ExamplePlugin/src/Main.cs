@@ -93,7 +93,7 @@ namespace ExamplePlugin
                         {
                             switch (packetid)
                             {
-                                case 0x50:
+                                case (byte)BattleNetPacketID.SID_AUTH_INFO:
                                     {
                                         Host.AddChat(Color.AntiqueWhite, "The 0x50 packet has been received...");
                                         Host.ShowForm(new Form1());
