@@ -73,13 +73,13 @@ namespace SimpleQueueSystem
                 // Peek, not Dequeue, so a message waits at the head until there is enough credit
                 // for it.
                 string msg = QueueList.Peek();
-                int wtime = WaitTime(msg);
-                if (_queueTime - wtime >= 0)
+                int cost = WaitTime(msg);
+                if (_queueTime - cost >= 0)
                 {
                     msg = QueueList.Dequeue();
                     // For example, with 700 left, the next 3800 message waits for about 310
                     // refill ticks.
-                    _queueTime -= wtime;
+                    _queueTime -= cost;
                     ready = msg;
                 }
             }
