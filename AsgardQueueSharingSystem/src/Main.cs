@@ -270,8 +270,8 @@ namespace AsgardQueueSharingSystem
 		        Host.Respond(user, "Error no parameters passed. Example usage: ?qc server channelpassword", location);
 		        return;
 		    }
-		    var message2 = message.Split(" ".ToCharArray());
-		    if(message2.Length != 2 || !message.Contains(" "))
+		    var parts = message.Split(" ".ToCharArray());
+		    if(parts.Length != 2 || !message.Contains(" "))
 		    {
                 Host.Respond(user, "Error invalid number of parameters passed. Example usage: ?qc server channelpassword", location);
 		        return;
@@ -280,15 +280,15 @@ namespace AsgardQueueSharingSystem
 		    lastUser = user;
 		    CommandLocation = location;
 
-		    Server = message2[0];
-			Password = message2[1];
+		    Server = parts[0];
+			Password = parts[1];
 			
 			// Settings are saved before connecting, so the bot auto connects on later sessions
 			// even if this attempt fails.
 			AutoConnect = true;
             Host.SaveSetting("AsgardQueueConfigured", true);
-            Host.SaveSetting("AsgardQueueServer", message2[0]);
-            Host.SaveSetting("AsgardQueuePassword", message2[1]);
+            Host.SaveSetting("AsgardQueueServer", parts[0]);
+            Host.SaveSetting("AsgardQueuePassword", parts[1]);
             Host.SaveProfile(Host.GetEntireProfile());
             if (!QueueClient.IsConnected)
                 QueueClient.Connect();
