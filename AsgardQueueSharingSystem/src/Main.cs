@@ -32,7 +32,7 @@ namespace AsgardQueueSharingSystem
         private BattleNetClient.DelegateHandleBattleNetChatEvents _chatEvents;
         #endregion
 
-        #region public properities
+        #region public properties
         public IHost Host { get; set; }
         public string Password { get; set; }
         public string Server { get; set; }
@@ -41,7 +41,7 @@ namespace AsgardQueueSharingSystem
         public AsgardQueueSystemSettings SettingsForm{ get; set; }
         #endregion
 
-        #region Propertities
+        #region Properties
         string IPlugin.Author
         {
         	get { return "Alex Sample"; }
