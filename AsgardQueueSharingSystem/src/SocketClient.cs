@@ -245,10 +245,10 @@ namespace AsgardQueueSharingSystem
 
         private void SocketDataArrival(IAsyncResult asyn)
         {
-            int recieved = 0;
+            int received = 0;
             try
             {
-                recieved = Sck.EndReceive(asyn);
+                received = Sck.EndReceive(asyn);
             }
             catch (SocketException se)
             {
@@ -258,22 +258,22 @@ namespace AsgardQueueSharingSystem
             }
             catch (Exception ex)
             {
-                // Unlike the SocketException path this does not return; recieved stays 0, so the
+                // Unlike the SocketException path this does not return; received stays 0, so the
                 // check below reports the disconnect again, which the 400 ms guard suppresses.
                 PassDisconnected(Sck);
                 PassError(ex);
             }
             //Any Data Received?
-            if (recieved == 0)
+            if (received == 0)
             {
                 PassDisconnected(Sck);
                 return;
             }
 
-            int ind = _tempBuffer.Length;
+            int offset = _tempBuffer.Length;
 
-            Array.Resize(ref _tempBuffer, _tempBuffer.Length + recieved);
-            Array.Copy(_buffer, 0, _tempBuffer, ind, recieved);
+            Array.Resize(ref _tempBuffer, _tempBuffer.Length + received);
+            Array.Copy(_buffer, 0, _tempBuffer, offset, received);
 
             int packetLen = 0;
             // With 3 bytes or fewer nothing is parsed; the raw accumulated bytes are passed on as
