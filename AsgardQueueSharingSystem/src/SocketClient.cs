@@ -165,8 +165,7 @@ namespace AsgardQueueSharingSystem
 
         private void StartTimerThread()
         {
-            var ts = new ThreadStart(StartTimer);
-            _thread = new Thread(ts);
+            _thread = new Thread(StartTimer);
             _thread.Start();
         }
 
