@@ -173,9 +173,9 @@ namespace AsgardQueueSharingSystem
                 // left the channel.
                 if (_banList.Count > BanListThreshold)
                 {
-                    string queue = _banList.Peek();
+                    string ban = _banList.Peek();
                     string updated;
-                    if (!IsInChannel(queue, out updated))
+                    if (!IsInChannel(ban, out updated))
                         _banList.Dequeue();
                 }
             }
@@ -266,23 +266,23 @@ namespace AsgardQueueSharingSystem
                     }
                     if (_banList.Count > 0 && _queueList.Count == 0 && _packetQueue.Count == 0)
                     {
-                        string queue = _banList.Peek();
-                        if (!string.IsNullOrEmpty(queue))
+                        string ban = _banList.Peek();
+                        if (!string.IsNullOrEmpty(ban))
                         {
-                            wait = WaitTime(queue.Length);
+                            wait = WaitTime(ban.Length);
                             if (_credits - wait >= 0)
                             {
                                 // The ban is dequeued before the check; if its target is gone it is
                                 // dropped and no credits are spent.
-                                queue = _banList.Dequeue();
+                                ban = _banList.Dequeue();
                                 string updated;
-                                if (IsInChannel(queue, out updated))
+                                if (IsInChannel(ban, out updated))
                                 {
                                     _credits -= wait;
                                     _consecutiveSends++;
                                     // The original text is sent, not the updated value holding the
                                     // unformatted name.
-                                    line = queue;
+                                    line = ban;
                                 }
                             }
                         }
