@@ -381,7 +381,7 @@ namespace AsgardQueueSharingSystem
 
         private string FormatUser(string[] data)
         {
-            var addagain = "";
+            var starPrefix = "";
             if(data[1].Contains("*"))
                 data[1] = data[1].Replace("*", null);
             
@@ -392,7 +392,7 @@ namespace AsgardQueueSharingSystem
             {
                 if (Host.Client.Settings.client == BattleNetGame.WAR3 ||
                     Host.Client.Settings.client == BattleNetGame.W3XP)
-                    addagain = "*";
+                    starPrefix = "*";
             }
 			if(data.Length > 2)
 			{
@@ -420,7 +420,7 @@ namespace AsgardQueueSharingSystem
                 // With only two parts a trailing space is left after the name.
                 return data[0] + " " + reformattedusername + " " + ((data.Length > 2) ? data[2] : "");
 			}
-			return data[0] + " " + addagain + Host.UserDatabase.FormatUserName(data[1]) + " " + ((data.Length > 2) ? data[2] : "");
+			return data[0] + " " + starPrefix + Host.UserDatabase.FormatUserName(data[1]) + " " + ((data.Length > 2) ? data[2] : "");
 		}
 
         /// <summary>
