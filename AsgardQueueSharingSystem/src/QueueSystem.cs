@@ -16,7 +16,7 @@ namespace AsgardQueueSharingSystem
     /// </summary>
     public class QueueSystem : IQueue
     {
-        private readonly System.Collections.Generic.List<string> _autoBanReasons;
+        private readonly List<string> _autoBanReasons;
 		private readonly List<string> _formattedCommands;
         private readonly Queue<byte[]> _packetQueue = new Queue<byte[]>();
         private readonly Timer _processQueue = new Timer();
