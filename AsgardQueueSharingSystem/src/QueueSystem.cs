@@ -96,7 +96,7 @@ namespace AsgardQueueSharingSystem
             // An identical ban that is still waiting is dropped.
             lock (_queueList)
                 if (_banList.Contains(messageToAdd)) return;
-            // While connected, commands other than /designate, /join and /rejoin go to the server.
+            // While connected, every line but /designate, /join and /rejoin goes to the server.
             // Only the master sends them; other bots drop them and receive them back through
             // FromServer.
             if (Instance.QueueClient.IsConnected && !(message.ToLower().StartsWith("/designate") || message.ToLower().StartsWith("/rejoin") || message.ToLower().StartsWith("/join")))
