@@ -131,7 +131,7 @@ namespace Asgard3_CLI
 
         #endregion
 
-        private void ConHandleUserFiltered(object sender, UserItem name) {
+        private void ConHandleUserFiltered(object sender, UserItem user) {
         }
 
         #region Handle Commands
@@ -604,20 +604,20 @@ namespace Asgard3_CLI
             string ctag = tag.ToLower();
             data = FormatForTagCheck(data);
 
-            bool sFLAG = ctag.StartsWith("*");
-            bool eFLAG = ctag.EndsWith("*");
+            bool startsWithStar = ctag.StartsWith("*");
+            bool endsWithStar = ctag.EndsWith("*");
 
-            if (sFLAG && eFLAG) {
+            if (startsWithStar && endsWithStar) {
                 ctag = ctag.Replace("*", null);
 
                 if (data.Contains(ctag))
                     return true;
-            } else if (sFLAG) {
+            } else if (startsWithStar) {
                 ctag = ctag.Replace("*", null);
 
                 if (data.EndsWith(ctag))
                     return true;
-            } else if (eFLAG) {
+            } else if (endsWithStar) {
                 ctag = ctag.Replace("*", null);
 
                 if (data.StartsWith(ctag))
@@ -642,15 +642,15 @@ namespace Asgard3_CLI
             // flag are collected. Only names containing '*' are kept, and any pattern that matches
             // grants the command.
             if (match == null) {
-                var wildcardCheckString = from flag in flags.ToString().Replace(" ", null).Split(',')
+                var flagUsers = from flag in flags.ToString().Replace(" ", null).Split(',')
                                           from user in this.MyDatabase.FindUsersByFlag(this.MyDatabase.StringToFlags(flag))
                                           select new { flag, user };
 
-                var wildcardCheckString2 = from c in wildcardCheckString
+                var wildcardUsers = from c in flagUsers
                                            where c.user.Username.Contains("*")
                                            select c.user;
 
-                return (from user in wildcardCheckString2
+                return (from user in wildcardUsers
                         where this.WildCardCheck(user.Username, username)
                         select user).Any();
             }
@@ -721,41 +721,41 @@ namespace Asgard3_CLI
         /// skips the rights check.
         /// </summary>
         public bool IsCommand(string message) {
-            string command = null;
+            string argument = null;
 
             if (!message.StartsWith("/")) {
                 return false;
             }
 
-            string _command;
+            string commandName;
             char[] whitespace = " ".ToCharArray();
 
             if (message.Contains(' '.ToString(CultureInfo.InvariantCulture))) {
                 string[] bits = message.Split(whitespace, 2);
 
                 if (bits.Length == 0) {
-                    _command = message.ToLower().Substring(1);
+                    commandName = message.ToLower().Substring(1);
                 } else {
-                    command = bits[1];
-                    _command = bits[0].ToLower().Substring(1);
+                    argument = bits[1];
+                    commandName = bits[0].ToLower().Substring(1);
                 }
             } else {
-                _command = message.ToLower().Substring(1);
+                commandName = message.ToLower().Substring(1);
             }
 
             // A bare "/" yields an empty command and is not treated as a command.
-            if (string.IsNullOrEmpty(_command)) {
+            if (string.IsNullOrEmpty(commandName)) {
                 return false;
             }
 
-            if (_command.ToUpper() == "PROFILE") {
-                this.Con.RequestProfile(command, BattleNetProfileRequestType.Standard);
+            if (commandName.ToUpper() == "PROFILE") {
+                this.Con.RequestProfile(argument, BattleNetProfileRequestType.Standard);
 
                 return true;
             }
 
-            if (this.Commands.ContainsKey(_command.ToUpper())) {
-                this.Commands[_command.ToUpper()](_command.ToUpper(), new UserItem(new BattleNetFormatUser("null", 0, BattleNetUserFlags.Blizzard_Representative, null)), command, CommandLocation.InBot);
+            if (this.Commands.ContainsKey(commandName.ToUpper())) {
+                this.Commands[commandName.ToUpper()](commandName.ToUpper(), new UserItem(new BattleNetFormatUser("null", 0, BattleNetUserFlags.Blizzard_Representative, null)), argument, CommandLocation.InBot);
 
                 return true;
             }
@@ -837,9 +837,9 @@ namespace Asgard3_CLI
             // moment, so tag changes take effect only after a reload.
             this.MyDatabase = new UserDatabaseList(String.Format(ConnectionFunctions.FormatDirectory("Databases\\{0}.xml"), this.Pro.ConfigFile), this.Pro.ServerTag1, this.Pro.ServerTag2);
 
-            List<IPlugin> m = PluginFunctions.GetPlugins<IPlugin>(ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + "\\Plugins"));
+            List<IPlugin> plugins = PluginFunctions.GetPlugins<IPlugin>(ConnectionFunctions.FormatDirectory(Environment.CurrentDirectory + "\\Plugins"));
 
-            foreach (IPlugin plugin in m) {
+            foreach (IPlugin plugin in plugins) {
                 // Only plugins listed in the profile and not already loaded are started.
                 if (this.Pro.Plugins.Contains(plugin.Filename)) {
                     if (!this.IsPluginLoaded(plugin.Filename)) {
@@ -857,15 +857,15 @@ namespace Asgard3_CLI
                 }
             }
 
-            m.Clear();
+            plugins.Clear();
             // Plugins that are loaded but no longer listed in the profile are unloaded.
-            m.AddRange(this.Plugins.Where(p => !this.Pro.Plugins.Contains(p.Filename)));
-            foreach (IPlugin plugin in m) {
+            plugins.AddRange(this.Plugins.Where(p => !this.Pro.Plugins.Contains(p.Filename)));
+            foreach (IPlugin plugin in plugins) {
                 plugin.Unload();
                 this.Plugins.Remove(plugin);
             }
 
-            m.Clear();
+            plugins.Clear();
         }
 
         #endregion
