@@ -328,7 +328,7 @@ namespace Asgard3_CLI
                 return;
             }
 
-            // With AlwaysWhisper on, every location except SystemCommand is answered by whisper,
+            // With AlwaysWhisper on, every location except DoNotWhisper is answered by whisper,
             // including replies to public chat.
             if (this.Pro.BotSettings.AlwaysWhisper && from != CommandLocation.DoNotWhisper)
                 this.Con.EnqueueMessage("/w " + this.MyDatabase.FormatUserName(u.User.Name) + " " + message);
@@ -632,7 +632,6 @@ namespace Asgard3_CLI
         public bool CanDoCommand(string username, DbFlags flags, CommandLocation commandLocation) {
             // GUI and console commands come from the local operator and skip the user database
             // entirely.
-            if (commandLocation == CommandLocation.InBot) return true; // we're using the GUI (internal)
             if (commandLocation == CommandLocation.InBot) return true; // we're using the console (internal)
 
             DbUser match = this.MyDatabase.FindUser(username);
