@@ -88,15 +88,15 @@ namespace Asgard3_CLI {
 
         public static void SaveXml<T>(UpdateItem i, T obj) {
             var xs = new XmlSerializer(typeof(T));
-            using (var rdr = new StreamWriter(i.FilePath)) {
-                xs.Serialize(rdr, obj);
+            using (var writer = new StreamWriter(i.FilePath)) {
+                xs.Serialize(writer, obj);
             }
         }
 
         public static void ReloadProfile(ProfileDatabase profileDatabase) {
             if (profileDatabase.ConfigFile != null) {
-                var lstPath = ConnectionFunctions.FormatDirectory("Profiles\\" + profileDatabase.ConfigFile + ".xml");
-                var i = new UpdateItem { FilePath = lstPath };
+                var profilePath = ConnectionFunctions.FormatDirectory("Profiles\\" + profileDatabase.ConfigFile + ".xml");
+                var i = new UpdateItem { FilePath = profilePath };
                 var newProfile = LoadXml<ProfileDatabase>(i);
                 var oldProfile = Functions.FindProfile(profileDatabase.ConfigFile);
                 var oldBot = FindBot(profileDatabase);
