@@ -64,7 +64,7 @@ namespace Asgard3WPF
 
         private void PageDownCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            bProfile();
+            SelectPreviousProfile();
         }
 
         private void PageUpCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -74,7 +74,7 @@ namespace Asgard3WPF
 
         private void PageUpCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            nProfile();
+            SelectNextProfile();
         }
 
         private void listView2_KeyDown(object sender, KeyEventArgs e)
@@ -84,12 +84,12 @@ namespace Asgard3WPF
             if (e.Key == Key.PageUp)
             {
                 e.Handled = true;
-                nProfile();
+                SelectNextProfile();
             }
             if (e.Key == Key.PageDown)
             {
                 e.Handled = true;
-                bProfile();
+                SelectPreviousProfile();
             }
         }
 
@@ -98,12 +98,12 @@ namespace Asgard3WPF
             if (e.Key == Key.PageUp)
             {
                 e.Handled = true;
-                nProfile();
+                SelectNextProfile();
             }
             if (e.Key == Key.PageDown)
             {
                 e.Handled = true;
-                bProfile();
+                SelectPreviousProfile();
             }
         }
 
@@ -143,7 +143,7 @@ namespace Asgard3WPF
             this.listView1.InputBindings.Add(mybinding);
             this.listView2.InputBindings.Add(mybinding);
         }
-        internal List<BotProfile> Bot = new List<BotProfile>();
+        internal List<BotProfile> Profiles = new List<BotProfile>();
 
         internal BotProfile Selected;
 
@@ -164,9 +164,9 @@ namespace Asgard3WPF
 
             foreach (var o in Functions.LoadProfiles() ?? new List<Asgard3.Core.XML.ProfileDatabase>())
             {
-                Bot.Add(new BotProfile(this, o));
+                Profiles.Add(new BotProfile(this, o));
             }
-            foreach (var o in Bot)
+            foreach (var o in Profiles)
             {
                 ComboBoxItem myitem = new ComboBoxItem();
                 // The combo box text doubles as the key used to find the profile when the
@@ -176,9 +176,9 @@ namespace Asgard3WPF
             }
 
             // With no profiles loaded, Selected stays null and no list is bound.
-            if (Bot.Count > 0)
+            if (Profiles.Count > 0)
             {
-                Selected = Bot[0];
+                Selected = Profiles[0];
                 listView1.DataContext = Selected.Channel;
                 listView2.DataContext = Selected.Chat;
                 textBlock1.DataContext = Selected.Items;
@@ -201,7 +201,7 @@ namespace Asgard3WPF
             // The profile is found by the shown FormattedUsername. Find returns the first match,
             // so profiles sharing a formatted name all resolve to the first one.
             ComboBoxItem temp = (ComboBoxItem)e.AddedItems[0];
-            var b = Bot.Find(
+            var b = Profiles.Find(
                 p => p.Items.FormattedUsername == temp.Content.ToString()
                 );
             // Selected is set on load only when at least one profile exists. Until then, a
@@ -264,7 +264,7 @@ namespace Asgard3WPF
             
         }
 
-        private void bProfile()
+        private void SelectPreviousProfile()
         {
             // Steps back with wrap-around. With 3 profiles, index 0 goes to 2, and 2 goes to 1.
             if(comboBox1.SelectedIndex > 0)
@@ -277,7 +277,7 @@ namespace Asgard3WPF
             }
         }
 
-        private void nProfile()
+        private void SelectNextProfile()
         {
             // Steps forward with wrap-around. With 3 profiles, index 2 goes to 0, and 0 goes to 1.
             if (comboBox1.SelectedIndex != comboBox1.Items.Count - 1)
@@ -303,12 +303,12 @@ namespace Asgard3WPF
 
         private void PageUpCommand_Click(object sender, RoutedEventArgs e)
         {
-            nProfile();
+            SelectNextProfile();
         }
 
         private void PageDownCommand_Click(object sender, RoutedEventArgs e)
         {
-            bProfile();
+            SelectPreviousProfile();
         }
 
         private void Connect_Click(object sender, RoutedEventArgs e)
