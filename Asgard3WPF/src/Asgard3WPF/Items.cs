@@ -58,8 +58,8 @@ namespace Asgard3WPF
             client.HandleRealmInformation += new BattleNetClient.DelegateHandleRealmInformation(client_HandleRealmInformation);
 
 
-            Chat.CollectionChanged += myChat_CollectionChanged;
-            Channel.CollectionChanged += myChannel_CollectionChanged;
+            Chat.CollectionChanged += Chat_CollectionChanged;
+            Channel.CollectionChanged += Channel_CollectionChanged;
 
             // Reload runs after the chat handler is attached, so the "Bot Loaded" line is already
             // subject to the line limit. It also runs before any auto-connect, so the tags exist
@@ -137,7 +137,7 @@ namespace Asgard3WPF
             UserDB = new UserDatabaseList(@"Databases\" + set.ConfigFile + ".xml", set.ServerTag1, set.ServerTag2);
         }
 
-        void myChannel_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        void Channel_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // The summary reads as "name (count)", for example "Lobby (12)", and reads "Offline"
             // whenever the list is empty.
@@ -147,7 +147,7 @@ namespace Asgard3WPF
                 Items.ChannelInfo = "Offline";
         }
 
-        void myChat_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        void Chat_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
                 {
@@ -328,31 +328,31 @@ namespace Asgard3WPF
 
         public string FormatUserName(string username, FormatUserNameType format)
         {
-            string username_Low = username.ToLower();
-            string Server1Low = set.ServerTag1.ToLower();
-            string Server2Low = set.ServerTag2.ToLower();
+            string lower = username.ToLower();
+            string lowerTag1 = set.ServerTag1.ToLower();
+            string lowerTag2 = set.ServerTag2.ToLower();
 
             switch (format)
             {
                 case FormatUserNameType.Hide_Realm_Always:
 
-                    if (username_Low.EndsWith(Server1Low))
-                        return username.Substring(0, username.Length - Server1Low.Length);
-                    else if (username_Low.EndsWith(Server2Low))
-                        return username.Substring(0, username.Length - Server2Low.Length);
+                    if (lower.EndsWith(lowerTag1))
+                        return username.Substring(0, username.Length - lowerTag1.Length);
+                    else if (lower.EndsWith(lowerTag2))
+                        return username.Substring(0, username.Length - lowerTag2.Length);
                     else
                         break;
                 
                 case FormatUserNameType.Show_Realm_Always:
-                    if (!username_Low.EndsWith(Server1Low) && !username_Low.EndsWith(Server2Low))
+                    if (!lower.EndsWith(lowerTag1) && !lower.EndsWith(lowerTag2))
                         return username + this.set.ServerTag1;
                     else
                         break;
     
                 // ServerTag1 is taken out of the name wherever it appears.
                 case FormatUserNameType.StrippedContains:
-                    if (username_Low.Contains(Server1Low))
-                        return username.Remove(username_Low.IndexOf(Server1Low, StringComparison.Ordinal), Server1Low.Length);
+                    if (lower.Contains(lowerTag1))
+                        return username.Remove(lower.IndexOf(lowerTag1, StringComparison.Ordinal), lowerTag1.Length);
                     else
                         break;
 
