@@ -398,7 +398,7 @@ namespace Asgard3WPF
         {
             get
             {
-                // The GATEWAY flag overrides the measured ping. Otherwise 0 shows Zero, 1 to 199
+                // The no-UDP flag overrides the measured ping. Otherwise 0 shows Zero, 1 to 199
                 // shows one bar, each further 100 adds a bar (350 gives three bars), 600 or more
                 // gives six, and a negative ping also shows six.
                 if (this.flags.HasFlag(BattleNetUserFlags.No_UDP_Support))
