@@ -490,8 +490,8 @@ namespace GatewayConnector
                 }
                 else
                 {
-                    int num = length - 1;
-                    for (int i = 0; i <= num; i++)
+                    int lastIndex = length - 1;
+                    for (int i = 0; i <= lastIndex; i++)
                     {
                         UnicodeCategory unicodeCategory = char.GetUnicodeCategory(expression[i]);
                         if (unicodeCategory == UnicodeCategory.NonSpacingMark ||
@@ -504,9 +504,9 @@ namespace GatewayConnector
                         }
                     }
 
-                    char[] array = expression.ToCharArray();
-                    Array.Reverse(array);
-                    result = new string(array);
+                    char[] chars = expression.ToCharArray();
+                    Array.Reverse(chars);
+                    result = new string(chars);
                 }
             }
             return result;
@@ -514,8 +514,8 @@ namespace GatewayConnector
 
         private string InternalStrReverse(string expression, int srcIndex, int length)
         {
-            var stringBuilder = new StringBuilder(length);
-            stringBuilder.Length = length;
+            var reversed = new StringBuilder(length);
+            reversed.Length = length;
             var textElementEnumerator = StringInfo.GetTextElementEnumerator(expression, srcIndex);
             string result;
             if (!textElementEnumerator.MoveNext())
@@ -524,28 +524,28 @@ namespace GatewayConnector
             }
             else
             {
-                int num = 0;
-                int num2 = length - 1;
-                while (num2 >= 0 && num < srcIndex)
+                int leadIndex = 0;
+                int destIndex = length - 1;
+                while (destIndex >= 0 && leadIndex < srcIndex)
                 {
-                    stringBuilder[num2] = expression[num];
-                    num2--;
-                    num++;
+                    reversed[destIndex] = expression[leadIndex];
+                    destIndex--;
+                    leadIndex++;
                 }
                 int elementIndex = textElementEnumerator.ElementIndex;
-                while (num2 >= 0)
+                while (destIndex >= 0)
                 {
                     srcIndex = elementIndex;
                     elementIndex = (textElementEnumerator.MoveNext() ? textElementEnumerator.ElementIndex : length);
-                    int num3 = elementIndex - 1;
-                    while (num2 >= 0 && num3 >= srcIndex)
+                    int elementCharIndex = elementIndex - 1;
+                    while (destIndex >= 0 && elementCharIndex >= srcIndex)
                     {
-                        stringBuilder[num2] = expression[num3];
-                        num2--;
-                        num3--;
+                        reversed[destIndex] = expression[elementCharIndex];
+                        destIndex--;
+                        elementCharIndex--;
                     }
                 }
-                result = stringBuilder.ToString();
+                result = reversed.ToString();
             }
             return result;
         }
