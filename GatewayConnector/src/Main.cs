@@ -324,10 +324,10 @@ namespace GatewayConnector
                             var dr = new DataReader(data);
 
                             dr.ReadByte();
-                            var BNCSPacket = dr.ReadByte();
+                            var packetId = dr.ReadByte();
                             dr.ReadByte();
                             dr.ReadByte();
-                            switch (BNCSPacket)
+                            switch (packetId)
                             {
                                 case 0x05: //- SID_STARTVERSIONING
                                     Handle_0x05(sck, index, dr, ip, instance);
