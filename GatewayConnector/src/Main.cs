@@ -870,14 +870,14 @@ namespace GatewayConnector
             client.X29 = true;
             client.X3A = false;
 
-            var checksumType = reader.ReadInt32();
+            var clientToken = reader.ReadInt32();
             var serverToken = reader.ReadInt32();
-            var pbcchash = reader.ReadByteArray(20);
+            var passwordHash = reader.ReadByteArray(20);
             client.Username = reader.ReadCString().Trim();
             client.Username = !String.IsNullOrEmpty(Host.Client.UniqueUserName)
                 ? Host.Client.UniqueUserName
                 : Host.Client.Settings.username;
-            client.LoggedOn = PasswordHashMatches(pbcchash, checksumType, serverToken);
+            client.LoggedOn = PasswordHashMatches(passwordHash, clientToken, serverToken);
 
             var packet = new BncsPacket(0x29);
             packet.InsertInt32(client.LoggedOn ? 1 : 0);
@@ -921,14 +921,14 @@ namespace GatewayConnector
             client.X29 = false;
             client.X3A = true;
 
-            var checksumType = reader.ReadInt32();
+            var clientToken = reader.ReadInt32();
             var serverToken = reader.ReadInt32();
-            var pbcchash = reader.ReadByteArray(20);
+            var passwordHash = reader.ReadByteArray(20);
             client.Username = reader.ReadCString().Trim();
             client.Username = !String.IsNullOrEmpty(Host.Client.UniqueUserName)
                 ? Host.Client.UniqueUserName
                 : Host.Client.Settings.username;
-            client.LoggedOn = PasswordHashMatches(pbcchash, checksumType, serverToken);
+            client.LoggedOn = PasswordHashMatches(passwordHash, clientToken, serverToken);
 
             var packet = new BncsPacket(0x3a);
             packet.InsertInt32(client.LoggedOn ? 0 : 2);
