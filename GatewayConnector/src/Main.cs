@@ -609,28 +609,28 @@ namespace GatewayConnector
                                     uint stoned = dr.ReadUInt32();
                                     uint neededxp = dr.ReadUInt32();
                                     uint clan = dr.ReadUInt32();
-                                    var username1 = dr.ReadCString();
+                                    var eventUsername = dr.ReadCString();
                                     var text = dr.ReadCString();
                                     switch (eventId)
                                     {
                                         case 0x01:
-                                            Send(client.Value, string.Format("1001 USER {0} {1:X4} [{2}] {3}", username1, flags,
+                                            Send(client.Value, string.Format("1001 USER {0} {1:X4} [{2}] {3}", eventUsername, flags,
                                                 this.ReverseText(text.Substring(0, 4)), ping));
                                             break;
                                         case 0x02:
-                                            Send(client.Value, string.Format("1002 USER {0} {1:X4} [{2}] {3}", username1, flags,
+                                            Send(client.Value, string.Format("1002 USER {0} {1:X4} [{2}] {3}", eventUsername, flags,
                                                 this.ReverseText(text.Substring(0, 4)), ping));
                                             break;
                                         case 0x03:
-                                            Send(client.Value, "1003 LEAVE " + username1);
+                                            Send(client.Value, "1003 LEAVE " + eventUsername);
                                             break;
                                         case 0x04:
                                             Send(client.Value,
-                                                string.Format("1004 WHISPER {0} {1:X4} \"{2}\"", username1, flags, text));
+                                                string.Format("1004 WHISPER {0} {1:X4} \"{2}\"", eventUsername, flags, text));
                                             break;
                                         case 0x05:
                                             Send(client.Value,
-                                                string.Format("1005 TALK {0} {1:X4} \"{2}\"", username1, flags, text));
+                                                string.Format("1005 TALK {0} {1:X4} \"{2}\"", eventUsername, flags, text));
                                             break;
                                         case 0x06:
                                             Send(client.Value, "1006 BROADCAST \"[" + text + "]\"");
@@ -639,11 +639,11 @@ namespace GatewayConnector
                                             Send(client.Value, "1007 CHANNEL \"" + text + "\"");
                                             break;
                                         case 0x09:
-                                            Send(client.Value, string.Format("1009 USER {0} {1:X4}", username1, flags));
+                                            Send(client.Value, string.Format("1009 USER {0} {1:X4}", eventUsername, flags));
                                             break;
                                         case 0x0a:
                                             Send(client.Value,
-                                                string.Format("1010 WHISPER {0} {1:X4} \"{2}\"", username1, flags, text));
+                                                string.Format("1010 WHISPER {0} {1:X4} \"{2}\"", eventUsername, flags, text));
                                             break;
                                         case 0x0d:
                                             Send(client.Value, "1019 Error \"Channel is full!\"");
@@ -662,7 +662,7 @@ namespace GatewayConnector
                                             break;
                                         case 0x17:
                                             Send(client.Value,
-                                                string.Format("1023 EMOTE {0} {1:X4} \"{2}\"", username1, flags, text));
+                                                string.Format("1023 EMOTE {0} {1:X4} \"{2}\"", eventUsername, flags, text));
                                             break;
                                     }
 
