@@ -242,7 +242,7 @@ namespace GatewayConnector
                     // binary 
                     if (client.Value.ClientSocket != null)
                     {
-                        var pqt = new BncsPacket((byte) 0x00);
+                        var pqt = new BncsPacket(0x00);
                         Send(client.Value, pqt.GetData());
                     }
                 }
