@@ -19,7 +19,6 @@ namespace Toolkit
 
                 System.IO.Stream resStream = response.GetResponseStream();
 
-                string tempString = null;
                 int count = 0;
                 // The pages are UTF-8; one decoder keeps a character split between two reads whole.
                 Decoder decoder = Encoding.UTF8.GetDecoder();
@@ -31,9 +30,7 @@ namespace Toolkit
 
                     if (count != 0)
                     {
-                        tempString = new string(chars, 0, decoder.GetChars(buf, 0, count, chars, 0));
-
-                        sb.Append(tempString);
+                        sb.Append(chars, 0, decoder.GetChars(buf, 0, count, chars, 0));
                     }
                 }
                 while (count > 0);
