@@ -74,7 +74,7 @@ namespace Asgard3.Core {
             return difference.TotalMilliseconds > count;
         }
 
-        public static bool TimeExceedsMinites(this DateTime dateTime, long count) {
+        public static bool TimeExceedsMinutes(this DateTime dateTime, long count) {
             TimeSpan difference = FromTicks(DateTime.Now.Ticks - dateTime.Ticks);
             return difference.TotalMinutes > count;
         }

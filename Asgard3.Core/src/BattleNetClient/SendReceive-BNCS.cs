@@ -623,7 +623,7 @@ namespace Asgard3.Core.BattleNetClient
         /// </summary>
         bool IsSpam(UserItem item, string text)
         {
-            bool repeated = con.Spam.CheakSpam(text);
+            bool repeated = con.Spam.CheckSpam(text);
             bool userRepeated = con.Spam.CheckSpam(item.User, text);
             return repeated || userRepeated || RegexStorage.Regexs.Any(r => r.IsMatch(text));
         }

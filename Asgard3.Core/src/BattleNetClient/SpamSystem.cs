@@ -50,7 +50,7 @@ namespace Asgard3.Core.BattleNetClient
             return 0;
         }
 
-        public bool CheakSpam(string message)
+        public bool CheckSpam(string message)
         {
             // Here the bounds are exclusive, so messages of exactly 20 or 200 characters are never
             // checked.
