@@ -87,8 +87,6 @@ namespace Asgard3.Core
         {
             var gather = GetProfilesFromDirectory();
 
-            var db = new List<ProfileDatabase>();
-
             if (gather == null)
                 return null;
 

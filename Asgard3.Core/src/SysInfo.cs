@@ -20,11 +20,9 @@ namespace Asgard3.Core {
         /// </summary>
         private static object GetManagementInformation(string strTable, string strProperties) {
             string windir = null;
-            int numinstances = 0;
             try {
                 ManagementObjectSearcher s = new ManagementObjectSearcher("SELECT " + strProperties + " FROM " + strTable);
                 foreach (ManagementObject windows in s.Get()) {
-                    numinstances++;
                     foreach (PropertyData p in windows.Properties) {
                         windir += p.Value?.ToString();
                     }
@@ -45,8 +43,7 @@ namespace Asgard3.Core {
         /// Integer division truncates per drive, so a 1.9 GiB drive counts as 1.
         /// </summary>
         private static long LongToHD(long size) {
-            long gigs = size/1024/1024/1024;
-            return gigs;
+            return size/1024/1024/1024;
         }
 
         private static string RemoveExtraSpaces(string text) {
@@ -90,7 +87,7 @@ namespace Asgard3.Core {
             // Usage is rounded to a fraction before scaling. For example, Total 16000 and Usage 37
             // give 0.37 × 16000 = 5920 used, leaving 10080 free.
             statistics.Used = System.Math.Round(statistics.Total*System.Math.Round(statistics.Usage/100, 4), 0);
-            statistics.Free = statistics.Total - Convert.ToDecimal(statistics.Used);
+            statistics.Free = statistics.Total - statistics.Used;
 
             return statistics;
         }

@@ -1,5 +1,4 @@
 using System;
-using MBNCSUtil;
 
 namespace Asgard3.Core.BattleNetClient
 {
@@ -11,14 +10,9 @@ namespace Asgard3.Core.BattleNetClient
             this.Status = (BattleNetFriendsStatus)status;
             this.Location = (BattleNetFriendsLocation)location;
 
-            DataBuffer temp = new DataBuffer();
-            temp.InsertInt32(product);
-
             // The product dword is turned into four characters and reversed to get the product
             // code.
-            string p = ConnectionFunctions.ReverseString(ConnectionFunctions.DwordToString(product));
-
-            this.ProductID = p;
+            this.ProductID = ConnectionFunctions.ReverseString(ConnectionFunctions.DwordToString(product));
             this.LocationInformation = info;
         }
 

@@ -119,14 +119,10 @@ namespace Asgard3.Core.Plugin
             var files = Directory.GetFiles(ConnectionFunctions.FormatDirectory(folder), "*.dll");
             var retVal = new List<T>();
 
-            var temp =
-                ConnectionFunctions.FormatDirectory(string.Format("\\temp\\{0}-", Functions.RandomNumber(0, 99999999)));
-
             foreach (var file in files)
             {
                 try
                 {
-                    // The temp path above is not used; only the "Temp" folder is created.
                     if (!Directory.Exists("Temp"))
                         Directory.CreateDirectory("Temp");
 
