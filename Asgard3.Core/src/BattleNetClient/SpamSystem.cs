@@ -78,7 +78,7 @@ namespace Asgard3.Core.BattleNetClient
                 return true;
 
             _spamUserList.Add(new SpamItem(message, user));
-            if (_spamUserList.Count > SpamLimit)
+            if (_spamUserList.Count > SpamUserLimit)
             {
                 RemoveSpam(_spamUserList);
             }
