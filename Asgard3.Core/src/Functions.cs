@@ -85,25 +85,25 @@ namespace Asgard3.Core
         /// </summary>
         public static List<ProfileDatabase> LoadProfiles()
         {
-            var gather = GetProfilesFromDirectory();
+            var names = GetProfilesFromDirectory();
 
-            if (gather == null)
+            if (names == null)
                 return null;
 
-            if (gather.Count == 0)
+            if (names.Count == 0)
                 return null;
             // Each profile is appended to the shared Profiles list, so calling this twice without
             // clearing it adds duplicates.
-            foreach (var s in gather)
+            foreach (var name in names)
             {
                 ProfileDatabase p;
-                using (TextReader filestream = new StreamReader(ConnectionFunctions.FormatDirectory("Profiles\\" + s + ".xml")))
+                using (TextReader filestream = new StreamReader(ConnectionFunctions.FormatDirectory("Profiles\\" + name + ".xml")))
                 {
                     p = (ProfileDatabase) XmlBotProfile.Deserialize(filestream);
                 }
                 // ConfigFile is set from the file name after loading, so it always matches the
                 // file the profile came from.
-                p.ConfigFile = s;
+                p.ConfigFile = name;
                 Profiles.Add(p);
             }
             return Profiles;
@@ -181,11 +181,11 @@ namespace Asgard3.Core
             {
                 // Splits the path on the characters of the formatted separator to get the file
                 // name as the last part.
-                var absolutepath = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
+                var parts = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
                 if (files[i].ToLower().EndsWith(".xml"))
                 {
-                    var name = absolutepath[absolutepath.Length - 1].Substring(0,
-                        absolutepath[absolutepath.Length - 1].Length - 4);
+                    var name = parts[parts.Length - 1].Substring(0,
+                        parts[parts.Length - 1].Length - 4);
                     // A file named only ".xml" leaves an empty name and is skipped.
                     if (!string.IsNullOrEmpty(name))
                     {
@@ -231,10 +231,10 @@ namespace Asgard3.Core
 
             for (var i = 0; i != files.Length; i++)
             {
-                var b = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
-                if (b[b.Length - 1].ToLower().StartsWith("lockdown-ix86"))
+                var parts = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
+                if (parts[parts.Length - 1].ToLower().StartsWith("lockdown-ix86"))
                 {
-                    var name = b[b.Length - 1];
+                    var name = parts[parts.Length - 1];
                     retVal.Add(name);
                 }
             }
@@ -257,10 +257,10 @@ namespace Asgard3.Core
                     files[i].ToLower().Contains("mbncsutil.dll") || files[i].ToLower().Contains("system.json.dll"))
                     continue;
                 
-                var absolutepath = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
+                var parts = files[i].Split(ConnectionFunctions.FormatDirectory("\\").ToCharArray());
                 if (files[i].ToLower().EndsWith(".dll"))
                 {
-                    var name = absolutepath[absolutepath.Length - 1];
+                    var name = parts[parts.Length - 1];
                     retVal.Add(name);
                 }
             }

@@ -19,17 +19,17 @@ namespace Asgard3.Core {
         /// exception during the query leaves null.
         /// </summary>
         private static object GetManagementInformation(string strTable, string strProperties) {
-            string windir = null;
+            string values = null;
             try {
-                ManagementObjectSearcher s = new ManagementObjectSearcher("SELECT " + strProperties + " FROM " + strTable);
-                foreach (ManagementObject windows in s.Get()) {
-                    foreach (PropertyData p in windows.Properties) {
-                        windir += p.Value?.ToString();
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT " + strProperties + " FROM " + strTable);
+                foreach (ManagementObject instance in searcher.Get()) {
+                    foreach (PropertyData p in instance.Properties) {
+                        values += p.Value?.ToString();
                     }
                 }
             }catch { }
 
-            return windir;
+            return values;
         }
 
         /// <summary>
@@ -115,8 +115,8 @@ namespace Asgard3.Core {
         }
 
         public static string GetOperatingSystemBit() {
-            string cpu = Convert.ToString(GetManagementInformation("Win32_OperatingSystem", "OSArchitecture"));
-            return cpu.Trim();
+            string os = Convert.ToString(GetManagementInformation("Win32_OperatingSystem", "OSArchitecture"));
+            return os.Trim();
         }
 
         public static uint GetProcessorSpeed() {

@@ -66,19 +66,19 @@ namespace Asgard3.Core.BattleNetClient
 
             // The argument must be a string path to an icon file; any other object type throws on
             // the cast.
-            var b = new BniFileParser(((string)objIcons));
+            var parser = new BniFileParser((string)objIcons);
             MyImages.Images.Clear();
             MyIcons.Clear();
             // All images are sized from the first icon, so an empty icon file throws here after
             // both lists have already been cleared.
-            MyImages.ImageSize = b.AllIcons[0].Image.Size;
+            MyImages.ImageSize = parser.AllIcons[0].Image.Size;
             int index = 0;
-            foreach (BniIcon v in b.AllIcons)
+            foreach (BniIcon icon in parser.AllIcons)
             {
-                MyIcons.Add(new IconItem(index++, v.Image, v.UserFlags, v.SoftwareProductCodes));
+                MyIcons.Add(new IconItem(index++, icon.Image, icon.UserFlags, icon.SoftwareProductCodes));
                 // The key is taken after the increment, so icon 0 is stored under key "1" while
                 // IconItem.Index stays 0.
-                MyImages.Images.Add((index).ToString(), v.Image);
+                MyImages.Images.Add(index.ToString(), icon.Image);
             }
 
             IsLoaded = true;

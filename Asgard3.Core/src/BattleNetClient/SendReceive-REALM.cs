@@ -165,8 +165,7 @@ namespace Asgard3.Core.BattleNetClient
             {
                 // Each entry is an integer, a null-terminated name and 34 fixed bytes, read in
                 // that order.
-                CharacterItem ci = new CharacterItem(dr.ReadInt32(), dr.ReadCString(), dr.ReadByteArray(34));
-                con.CharList.Add(ci);
+                con.CharList.Add(new CharacterItem(dr.ReadInt32(), dr.ReadCString(), dr.ReadByteArray(34)));
             }
 
             if (con.IsAutoRealm)
@@ -281,8 +280,8 @@ namespace Asgard3.Core.BattleNetClient
 
         void Handle_0x0a(DataReader dr) // delete character
         {
-            int bDeleted = dr.ReadByte();
-            switch (bDeleted)
+            int status = dr.ReadByte();
+            switch (status)
             {
                 case 0x00:
                     con.PassRealmInformation("Character Deleted.");

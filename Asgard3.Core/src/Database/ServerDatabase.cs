@@ -140,13 +140,13 @@ namespace Asgard3.Core.Database
         {
             try
             {
-                var add = Dns.GetHostEntry(server).AddressList;
+                var addresses = Dns.GetHostEntry(server).AddressList;
                 // The hostname itself is added first, followed by one entry per resolved address.
                 // The hostname entry is given no type or label.
                 Servers.Add(new Server(server, server, tag1, tag2, source));
-                foreach (var t in add)
+                foreach (var address in addresses)
                 {
-                    Servers.Add(new Server(server, t.ToString(), tag1, tag2, serverType, serverLabel, source));
+                    Servers.Add(new Server(server, address.ToString(), tag1, tag2, serverType, serverLabel, source));
                 }
             }
             catch
@@ -159,11 +159,11 @@ namespace Asgard3.Core.Database
         {
             try
             {
-                var add = Dns.GetHostEntry(server).AddressList;
+                var addresses = Dns.GetHostEntry(server).AddressList;
                 BnlsServers.Add(new Server(server, server, tag1, tag2, source));
-                foreach (var t in add)
+                foreach (var address in addresses)
                 {
-                    BnlsServers.Add(new Server(server, t.ToString(), tag1, tag2, serverType, serverLabel, source));
+                    BnlsServers.Add(new Server(server, address.ToString(), tag1, tag2, serverType, serverLabel, source));
                 }
             }
             catch

@@ -112,8 +112,7 @@ namespace Asgard3.Core.Database
             // returns.
             if (!ConnectionFunctions.IsCLI && ConnectionFunctions.Main != null && ConnectionFunctions.Main.InvokeRequired)
             {
-                ConnectionFunctions.EmptyDelegate ee = new ConnectionFunctions.EmptyDelegate(Save);
-                ConnectionFunctions.Main.Invoke(ee);
+                ConnectionFunctions.Main.Invoke(new ConnectionFunctions.EmptyDelegate(Save));
                 return;
             }
             if (String.IsNullOrEmpty(DBFile))
@@ -185,25 +184,25 @@ namespace Asgard3.Core.Database
         }
         public bool UpdateUser(string username, DbFlags newflags)
         {
-            DbUser friend = this.FindUser(username);
-            if (friend == null)
+            DbUser user = this.FindUser(username);
+            if (user == null)
                 return false;
             if (String.IsNullOrEmpty(DBFile))
             {
                 this.PassMessage("Database error, no database specified.");
                 return false;
             }
-            friend.Flags = newflags;
+            user.Flags = newflags;
             return true;
         }
         public bool RemoveUser(string username)
         {
             if (list.users.Count == 0)
                 return false;
-            DbUser friend = this.FindUser(username);
-            if (friend != null)
+            DbUser user = this.FindUser(username);
+            if (user != null)
             {
-                list.users.Remove(friend);
+                list.users.Remove(user);
                 return true;
             }
             return false;
@@ -214,10 +213,10 @@ namespace Asgard3.Core.Database
         /// </summary>
         public bool CanUser(string username, DbFlags flagsallowed)
         {
-            DbUser friend = this.FindUser(username);
-            if (friend == null)
+            DbUser user = this.FindUser(username);
+            if (user == null)
                 return false;
-            return DbFunctions.CompareFlags(friend.Flags, flagsallowed);
+            return DbFunctions.CompareFlags(user.Flags, flagsallowed);
         }
 
         /// <summary>
@@ -251,11 +250,11 @@ namespace Asgard3.Core.Database
             if (user == null)
             {
 				// First we have todo flag comparison from the string
-                foreach (string ff in flags.ToString().Replace(" ", null).Split(','))
+                foreach (string flag in flags.ToString().Replace(" ", null).Split(','))
                 {
 					// Wildcard list doesnt contain user so check for wildcards.
-                    foreach (DbUser friend in this.FindUsersByFlag(StringToFlags(ff)))
-                        if (friend.Username.Contains("*") && WildCardCheck(friend.Username, username))
+                    foreach (DbUser wildcard in this.FindUsersByFlag(StringToFlags(flag)))
+                        if (wildcard.Username.Contains("*") && WildCardCheck(wildcard.Username, username))
                             return true;
                 }
                 return false;

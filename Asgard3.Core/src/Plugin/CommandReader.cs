@@ -28,8 +28,8 @@ namespace Asgard3.Core.Plugin
 
                 // Split always gives at least one part, so this counts single spaces; double
                 // spaces add empty parameters.
-                int num =  m_message.Split(' ').Count();
-                return num > 0 ? num : 1;
+                int count =  m_message.Split(' ').Count();
+                return count > 0 ? count : 1;
             }
         }
 

@@ -27,13 +27,13 @@ namespace Asgard3.Core.Plugin
         public static List<string> DriveInformation()
         {
             DriveInfo[] Drives = DriveInfo.GetDrives();
-            List<string> drives = new List<string>();
+            List<string> lines = new List<string>();
 
             long FreeWindowsSpace = 0;
             long TotalWindowsSpace = 0;
             int DriveCount = 0;
 
-            drives.Add("Drive Information");
+            lines.Add("Drive Information");
 
             foreach (DriveInfo drive in Drives)
             {
@@ -47,7 +47,7 @@ namespace Asgard3.Core.Plugin
                 long tFreeWindowsSpace = drive.AvailableFreeSpace / 1024 / 1024 / 1024;
                 long tTotalWindowsSpace = drive.TotalSize / 1024 / 1024 / 1024;
 
-                drives.Add(String.Format("Drive: {0}({1}), Total: {2}GB, Free: {3}GB, Used: {4}GB", 
+                lines.Add(String.Format("Drive: {0}({1}), Total: {2}GB, Free: {3}GB, Used: {4}GB", 
                     drive.Name, DriveCount, tTotalWindowsSpace, tFreeWindowsSpace, tTotalWindowsSpace - tFreeWindowsSpace));
 
                 FreeWindowsSpace += tFreeWindowsSpace;
@@ -56,9 +56,9 @@ namespace Asgard3.Core.Plugin
             }
 
             // The placeholders are out of order on purpose so that the drive count leads the text.
-            drives.Add(String.Format("Drives: {3} | (Total: {0}GB, Free: {1}GB, Used: {2}GB)", TotalWindowsSpace, FreeWindowsSpace, TotalWindowsSpace - FreeWindowsSpace, DriveCount));
+            lines.Add(String.Format("Drives: {3} | (Total: {0}GB, Free: {1}GB, Used: {2}GB)", TotalWindowsSpace, FreeWindowsSpace, TotalWindowsSpace - FreeWindowsSpace, DriveCount));
 
-            return drives;
+            return lines;
         }
 
         public static ToolStripMenuItem NewToolMenu(string name, string text, EventHandler e)
@@ -132,8 +132,7 @@ namespace Asgard3.Core.Plugin
                     
                         var type in assembly.GetTypes().Where(type => type.IsClass && !type.IsNotPublic && type.GetInterfaces().Contains(typeof (T))))
                     {
-                        var myClass = (T) Activator.CreateInstance(type);
-                        retVal.Add(myClass);
+                        retVal.Add((T) Activator.CreateInstance(type));
                     }
                 }
                 catch
@@ -163,11 +162,11 @@ namespace Asgard3.Core.Plugin
                     foreach (
                         var type in assembly.GetTypes().Where(type => type.IsClass && !type.IsNotPublic && type.GetInterfaces().Contains(typeof (IPlugin))))
                     {
-                        var myClass = (IPlugin) Activator.CreateInstance(type);
+                        var plugin = (IPlugin) Activator.CreateInstance(type);
                         retVal.Add(new UpdateItem()
                         {
-                            FilePath = ConnectionFunctions.FormatDirectory("Plugins\\" + myClass.Filename),
-                            FileURL = myClass.URL,
+                            FilePath = ConnectionFunctions.FormatDirectory("Plugins\\" + plugin.Filename),
+                            FileURL = plugin.URL,
                             Type = UpdateType.Plugin
                         });
                     }

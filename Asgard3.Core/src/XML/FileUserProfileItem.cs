@@ -20,10 +20,10 @@ namespace Asgard3.Core.XML
         {
             try
             {
-                XmlSerializer slrDB = new XmlSerializer(typeof(ProfileDatabase));
-                using (TextWriter reader = new StreamWriter(ConnectionFunctions.FormatDirectory("Profiles\\") + this.ProfileDatabase.ConfigFile + ".xml"))
+                XmlSerializer serializer = new XmlSerializer(typeof(ProfileDatabase));
+                using (TextWriter writer = new StreamWriter(ConnectionFunctions.FormatDirectory("Profiles\\") + this.ProfileDatabase.ConfigFile + ".xml"))
                 {
-                    slrDB.Serialize(reader, this.ProfileDatabase);
+                    serializer.Serialize(writer, this.ProfileDatabase);
                 }
             }
             catch { }
