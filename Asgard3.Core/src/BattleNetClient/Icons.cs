@@ -136,14 +136,14 @@ namespace Asgard3.Core.BattleNetClient
     public class IconItem
     {
         public int Index { get; set; }
-        public Image I { get; set; }
+        public Image Image { get; set; }
         public int UserFlags { get; set; }
         public string[] SoftwareProductCodes { get; set; }
 
         public IconItem(int index, Image iconImage, int userflags, string[] productcode)
         {
             Index = index;
-            I = iconImage;
+            Image = iconImage;
             UserFlags = userflags;
             SoftwareProductCodes = productcode;
         }
