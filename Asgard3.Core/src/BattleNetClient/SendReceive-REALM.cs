@@ -119,9 +119,7 @@ namespace Asgard3.Core.BattleNetClient
 
         public void Process(DataBuffer db)
         {
-            byte[] bReceived = db.GetData();
-
-            var dr = new DataReader(bReceived);
+            var dr = new DataReader(db.GetData());
             var msgid = dr.ReadByte();
             // Every packet is logged before dispatch, including IDs that have no handler.
             con.TextPacket(msgid, ServiceType.REALM, con.Settings.username, db.ToString(), Color.Cyan, "receiving");
