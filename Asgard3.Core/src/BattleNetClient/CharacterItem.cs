@@ -21,7 +21,7 @@ namespace Asgard3.Core.BattleNetClient
             D2CharacterClass = (BattleNetD2StatsCharacterClass)stats[13];
             Level = stats[25];
             // Bit 0x20 of byte 26 marks an expansion character.
-            if ((stats[26] & 0x20) == 0x20)
+            if (((BattleNetD2CharacterFlags)stats[26] & BattleNetD2CharacterFlags.Expansion) == BattleNetD2CharacterFlags.Expansion)
                 Game = BattleNetGame.D2XP;
             else
                 Game = BattleNetGame.D2DV;
