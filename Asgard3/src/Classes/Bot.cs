@@ -265,13 +265,13 @@ namespace Asgard3.Classes
 				Respond(u, Functions.BotVersion + " by Selterio", from);
 			}
 		}
-        private void ConHandleUserFiltered(object sender, UserItem name)
+        private void ConHandleUserFiltered(object sender, UserItem user)
         {
-            if (CanDoCommand(name.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Channel))
+            if (CanDoCommand(user.User.Name, DbFlags.Admin | DbFlags.Operator | DbFlags.BNLogon,CommandLocation.Channel))
             {
-                name.LockFilterStatus(false);
+                user.LockFilterStatus(false);
             }
-            FilterQueue.Enqueue(new FilterEventFlags(name));
+            FilterQueue.Enqueue(new FilterEventFlags(user));
         }
 
 		private void HandleClanInviteMultiple(string command, UserItem u, string message, CommandLocation @from)
@@ -298,21 +298,21 @@ namespace Asgard3.Classes
 		{
 			if (!CanDoCommand(u.User.Name, CommandFlags[command], from)) return;
 			if (string.IsNullOrEmpty(message)) return;
-			int num = 2;
+			int flags = 2;
 			if (message.Contains(","))
 			{
 				var commandPart = message.Split(new[] { ',' }, 2);
-				if (int.TryParse(commandPart[0], out num))
+				if (int.TryParse(commandPart[0], out flags))
 				{
 					message = commandPart[1];
 				}
 				else
 				{
-					num = 2;
+					flags = 2;
 				}
 			}
 			var dataPacket = new DataBuffer();
-			dataPacket.InsertInt32(num);
+			dataPacket.InsertInt32(flags);
 			dataPacket.InsertCString(message);
 			Con.EnqueueBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, dataPacket);
 		}
@@ -402,16 +402,16 @@ namespace Asgard3.Classes
             {
                 // This returns without replying when the list arrives with no pending request.
                 if (_tempRealmRequests.Count == 0) return;
-                CommandRequestVariables _tempReq = _tempRealmRequests[0];
+                CommandRequestVariables request = _tempRealmRequests[0];
                     _tempRealmRequests.RemoveAt(0);
 
-                foreach (CharacterItem t in characterList)
+                foreach (CharacterItem character in characterList)
                 {
-                    Respond(_tempReq.Useritem,
+                    Respond(request.Useritem,
                             string.Format("(REALM) [{5}] {0} a lvl {1} {2} expires ({3} | {4})",
-                                          t.Name, t.Level, t.D2CharacterClass,
-                                          t.Expires.ToLongTimeString(), t.Expires.ToShortDateString(), t.Game),
-                            _tempReq.CommandLocation);
+                                          character.Name, character.Level, character.D2CharacterClass,
+                                          character.Expires.ToLongTimeString(), character.Expires.ToShortDateString(), character.Game),
+                            request.CommandLocation);
                 }
             }
             else
@@ -1190,22 +1190,22 @@ namespace Asgard3.Classes
         /// </summary>
         public bool WildCardCheck(string tag, string data)
         {
-            var a = tag.ToLower();
-            string b = FormatForTagCheck(data);
-            if (a.StartsWith("*") && a.EndsWith("*"))
+            var pattern = tag.ToLower();
+            string name = FormatForTagCheck(data);
+            if (pattern.StartsWith("*") && pattern.EndsWith("*"))
             {
-                a = a.Replace("*", null);
-                if (b.Contains(a)) return true;
+                pattern = pattern.Replace("*", null);
+                if (name.Contains(pattern)) return true;
             }
-            else if (a.StartsWith("*"))
+            else if (pattern.StartsWith("*"))
             {
-                a = a.Replace("*", null);
-                if (b.EndsWith(a)) return true;
+                pattern = pattern.Replace("*", null);
+                if (name.EndsWith(pattern)) return true;
             }
-            else if (a.EndsWith("*"))
+            else if (pattern.EndsWith("*"))
             {
-                a = a.Replace("*", null);
-                if (b.StartsWith(a)) return true;
+                pattern = pattern.Replace("*", null);
+                if (name.StartsWith(pattern)) return true;
             }
             else
             {
@@ -1458,21 +1458,21 @@ namespace Asgard3.Classes
             // Handles local "/" input. "/profile" requests a player profile directly. Any
             // registered command runs as GUI with a placeholder user, which skips all permission
             // checks in CanDoCommand.
-            string Text = null;
+            string argument = null;
             if (!message.StartsWith("/")) return false;
             string Command;
             var separator = " ".ToCharArray();
             if (message.Contains(' '.ToString(CultureInfo.InvariantCulture)))
             {
-                string[] text = message.Split(separator, 2);
-                if (text.Length == 0)
+                string[] commandPart = message.Split(separator, 2);
+                if (commandPart.Length == 0)
                 {
                     Command = message.ToLower().Substring(1);
                 }
                 else
                 {
-                    Text = text[1];
-                    Command = text[0].ToLower().Substring(1);
+                    argument = commandPart[1];
+                    Command = commandPart[0].ToLower().Substring(1);
                 }
             }
             else
@@ -1484,12 +1484,12 @@ namespace Asgard3.Classes
             switch (Command.ToUpper())
             {
                 case "PROFILE":
-                    Con.RequestProfile(Text, BattleNetProfileRequestType.Standard);
+                    Con.RequestProfile(argument, BattleNetProfileRequestType.Standard);
                     return true;
             }
             if (Commands.ContainsKey(Command.ToUpper()))
             {
-                Commands[Command.ToUpper()](Command.ToUpper(),new UserItem(new BattleNetFormatUser("null",0,BattleNetUserFlags.Blizzard_Representative,null)), Text, CommandLocation.InBot);
+                Commands[Command.ToUpper()](Command.ToUpper(),new UserItem(new BattleNetFormatUser("null",0,BattleNetUserFlags.Blizzard_Representative,null)), argument, CommandLocation.InBot);
                 return true;
             }
             return false;
