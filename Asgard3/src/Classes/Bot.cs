@@ -1063,8 +1063,8 @@ namespace Asgard3.Classes
             }
             else
             {
-                // The name is lowercased and carries the server tag (FmtUsername), so a message
-                // like "mybot@tag reload" is stripped to "reload" before parsing.
+                // The name is lowercased and carries the server tag (Show_Realm_Always), so
+                // a message like "mybot@tag reload" is stripped to "reload" before parsing.
                 string botname = FormatUserName(Con.UniqueUserName, FormatUserNameType.Show_Realm_Always).ToLower();
                 if (message.ToLower().StartsWith(botname))
                 {
@@ -1627,18 +1627,18 @@ namespace Asgard3.Classes
 			switch (format)
 			{
 				case FormatUserNameType.Hide_Realm_Always:
-					// FmtClientusername strips whichever tag the name ends with, matched
+					// Hide_Realm_Always strips whichever tag the name ends with, matched
 					// case-insensitively. For example, with tag1 "#t", "Bob#T" becomes "Bob".
 					if (text.EndsWith(tag1)) return username.Substring(0, username.Length - tag1.Length);
 					if (text.EndsWith(tag2)) return username.Substring(0, username.Length - tag2.Length);
 					break;
 				case FormatUserNameType.Show_Realm_Always:
-					// FmtUsername appends ServerTag1 only when neither tag is already present, so
+					// Show_Realm_Always appends ServerTag1 only when neither tag is already present, so
 					// applying it twice does not double the tag.
 					if (!text.EndsWith(tag1) && !text.EndsWith(tag2)) return username + Pro.ServerTag1;
 					break;
 				case FormatUserNameType.StrippedContains:
-					// FmtEmpty takes tag1 out of the name wherever it appears.
+					// StrippedContains takes tag1 out of the name wherever it appears.
 					if (text.Contains(tag1)) return username.Remove(text.IndexOf(tag1, StringComparison.Ordinal), tag1.Length);
 					break;
 			}
