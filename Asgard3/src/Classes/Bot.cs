@@ -842,15 +842,15 @@ namespace Asgard3.Classes
         /// </summary>
         public Color ClientTextColor(UserItem u)
         {
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.Blizzard_Representative) == (int)BattleNetUserFlags.Blizzard_Representative)
+            if ((u.User.Flags & BattleNetUserFlags.Blizzard_Representative) == BattleNetUserFlags.Blizzard_Representative)
             {
                 return Color.Aqua;
             }
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.PGL_Player) == (int)BattleNetUserFlags.PGL_Player)
+            if ((u.User.Flags & BattleNetUserFlags.PGL_Player) == BattleNetUserFlags.PGL_Player)
             {
                 return Color.White;
             }
-            if (((int)u.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
+            if ((u.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }
@@ -921,7 +921,7 @@ namespace Asgard3.Classes
             {
                 return Color.Gold;
             }
-            if (((int)user.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
+            if ((user.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }
@@ -958,7 +958,7 @@ namespace Asgard3.Classes
             {
                 return Color.Gold;
             }
-            if (((int)user.User.Flags & (int)BattleNetUserFlags.Battle_net_Administrator) == (int)BattleNetUserFlags.Battle_net_Administrator)
+            if ((user.User.Flags & BattleNetUserFlags.Battle_net_Administrator) == BattleNetUserFlags.Battle_net_Administrator)
             {
                 return Color.Green;
             }

@@ -102,7 +102,7 @@ namespace Asgard3.Data.Channel
 
                     /* The form collapsed when I tried updating 400 users too fast;
                        Couldn't get any sort of method to invoke the entire list. */
-                    int t = ((l.Count) < 41 ? (int) l.Count : 40);
+                    int t = ((l.Count) < 41 ? l.Count : 40);
 
                     // At most forty pending users go out per tick. Those left keep Updated set and
                     // go out on later one-second ticks, so 100 pending users take three ticks: 40,
