@@ -144,8 +144,7 @@ namespace Asgard3.Classes
         }
         public static string SystemUptime()
         {
-            TimeSpan uptimeSpan = SystemUpTime();
-            return FormatTime(uptimeSpan);
+            return FormatTime(SystemUpTime());
         }
         public static void OpenFolder(string myDocspath)
         {
@@ -352,22 +351,19 @@ namespace Asgard3.Classes
                         chatEntry.Instance = bot;
                         if (i == 0)
                         {
-                            var Id = (ChatItemId)Enum.Parse(typeof(ChatItemId), split[i]);
-                            chatEntry.Id = Id;
+                            chatEntry.Id = (ChatItemId)Enum.Parse(typeof(ChatItemId), split[i]);
                         }
                         else if (i == 1)
                         {
                             long ticks;
                             long.TryParse(split[i], out ticks);
-                            var time = new DateTime(ticks);
-                            chatEntry.Time = time;
+                            chatEntry.Time = new DateTime(ticks);
                         }
                         else if (i > 1)
                         {
                             if (i % 2 == 0)
                             {
-                                var c = Color.FromName(split[i]);
-                                args[i - 2] = c;
+                                args[i - 2] = Color.FromName(split[i]);
                             }
                             else if (String.IsNullOrEmpty(split[i]))
                                 args[i - 2] = "";

@@ -202,8 +202,7 @@ namespace Asgard3.Classes
         {
             // Both the variable update and the profile write run on the interface thread, so they
             // are serialised with other saves made there.
-            BotCore.EmptyDelegate del = new BotCore.EmptyDelegate(() => { this.saveSetting(variablename, variable); });
-            BotCore.Main.Invoke(del);
+            BotCore.Main.Invoke(new BotCore.EmptyDelegate(() => { this.saveSetting(variablename, variable); }));
         }
 
         private void saveSetting(string variablename, object variable)

@@ -83,7 +83,6 @@ namespace Asgard3.HttpQueue
                 // The hung request is dropped without waiting for its response, and the next queued
                 // item is started.
                 IsRequesting = false;
-                var item = (HttpItem) obj;
                 if (Q.Count > 0)
                     Handle(null);
                 else
