@@ -1221,19 +1221,19 @@ namespace Asgard3.Classes
         public bool CanDoCommand(string username, DbFlags flags, CommandLocation commandLocation)
         {
 			if (commandLocation == CommandLocation.InBot || commandLocation == CommandLocation.Botnet) return true;
-        	var them = MyDatabase.FindUser(username);
+        	var entry = MyDatabase.FindUser(username);
 			// Without an exact user entry, wildcard entries are consulted. The flags enum's
 			// ToString, e.g. "Admin, Operator", becomes "Admin,Operator" and then one lookup per
 			// flag name. Any entry containing '*' that WildCardCheck matches against the username
 			// grants access.
-			if (them == null)
+			if (entry == null)
 				return (from flag in flags.ToString().Replace(" ", null).Split(',')
 				        from user in MyDatabase.FindUsersByFlag(MyDatabase.StringToFlags(flag))
 				        where user.Username.Contains("*")
 				        select user).Any(user => WildCardCheck(user.Username, username));
         	// An exact entry decides alone. Wildcard entries are not consulted when the user
         	// exists.
-        	return them.HasFlag(flags);
+        	return entry.HasFlag(flags);
         }
 
         /// <summary>

@@ -210,14 +210,14 @@ namespace Asgard3.Classes
                 RemoteCertificateValidationCallback validationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 ServicePointManager.ServerCertificateValidationCallback += validationCallback;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var lw = File.GetLastWriteTime(i.FilePath);
-                var freshFile = new FileInfo(i.FilePath);
+                var lastWrite = File.GetLastWriteTime(i.FilePath);
+                var localFile = new FileInfo(i.FilePath);
                 var request = (HttpWebRequest)WebRequest.Create(i.FileURL);
                 request.ServerCertificateValidationCallback = validationCallback;
                 request.Method = "GET";
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    if (response.ContentLength != freshFile.Length || response.LastModified.CompareTo(lw) >= 0)
+                    if (response.ContentLength != localFile.Length || response.LastModified.CompareTo(lastWrite) >= 0)
                     {
                         Main.AddText(Main.UpdateRTF, Color.Coral, "Update needed for: " + i.FilePath);
                         if (i.Type == UpdateType.Bot)

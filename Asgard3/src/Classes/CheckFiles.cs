@@ -109,7 +109,7 @@ namespace Asgard3.Classes
                     continue;
                 }
 
-                var downloadTime = File.GetLastWriteTimeUtc(file.FilePath) < file.Created;
+                var isOutdated = File.GetLastWriteTimeUtc(file.FilePath) < file.Created;
 
                 var crc = new Core.Crc32();
                 using (var fs = File.OpenRead(file.FilePath))
@@ -119,7 +119,7 @@ namespace Asgard3.Classes
 
                 if (file.Crc32 != 0)
                 {
-                    if (file.Crc32 != crc.CrcValue || (downloadTime && file.Type == Core.XML.UpdateType.Patch))
+                    if (file.Crc32 != crc.CrcValue || (isOutdated && file.Type == Core.XML.UpdateType.Patch))
                     {
                         BotCore.CheckForUpdate(file);
                     }

@@ -107,15 +107,15 @@ namespace Asgard3.IO {
         ///     The args.
         /// </param>
         public static void AddDebugLog(Bot bot, params object[] args) {
-            string botName = "Debug_" + bot.Pro.ConfigFile;
+            string key = "Debug_" + bot.Pro.ConfigFile;
 
             lock(Queue) {
-                if(!LogItems.ContainsKey(botName)) {
+                if(!LogItems.ContainsKey(key)) {
                     var newItem = new LogItemDebug(bot);
-                    LogItems.Add(botName, newItem);
+                    LogItems.Add(key, newItem);
                 }
 
-                LogItem workingLog = LogItems[botName];
+                LogItem workingLog = LogItems[key];
                 workingLog.Enqueue(args);
                 Queue.Enqueue(workingLog);
             }

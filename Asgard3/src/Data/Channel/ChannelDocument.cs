@@ -95,34 +95,34 @@ namespace Asgard3.Data.Channel
                     if (_isProcessing)
                         return;
 
-                    List<ChannelItem> l = FindAll(x => x.Updated);
+                    List<ChannelItem> pending = FindAll(x => x.Updated);
 
-                    if (l.Count == 0)
+                    if (pending.Count == 0)
                         return;
 
                     /* The form collapsed when I tried updating 400 users too fast;
                        Couldn't get any sort of method to invoke the entire list. */
-                    int t = ((l.Count) < 41 ? l.Count : 40);
+                    int count = ((pending.Count) < 41 ? pending.Count : 40);
 
                     // At most forty pending users go out per tick. Those left keep Updated set and
                     // go out on later one-second ticks, so 100 pending users take three ticks: 40,
                     // 40, then 20.
-                    for (int i = 0; i != t; i++)
+                    for (int i = 0; i != count; i++)
                     {
-                        switch (l[i].UpdatedType)
+                        switch (pending[i].UpdatedType)
                         {
                             case ChannelItemUpdatedType.Add:
                                 {
-                                    Main.Lists.AddUserToChannel(l[i].Item, Instance);
+                                    Main.Lists.AddUserToChannel(pending[i].Item, Instance);
                                     break;
                                 }
                             case ChannelItemUpdatedType.Update:
-                                Main.Lists.UpdateUserInChannel(l[i].Item, Instance);
+                                Main.Lists.UpdateUserInChannel(pending[i].Item, Instance);
                                 break;
                         }
                         // Clearing the flag keeps this user out of the next FindAll, so it is not
                         // sent twice.
-                        l[i].Updated = false;
+                        pending[i].Updated = false;
                     }
 
                 _isProcessing = false;
