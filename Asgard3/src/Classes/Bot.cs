@@ -407,7 +407,7 @@ namespace Asgard3.Classes
 
                 foreach (CharacterItem character in characterList)
                 {
-                    Respond(request.Useritem,
+                    Respond(request.UserItem,
                             string.Format("(REALM) [{5}] {0} a lvl {1} {2} expires ({3} | {4})",
                                           character.Name, character.Level, character.D2CharacterClass,
                                           character.Expires.ToLongTimeString(), character.Expires.ToShortDateString(), character.Game),
@@ -1243,8 +1243,7 @@ namespace Asgard3.Classes
         private void MyMenusClick(object sender, EventArgs e)
         {
             var menu = ((ToolStripMenuItem)sender);
-        	var name = menu.Name;
-            switch (name)
+            switch (menu.Name)
             {
 				case "Display-Bans":
 					Pro.BotSettings.ShowBans = !Pro.BotSettings.ShowBans;
@@ -1618,7 +1617,7 @@ namespace Asgard3.Classes
         /// </summary>
         public string FormatUserName(string username, FormatUserNameType format)
         {
-			var text = username.ToLower();
+			var lowerName = username.ToLower();
             if (string.IsNullOrEmpty(Pro.ServerTag1)) return username;
             if (string.IsNullOrEmpty(Pro.ServerTag2)) return username;
 			var tag1 = Pro.ServerTag1.ToLower();
@@ -1629,17 +1628,17 @@ namespace Asgard3.Classes
 				case FormatUserNameType.Hide_Realm_Always:
 					// Hide_Realm_Always strips whichever tag the name ends with, matched
 					// case-insensitively. For example, with tag1 "#t", "Bob#T" becomes "Bob".
-					if (text.EndsWith(tag1)) return username.Substring(0, username.Length - tag1.Length);
-					if (text.EndsWith(tag2)) return username.Substring(0, username.Length - tag2.Length);
+					if (lowerName.EndsWith(tag1)) return username.Substring(0, username.Length - tag1.Length);
+					if (lowerName.EndsWith(tag2)) return username.Substring(0, username.Length - tag2.Length);
 					break;
 				case FormatUserNameType.Show_Realm_Always:
 					// Show_Realm_Always appends ServerTag1 only when neither tag is already present, so
 					// applying it twice does not double the tag.
-					if (!text.EndsWith(tag1) && !text.EndsWith(tag2)) return username + Pro.ServerTag1;
+					if (!lowerName.EndsWith(tag1) && !lowerName.EndsWith(tag2)) return username + Pro.ServerTag1;
 					break;
 				case FormatUserNameType.StrippedContains:
 					// StrippedContains takes tag1 out of the name wherever it appears.
-					if (text.Contains(tag1)) return username.Remove(text.IndexOf(tag1, StringComparison.Ordinal), tag1.Length);
+					if (lowerName.Contains(tag1)) return username.Remove(lowerName.IndexOf(tag1, StringComparison.Ordinal), tag1.Length);
 					break;
 			}
             return username;

@@ -58,8 +58,8 @@ namespace Asgard3.Classes
             lock (stream)
             {
                 stream.Position = stream.Length;
-                byte[] temp = Encoding.ASCII.GetBytes(text);
-                stream.Write(temp, 0, temp.Length);
+                byte[] bytes = Encoding.ASCII.GetBytes(text);
+                stream.Write(bytes, 0, bytes.Length);
             }
         }
         public static void ToChat(this Stream stream)

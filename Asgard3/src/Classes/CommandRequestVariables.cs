@@ -5,17 +5,17 @@ namespace Asgard3.Classes
 {
     public class CommandRequestVariables
     {
-        public CommandRequestVariables(string command, UserItem useritem, string message,
+        public CommandRequestVariables(string command, UserItem userItem, string message,
             CommandLocation commandLocation)
         {
             Command = command;
-            Useritem = useritem;
+            UserItem = userItem;
             Message = message;
             CommandLocation = commandLocation;
         }
 
         public string Command { get; set; }
-        public UserItem Useritem { get; set; }
+        public UserItem UserItem { get; set; }
         public string Message { get; set; }
         public CommandLocation CommandLocation { get; set; }
     }
