@@ -60,7 +60,7 @@ namespace Asgard3.Core.BattleNetClient
         public bool IsConnected { get; private set; }
         public bool IsInitializing { get; private set; }
         public DateTime ConnectedTime { get; private set; }
-        public DateTime ConnectectionRequestedTime { get; private set; }
+        public DateTime ConnectionRequestedTime { get; private set; }
         public EndPoint ConnectedBnetRemoteEndpoint { get; private set; }
         public DateTime LastTalkTime { get; set; }
         /// <summary>
@@ -148,7 +148,7 @@ namespace Asgard3.Core.BattleNetClient
             if (IsConnected || IsInitializing)
                 return;
             IsInitializing = true;
-            ConnectectionRequestedTime = DateTime.Now;
+            ConnectionRequestedTime = DateTime.Now;
             new Thread(Run) { IsBackground = true, Name = "BNCS " + Settings.username }.Start();
         }
 

@@ -507,7 +507,7 @@ namespace Asgard3.Classes
             {
                 // Connection time is measured from the moment the connection was requested, so it
                 // includes the whole logon exchange.
-                Chat.Add(new ChatItemInformation(this, string.Format("Connection Time: {0}ms", new TimeSpan(DateTime.Now.Ticks - Con.ConnectectionRequestedTime.Ticks).TotalMilliseconds)));
+                Chat.Add(new ChatItemInformation(this, string.Format("Connection Time: {0}ms", new TimeSpan(DateTime.Now.Ticks - Con.ConnectionRequestedTime.Ticks).TotalMilliseconds)));
                 MyTabColor = TabColors.Green;
             }
         }
