@@ -1340,7 +1340,7 @@ namespace Asgard3.Classes
                 // The same steps as UnloadMe. History is saved before the tab is removed and
                 // before the bot leaves BotCore.Bots.
                 case "Unload":
-                    BotCore.SaveChatHistroy(this);
+                    BotCore.SaveChatHistory(this);
                     if (MyTabPage != null)
                         BotCore.Main.Tab.Controls.Remove(MyTabPage);
                     Con.Disconnect();
@@ -1357,7 +1357,7 @@ namespace Asgard3.Classes
         /// </summary>
         public void UnloadMe()
         {
-            BotCore.SaveChatHistroy(this);
+            BotCore.SaveChatHistory(this);
             if (MyTabPage != null)
                 BotCore.Main.Tab.Controls.Remove(MyTabPage);
             Con.Disconnect();

@@ -300,7 +300,7 @@ namespace Asgard3.Classes
 
         }
 
-        public static void SaveChatHistroy(Bot bot)
+        public static void SaveChatHistory(Bot bot)
         {
             using (var sw = new StreamWriter(bot.HistoryFile))
             {

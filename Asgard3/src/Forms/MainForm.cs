@@ -929,7 +929,7 @@ namespace Asgard3.Forms
                     {
                         bot.Con.Disconnect();
                         FileManager.Enqueue(new FileUserProfileItem(bot.Pro));
-                        BotCore.SaveChatHistroy(bot);
+                        BotCore.SaveChatHistory(bot);
                     }
                     // Closing continues only once FileManager reports it is no longer processing
                     // the enqueued profile items.
