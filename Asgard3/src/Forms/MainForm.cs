@@ -432,10 +432,10 @@ namespace Asgard3.Forms
                     // brackets. Any failure reading the endpoint falls back to "offline".
                     if (p.Bot.Con.IsConnected)
                     {
-                        string s = ((IPEndPoint)p.Bot.Con.ConnectedBnetRemoteEndpoint).Address.ToString();
-                        toolStripStatusLabel4.Text = s == p.Bot.Pro.ConnectionSettings.bnet_server.Trim()
+                        string address = ((IPEndPoint)p.Bot.Con.ConnectedBnetRemoteEndpoint).Address.ToString();
+                        toolStripStatusLabel4.Text = address == p.Bot.Pro.ConnectionSettings.bnet_server.Trim()
                             ? "Connected To: " + p.Bot.Pro.ConnectionSettings.bnet_server
-                            : $"Connected To: {s} ({p.Bot.Pro.ConnectionSettings.bnet_server})";
+                            : $"Connected To: {address} ({p.Bot.Pro.ConnectionSettings.bnet_server})";
                     }
                     else
                     {
@@ -680,11 +680,11 @@ namespace Asgard3.Forms
                     return;
                 }
 
-                TabPageEx p1 = (TabPageEx)tabControl1.SelectedTab;
+                TabPageEx tab = (TabPageEx)tabControl1.SelectedTab;
                 // Page types without an entry in TabViews only refresh the status bar.
-                if (TabViews.ContainsKey(p1.PageType))
+                if (TabViews.ContainsKey(tab.PageType))
                 {
-                    TabViews[p1.PageType](p1);
+                    TabViews[tab.PageType](tab);
                 }
                 UpdateStatusBar();
             }
@@ -707,10 +707,10 @@ namespace Asgard3.Forms
                 return;
             }
 
-            TabPageEx p1 = (TabPageEx)tabControl1.SelectedTab;
-            if (p1 != null && TabViews.ContainsKey(p1.PageType))
+            TabPageEx tab = (TabPageEx)tabControl1.SelectedTab;
+            if (tab != null && TabViews.ContainsKey(tab.PageType))
             {
-                TabViews[p1.PageType](p1);
+                TabViews[tab.PageType](tab);
             }
             UpdateStatusBar();
         }
@@ -895,9 +895,9 @@ namespace Asgard3.Forms
             // below.
             if (BotCore.IsDownloading && !BotCore.CancelUpdate)
             {
-                DialogResult h = MessageBox.Show("Asgard3 is still downloading would you like to shutdown?",
+                DialogResult result = MessageBox.Show("Asgard3 is still downloading would you like to shutdown?",
                     "Shutdown", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
-                if (h == DialogResult.No)
+                if (result == DialogResult.No)
                 {
                     e.Cancel = true;
                 }
@@ -1249,11 +1249,11 @@ namespace Asgard3.Forms
         {
             if (data.Contains(Environment.NewLine))
             {
-                var spliter = Environment.NewLine.ToCharArray();
+                var separators = Environment.NewLine.ToCharArray();
                 // Splitting on each character of the newline sequence leaves empty entries between
                 // '\r' and '\n'. For example, "a\r\nb" gives "a", "", "b", and the empty check
                 // below drops the middle one.
-                var dataSplit = data.Split(spliter);
+                var dataSplit = data.Split(separators);
                 var strings = new List<string>();
                 foreach (var s in dataSplit)
                 {
@@ -1345,10 +1345,10 @@ namespace Asgard3.Forms
 
         private void testSaveToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            TabPageEx p1 = GetSelectedTab();
-            if (p1.PageType == TabPageExPageType.BattleNetProfile)
+            TabPageEx tab = GetSelectedTab();
+            if (tab.PageType == TabPageExPageType.BattleNetProfile)
             {
-                BotCore.LoadChatHistory(p1.Bot);
+                BotCore.LoadChatHistory(tab.Bot);
             }
         }
 

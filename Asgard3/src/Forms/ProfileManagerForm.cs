@@ -243,16 +243,16 @@ namespace Asgard3.Forms
                 grt_lv_Main.Items.Add(profile.ConfigFile);
             }
 
-            var disp = ServerDatabase.Servers.ToList().ToDataTable();
+            var servers = ServerDatabase.Servers.ToList().ToDataTable();
 
-            bnetServerListCombo.Table = disp;
+            bnetServerListCombo.Table = servers;
             bnetServerListCombo.DisplayMember = "ServerIP";           
             bnetServerListCombo.ColumnsToDisplay = new[] { "HostName", "ServerIP", "ServerLabel", "ServerType", "Source" };
             bnetServerListCombo.DropDownStyle = ComboBoxStyle.DropDown;
             // The table is empty when no server could be looked up (no network); the box then
             // starts blank and the address is typed in.
-            if (disp.Rows.Count > 0)
-                bnetServerListCombo.Text = disp.Rows[0]["ServerIP"].ToString();
+            if (servers.Rows.Count > 0)
+                bnetServerListCombo.Text = servers.Rows[0]["ServerIP"].ToString();
 
             foreach (var server in BotCore.BnlsServers.Servers().Where(server => !string.IsNullOrEmpty(server)).Where(server => !cmbBNLSServer.Items.Contains(server)))
             {
@@ -311,8 +311,8 @@ namespace Asgard3.Forms
             }
 
             // get all possible plugins
-            List<IPlugin> pllist = PluginFunctions.GetPlugins<IPlugin>(Environment.CurrentDirectory + ConnectionFunctions.FormatDirectory("\\Plugins"));
-            foreach (IPlugin plugin in pllist)
+            List<IPlugin> plugins = PluginFunctions.GetPlugins<IPlugin>(Environment.CurrentDirectory + ConnectionFunctions.FormatDirectory("\\Plugins"));
+            foreach (IPlugin plugin in plugins)
             {
                 // add to the list
                 listBox1.Items.Add(plugin.Filename);
@@ -786,30 +786,30 @@ namespace Asgard3.Forms
         private void GrtBtnAddClick(object sender, EventArgs e)
         {
             // get input ... vb just makes this so easy.
-            string text = BotCore.InputBox("Please enter a profile name. Do not include .xml at the end.",
-                                           "Enter profile name");
+            string profileName = BotCore.InputBox("Please enter a profile name. Do not include .xml at the end.",
+                                                  "Enter profile name");
 
             // if we didn't enter anything, just return.
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(profileName))
             {
                 return;
             }
 
             // if we already have a profile with the same name, just return
-            if (Functions.FindProfile(text) != null)
+            if (Functions.FindProfile(profileName) != null)
             {
                 return;
             }
 
             // add the field to our profiles
-            var xmlProfile = new ProfileDatabase {ConfigFile = text};
+            var xmlProfile = new ProfileDatabase {ConfigFile = profileName};
             Functions.Profiles.Add(xmlProfile);
 
             // save the profile
             BotCore.SaveProfile(xmlProfile);
 
             // add the profile item to the main list
-            grt_lv_Main.Items.Add(text);
+            grt_lv_Main.Items.Add(profileName);
             Text = string.Format("Asgard3 Profile Manager :: ({0}) Profiles :: Please select a profile to edit.",
                                  Functions.Profiles.Count);
         }
@@ -1417,18 +1417,18 @@ namespace Asgard3.Forms
         {
             // Add bnet server
             ServerDatabase.AddServer(new Server(bnetServerListCombo.Text.ToUpper(), bnetServerListCombo.Text.ToUpper(), "BLANK", "BLANK", "GlobalConfig"));
-            var disp = ServerDatabase.Servers.ToList().ToDataTable();
+            var servers = ServerDatabase.Servers.ToList().ToDataTable();
 
-            bnetServerListCombo.Table = disp;
+            bnetServerListCombo.Table = servers;
         }
 
         private void button6_Click(object sender, EventArgs e)
         {
             // Remove bnet server
             ServerDatabase.RemoveServer(bnetServerListCombo.Text.ToUpper());
-            var disp = ServerDatabase.Servers.ToList().ToDataTable();
+            var servers = ServerDatabase.Servers.ToList().ToDataTable();
 
-            bnetServerListCombo.Table = disp;
+            bnetServerListCombo.Table = servers;
         }
 
         #region *** Designer ***
