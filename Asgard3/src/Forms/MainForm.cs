@@ -886,7 +886,7 @@ namespace Asgard3.Forms
             }
         }
 
-        private MainForm.EnumAuto _autoAction = EnumAuto.Connect;
+        private EnumAuto _autoAction = EnumAuto.Connect;
 
         private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -1028,7 +1028,7 @@ namespace Asgard3.Forms
                 }
                 tabControl1.SelectedTab = UpdateTab;
                 toggleUpdatesTabToolStripMenuItem.Checked = true;
-                CheckFiles p = new CheckFiles(FileCheckType.Hashes);
+                new CheckFiles(FileCheckType.Hashes);
             }
         }
 
@@ -1056,7 +1056,7 @@ namespace Asgard3.Forms
             }
             tabControl1.SelectedTab = UpdateTab;
             toggleUpdatesTabToolStripMenuItem.Checked = true;
-            CheckFiles c = new CheckFiles(FileCheckType.Bot);
+            new CheckFiles(FileCheckType.Bot);
         }
 
         private void TrmMainTick(object sender, EventArgs e)
@@ -1144,8 +1144,7 @@ namespace Asgard3.Forms
                 textBox1.Text = null;
                 return;
             }
-            var z = tabControl1.SelectedTab;
-            TabPageEx tab = z as TabPageEx;
+            TabPageEx tab = tabControl1.SelectedTab as TabPageEx;
             if (tab != null)
             {
                 // Lines that the bot's IsCommand accepts are not queued as chat. The filter is

@@ -525,8 +525,7 @@ namespace Asgard3.Forms
             // if we dont have any possible plugins, we don't have any active plugins.
             if (listBox1.Items.Count > 0 || listBox2.Items.Count > 0)
             {
-                foreach (string plugin in listBox2.Items.Cast<object>().Select(o => new {o, value = (string) o}).Where(
-                    b => !_selectedProfile.Plugins.Contains(b.value)).Select(b => (string) b.o))
+                foreach (string plugin in listBox2.Items.Cast<string>().Where(p => !_selectedProfile.Plugins.Contains(p)))
                 {
                     _selectedProfile.Plugins.Add(plugin);
                 }
@@ -1144,7 +1143,7 @@ namespace Asgard3.Forms
                     File.Delete(configFile);
                 }
 
-                profile.ConfigFile = (newName);
+                profile.ConfigFile = newName;
             }
 
             // try and find the bot
@@ -1153,7 +1152,7 @@ namespace Asgard3.Forms
             // if it's active, rename it
             if (bot != null)
             {
-                bot.Pro.ConfigFile = (newName);
+                bot.Pro.ConfigFile = newName;
             }
 
             // remove the field from the list

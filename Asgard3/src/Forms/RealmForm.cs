@@ -26,14 +26,14 @@ namespace Asgard3.Forms
         public RealmForm(Bot bot, List<RealmServerItem> realms) : this(bot, "Realms")
         {
             Realms = realms;
-            _list.Items.AddRange(realms.Select(r => (object)(r.Title + " - " + r.Description)).ToArray());
+            _list.Items.AddRange(realms.Select(r => r.Title + " - " + r.Description).ToArray());
             ClientSize = new Size(384, 186);
         }
 
         public RealmForm(Bot bot, List<CharacterItem> characters) : this(bot, "Characters")
         {
             Characters = characters;
-            _list.Items.AddRange(characters.Select(c => (object)string.Format("{0} - level {1} {2} ({3}), expires {4:d}", c.Name, c.Level, c.D2CharacterClass, c.Game, c.Expires)).ToArray());
+            _list.Items.AddRange(characters.Select(c => string.Format("{0} - level {1} {2} ({3}), expires {4:d}", c.Name, c.Level, c.D2CharacterClass, c.Game, c.Expires)).ToArray());
             var delete = new Button {Text = "Delete", Location = new Point(216, 152)};
             var create = new Button {Text = "Create", Location = new Point(297, 182)};
             delete.Click += (s, e) =>

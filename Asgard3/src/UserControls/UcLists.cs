@@ -148,7 +148,6 @@ namespace Asgard3.UserControls
             var username = SelectedList.lstView.SelectedItems[0].Name;
             if (string.IsNullOrEmpty(username))
                 return;
-            var bot = BotCore.Main.GetSelectedTab().Bot;
             // The mention is prepended to whatever is already typed, and the caret is moved to the
             // end so typing continues after the existing text.
             BotCore.Main.ChatText.Text = "@" + username + ", " + BotCore.Main.ChatText.Text;
@@ -783,7 +782,6 @@ namespace Asgard3.UserControls
             var username = SelectedList.lstView.SelectedItems[0].Name;
             if (string.IsNullOrEmpty(username))
                 return;
-            var curbot = BotCore.Main.GetSelectedTab().Bot;
             // Clipboard.SetText rejects null or empty text, which the IsNullOrEmpty check above
             // rules out. Clipboard calls need an STA thread, which holds for a menu handler on the
             // UI thread.
@@ -798,7 +796,6 @@ namespace Asgard3.UserControls
             var username = SelectedList.lstView.SelectedItems[0].Name;
             if (string.IsNullOrEmpty(username))
                 return;
-            var curbot = BotCore.Main.GetSelectedTab().Bot;
             // The whisper command and target are prepended to the typed text, and the caret is
             // moved to the end.
             BotCore.Main.ChatText.Text = "/w " + username + " " + BotCore.Main.ChatText.Text;
@@ -813,7 +810,6 @@ namespace Asgard3.UserControls
             var username = SelectedList.lstView.SelectedItems[0].Name;
             if (string.IsNullOrEmpty(username))
                 return;
-            var curbot = BotCore.Main.GetSelectedTab().Bot;
             BotCore.Main.ChatText.Text = "@" + username + ", " + BotCore.Main.ChatText.Text;
             BotCore.Main.ChatText.SelectionStart = BotCore.Main.ChatText.Text.Length;
             BotCore.Main.ChatText.Focus();
