@@ -422,7 +422,7 @@ namespace Asgard3.UserControls
             // For example, Flags 0x12 contains 0x02 and goes to index 0, while Flags 0x10 contains
             // neither bit and is added at the end. UpdateUserInChannel applies the same test, so
             // both places must change together.
-            if (((int) user.User.Flags & 0x02) == 0x02 || ((int) user.User.Flags & 0x01) == 0x01)
+            if ((user.User.Flags & BattleNetUserFlags.Channel_Operator) == BattleNetUserFlags.Channel_Operator || (user.User.Flags & BattleNetUserFlags.Blizzard_Representative) == BattleNetUserFlags.Blizzard_Representative)
             {
                 ucChannel.InsertItem(item, 0);
                 return;
@@ -450,7 +450,7 @@ namespace Asgard3.UserControls
                                       user.User.Level, user.User.D2IsExpansion
                                           ? string.Format("{0}", user.User.D2ExpansionActs).RemoveUnderScore()
                                           : string.Format("{0}", user.User.D2OriginalActs).RemoveUnderScore(),
-                                      ((int) user.User.D2CharacterFlags & 32) == 32 ? "Expansion" : "Regular",
+                                      (user.User.D2CharacterFlags & BattleNetD2CharacterFlags.Expansion) == BattleNetD2CharacterFlags.Expansion ? "Expansion" : "Regular",
                                       user.User.D2IsLadder, user.User.Client, user.User.Ping, user.User.Name,
                                       string.Format("{0}", user.User.Flags).RemoveUnderScore(), user.IsFiltered);
 
@@ -572,7 +572,7 @@ namespace Asgard3.UserControls
             // This uses the same top-of-list test as AddUserToChannel. If a pinned user's icon
             // index differs from the listed row's, the row is moved to index 0 instead of being
             // updated in place. That keeps it at the top after a flag change.
-            if (((int) user.User.Flags & 0x02) == 0x02 || ((int) user.User.Flags & 0x01) == 0x01)
+            if ((user.User.Flags & BattleNetUserFlags.Channel_Operator) == BattleNetUserFlags.Channel_Operator || (user.User.Flags & BattleNetUserFlags.Blizzard_Representative) == BattleNetUserFlags.Blizzard_Representative)
             {
                 var useritem = ucChannel.FindItem(item.Name);
                 if (useritem != null)
