@@ -296,7 +296,7 @@ namespace Asgard3.Forms
             Chat.UseData(ConsoleRTF);
         }
 
-        public int ClearMemoeryCount;
+        public int ClearMemoryCount;
         public bool IsLoaded;
         private int _gcCount;
 
@@ -323,7 +323,7 @@ namespace Asgard3.Forms
                 Functions.GlobalConfig.ListViewFont = font;
             }
 
-            DoTabStuff();
+            RefreshSelectedTab();
 
         }
 
@@ -693,11 +693,11 @@ namespace Asgard3.Forms
             }
         }
 
-        private void DoTabStuff()
+        private void RefreshSelectedTab()
         {
             if (InvokeRequired)
             {
-                Invoke(new MethodInvoker(DoTabStuff));
+                Invoke(new MethodInvoker(RefreshSelectedTab));
                 return;
             }
             // SetFont calls this during startup, before IsLoaded is set. In that case the tab view
