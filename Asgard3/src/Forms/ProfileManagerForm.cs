@@ -784,7 +784,7 @@ namespace Asgard3.Forms
         /// </summary>
         private void GrtBtnAddClick(object sender, EventArgs e)
         {
-            // get input ... vb just makes this so easy.
+            // get input
             string profileName = BotCore.InputBox("Please enter a profile name. Do not include .xml at the end.",
                                                   "Enter profile name");
 
