@@ -114,56 +114,56 @@ namespace Asgard3.Core
         /// Builds text such as "2 days, 3 hours and 5 minutes"; seconds are ignored, and a span
         /// under one minute returns null.
         /// </summary>
-        public static string FormatTime(TimeSpan format)
+        public static string FormatTime(TimeSpan duration)
         {
            
             string text = null;
 
-            if (format.Days > 0)
+            if (duration.Days > 0)
             {
                 // With no hours, the day part joins straight onto the minutes with "and", e.g. "1
                 // day and 4 minutes".
-                if (format.Hours == 0)
+                if (duration.Hours == 0)
                 {
-                    if (format.Days == 1)
-                        text = string.Format("{0}{1} day and ", text, format.Days);
+                    if (duration.Days == 1)
+                        text = string.Format("{0}{1} day and ", text, duration.Days);
                     else
-                        text = string.Format("{0}{1} days and ", text, format.Days);
+                        text = string.Format("{0}{1} days and ", text, duration.Days);
                 }
                 else
                 {
-                    if (format.Days == 1)
-                        text = string.Format("{0}{1} day, ", text, format.Days);
+                    if (duration.Days == 1)
+                        text = string.Format("{0}{1} day, ", text, duration.Days);
                     else
-                        text = string.Format("{0}{1} days, ", text, format.Days);
+                        text = string.Format("{0}{1} days, ", text, duration.Days);
                 }
             }
 
-            if (format.Hours > 0)
+            if (duration.Hours > 0)
             {
                 // With no minutes, the hour part ends without a trailing "and", e.g. "3 hours".
-                if (format.Minutes == 0)
+                if (duration.Minutes == 0)
                 {
-                    if (format.Hours == 1)
-                        text = string.Format("{0}{1} hour", text, format.Hours);
+                    if (duration.Hours == 1)
+                        text = string.Format("{0}{1} hour", text, duration.Hours);
                     else
-                        text = string.Format("{0}{1} hours", text, format.Hours);
+                        text = string.Format("{0}{1} hours", text, duration.Hours);
                 }
                 else
                 {
-                    if (format.Hours == 1)
-                        text = string.Format("{0}{1} hour and ", text, format.Hours);
+                    if (duration.Hours == 1)
+                        text = string.Format("{0}{1} hour and ", text, duration.Hours);
                     else
-                        text = string.Format("{0}{1} hours and ", text, format.Hours);
+                        text = string.Format("{0}{1} hours and ", text, duration.Hours);
                 }
             }
 
-            if (format.Minutes > 0)
+            if (duration.Minutes > 0)
             {
-                if (format.Minutes == 1)
-                    text = string.Format("{0}{1} minute", text, format.Minutes);
+                if (duration.Minutes == 1)
+                    text = string.Format("{0}{1} minute", text, duration.Minutes);
                 else
-                    text = string.Format("{0}{1} minutes", text, format.Minutes);
+                    text = string.Format("{0}{1} minutes", text, duration.Minutes);
             }
             return text;
         }

@@ -21,24 +21,24 @@ namespace Asgard3_CLI {
             return Bots.Count == 0 ? null : Bots.Find(b => b.Pro.ConfigFile.ToLower().Trim() == configname.ToLower().Trim());
         }
 
-        public static string FormatTime(TimeSpan format) {
+        public static string FormatTime(TimeSpan duration) {
             string timeStr = null;
-            if (format.Days > 0) {
-                if (format.Hours == 0) {
-                    timeStr = string.Format(format.Days == 1 ? "{0} day and " : "{0} days and ", format.Days);
+            if (duration.Days > 0) {
+                if (duration.Hours == 0) {
+                    timeStr = string.Format(duration.Days == 1 ? "{0} day and " : "{0} days and ", duration.Days);
                 } else {
-                    timeStr = string.Format(format.Days == 1 ? "{0} day, " : "{0} days, ", format.Days);
+                    timeStr = string.Format(duration.Days == 1 ? "{0} day, " : "{0} days, ", duration.Days);
                 }
             }
-            if (format.Hours > 0) {
-                if (format.Minutes == 0) {
-                    timeStr = string.Format(format.Hours == 1 ? "{0}{1} hour" : "{0}{1} hours", timeStr, format.Hours);
+            if (duration.Hours > 0) {
+                if (duration.Minutes == 0) {
+                    timeStr = string.Format(duration.Hours == 1 ? "{0}{1} hour" : "{0}{1} hours", timeStr, duration.Hours);
                 } else {
-                    timeStr = string.Format(format.Hours == 1 ? "{0}{1} hour and " : "{0}{1} hours and ", timeStr, format.Hours);
+                    timeStr = string.Format(duration.Hours == 1 ? "{0}{1} hour and " : "{0}{1} hours and ", timeStr, duration.Hours);
                 }
             }
-            if (format.Minutes > 0) {
-                timeStr = string.Format(format.Minutes == 1 ? "{0}{1} minute" : "{0}{1} minutes", timeStr, format.Minutes);
+            if (duration.Minutes > 0) {
+                timeStr = string.Format(duration.Minutes == 1 ? "{0}{1} minute" : "{0}{1} minutes", timeStr, duration.Minutes);
             }
             return timeStr;
         }

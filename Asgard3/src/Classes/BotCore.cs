@@ -113,25 +113,25 @@ namespace Asgard3.Classes
         {
             return Bots.Count == 0 ? null : (Bots.Find(b => b.Pro.ConfigFile.ToLower().Trim() == configname.ToLower().Trim()));
         }
-        public static string FormatTime(TimeSpan format)
+        public static string FormatTime(TimeSpan duration)
         {
             string time = null;
-            if (format.Days > 0)
+            if (duration.Days > 0)
             {
-                if (format.Hours == 0)
-                    time += string.Format(format.Days == 1 ? "{0} day and " : "{0} days and ", format.Days);
+                if (duration.Hours == 0)
+                    time += string.Format(duration.Days == 1 ? "{0} day and " : "{0} days and ", duration.Days);
                 else
-                    time += string.Format(format.Days == 1 ? "{0} day, " : "{0} days, ", format.Days);
+                    time += string.Format(duration.Days == 1 ? "{0} day, " : "{0} days, ", duration.Days);
             }
-            if (format.Hours > 0)
+            if (duration.Hours > 0)
             {
-                if (format.Minutes == 0)
-                    time = string.Format(format.Hours == 1 ? "{0}{1} hour" : "{0}{1} hours", time, format.Hours);
+                if (duration.Minutes == 0)
+                    time = string.Format(duration.Hours == 1 ? "{0}{1} hour" : "{0}{1} hours", time, duration.Hours);
                 else
-                    time = string.Format(format.Hours == 1 ? "{0}{1} hour and " : "{0}{1} hours and ", time, format.Hours);
+                    time = string.Format(duration.Hours == 1 ? "{0}{1} hour and " : "{0}{1} hours and ", time, duration.Hours);
             }
-            if (format.Minutes > 0)
-                time = string.Format(format.Minutes == 1 ? "{0}{1} minute" : "{0}{1} minutes", time, format.Minutes);
+            if (duration.Minutes > 0)
+                time = string.Format(duration.Minutes == 1 ? "{0}{1} minute" : "{0}{1} minutes", time, duration.Minutes);
             return time;
         }
         private static TimeSpan SystemUpTime()
