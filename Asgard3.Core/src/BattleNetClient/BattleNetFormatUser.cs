@@ -19,15 +19,15 @@ namespace Asgard3.Core.BattleNetClient
             // Information is decoded from Data, so Data must be set before any parsing below.
             this.Data = Extensions.ToHex(info);
 
-            String[] user;
+            String[] parts;
             if (username.Contains("*"))
             {
                 // The form "character*account" puts the account in Name and the part before '*' in
                 // CharacterName.
-                user = username.Split('*');
-                this.Name = user[1];
-                this.UnformattedName = "*" + user[1];
-                this.CharacterName = user[0];
+                parts = username.Split('*');
+                this.Name = parts[1];
+                this.UnformattedName = "*" + parts[1];
+                this.CharacterName = parts[0];
             }
             else
             {
@@ -46,20 +46,20 @@ namespace Asgard3.Core.BattleNetClient
             if (!String.IsNullOrEmpty(this.Information))
             {
                 // Splits into the first token, which holds the client and realm, and the rest.
-                user = this.Information.Split(" ".ToCharArray(), 2);
+                parts = this.Information.Split(" ".ToCharArray(), 2);
 
-                if (user.Length > 0 && !String.IsNullOrEmpty(user[0]))
+                if (parts.Length > 0 && !String.IsNullOrEmpty(parts[0]))
                 {
-                    if (user[0].Length > 4)
+                    if (parts[0].Length > 4)
                     {
                         // The first four characters, reversed, are the client code. Anything after
                         // them is the realm.
-                        this.Client = ConnectionFunctions.ReverseString(user[0].Substring(0, 4));
-                        this.Realm = user[0].Substring(4, user[0].Length - 4);
+                        this.Client = ConnectionFunctions.ReverseString(parts[0].Substring(0, 4));
+                        this.Realm = parts[0].Substring(4, parts[0].Length - 4);
                     }
                     else
                     {
-                        this.Client = ConnectionFunctions.ReverseString(user[0]);
+                        this.Client = ConnectionFunctions.ReverseString(parts[0]);
                     }
                 }
                 // Diablo 2 Users
@@ -74,11 +74,11 @@ namespace Asgard3.Core.BattleNetClient
                     }
 
                     // The character name is the second comma-separated field.
-                    user = this.Information.Split(',');
-                    if (user.Length < 2)
+                    parts = this.Information.Split(',');
+                    if (parts.Length < 2)
                         return;
 
-                    this.CharacterName = user[1];
+                    this.CharacterName = parts[1];
                     if (info.Length < 33)
                         return;
                     // The last 33 bytes go into a 36-byte buffer, so the length checks below
@@ -121,56 +121,56 @@ namespace Asgard3.Core.BattleNetClient
                 // high rating. Tokens that fail to parse leave the property at 0.
                 if (this.IsStandard)
                 {
-                    if (user.Length == 1)
+                    if (parts.Length == 1)
                         return;
-                    if (!user[1].Contains(" "))
+                    if (!parts[1].Contains(" "))
                         return;
 
-                    user = user[1].Split(' ');
-                    if (user.Length > 0)
+                    parts = parts[1].Split(' ');
+                    if (parts.Length > 0)
                     {
-                        if (Int32.TryParse(user[0], out number))
+                        if (Int32.TryParse(parts[0], out number))
                             this.LadderRating = number;
                     }
-                    if (user.Length > 1)
+                    if (parts.Length > 1)
                     {
-                        if (Int32.TryParse(user[1], out number))
+                        if (Int32.TryParse(parts[1], out number))
                             this.LadderRank = number;
                     }
-                    if (user.Length > 2)
+                    if (parts.Length > 2)
                     {
-                        if (Int32.TryParse(user[2], out number))
+                        if (Int32.TryParse(parts[2], out number))
                             this.Wins = number;
                     }
-                    if (user.Length > 5)
+                    if (parts.Length > 5)
                     {
-                        if (Int32.TryParse(user[5], out number))
+                        if (Int32.TryParse(parts[5], out number))
                             this.HighLadderRating = number;
                     }
                 }
                 else if (IsWar3)
                 {
-                    if (user.Length == 1)
+                    if (parts.Length == 1)
                         return;
 
                     // With no space, the rest is taken to be just the icon.
-                    if (!user[1].Contains(" "))
+                    if (!parts[1].Contains(" "))
                     {
-                        this.Icon = user[1];
+                        this.Icon = parts[1];
                         return;
                     }
-                    user = user[1].Split(' ');
+                    parts = parts[1].Split(' ');
 
-                    if (user.Length > 0)
-                        Icon = user[0];
-                    if (user.Length > 1)
+                    if (parts.Length > 0)
+                        Icon = parts[0];
+                    if (parts.Length > 1)
                     {
-                        if (Int32.TryParse(user[1], out number))
+                        if (Int32.TryParse(parts[1], out number))
                             this.Level = number;
                     }
                     // The clan tag arrives reversed, like the client code.
-                    if (user.Length > 2)
-                        this.Clan = ConnectionFunctions.ReverseString(user[2]);
+                    if (parts.Length > 2)
+                        this.Clan = ConnectionFunctions.ReverseString(parts[2]);
                 }
             }
         }
