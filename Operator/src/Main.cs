@@ -176,23 +176,23 @@ namespace Operator {
 		#endregion
 		#region ParseRemoveMember
 		private void ParseRemoveMember(DataReader dr) {
-			Int32 Cookie = dr.ReadInt32();
+			Int32 cookieId = dr.ReadInt32();
 			ClanRemoveMemberResponseResult result = (ClanRemoveMemberResponseResult)dr.ReadByte();
-			if(this.Cookies.ContainsKey(Cookie)) {
-				ClanRemoveMemberCookie cook = ((ClanRemoveMemberCookie)this.Cookies[Cookie]);
+			if(this.Cookies.ContainsKey(cookieId)) {
+				ClanRemoveMemberCookie cook = ((ClanRemoveMemberCookie)this.Cookies[cookieId]);
 				this.Respond(cook.Requester, cook.CommandLocation, "Remove Clan Member {0} has {1}.", cook.Username, result);					
-				this.Cookies.Remove(Cookie);
+				this.Cookies.Remove(cookieId);
 			}
 		}
 		#endregion
 		#region ParseInvite
 		private void ParseInvite(DataReader dr) {
-			Int32 Cookie = dr.ReadInt32();
+			Int32 cookieId = dr.ReadInt32();
 			ClanInviteResponseResult result = (ClanInviteResponseResult)dr.ReadByte();
-			if(this.Cookies.ContainsKey(Cookie)) {
-				ClanInviteCookie cook = ((ClanInviteCookie)this.Cookies[Cookie]);
+			if(this.Cookies.ContainsKey(cookieId)) {
+				ClanInviteCookie cook = ((ClanInviteCookie)this.Cookies[cookieId]);
 				this.Respond(cook.Inviter, cook.CommandLocation, "Clan invite response: {0}, regarding: {1}.", result, cook.Invited);					
-				this.Cookies.Remove(Cookie);
+				this.Cookies.Remove(cookieId);
 			}
 		}
 		#endregion
@@ -202,11 +202,11 @@ namespace Operator {
 		/// arrives for an unknown or expired cookie.
 		/// </summary>
 		private void ParseMemberInfo(DataReader dr) {
-			Int32 Cookie = dr.ReadInt32();
-			ProfileCookie cook = ((ProfileCookie)this.Cookies[Cookie]);
+			Int32 cookieId = dr.ReadInt32();
+			ProfileCookie cook = ((ProfileCookie)this.Cookies[cookieId]);
 			if (dr.ReadByte() != 0) {
 				Respond(cook.Requester, cook.CommandLocation, "{0} is not in a clan.", cook.Username);
-				this.Cookies.Remove(Cookie);
+				this.Cookies.Remove(cookieId);
 				return;
 			}
 			String clanName = dr.ReadCString();
@@ -219,7 +219,7 @@ namespace Operator {
 			DataReader backRead = new DataReader(sendBuff.GetData());
 			String clanTag = backRead.ReadDwordString(0);
 			Respond(cook.Requester, cook.CommandLocation, "{0} is in Clan {1} ({2}) with the rank of {3} and joined on {4} {5}", cook.Username, clanTag, clanName, clanRank, joinDate.ToLongDateString(), joinDate.ToLongTimeString());
-			this.Cookies.Remove(Cookie);
+			this.Cookies.Remove(cookieId);
 		}
 		#endregion
 		#region ParseProfile
@@ -228,11 +228,11 @@ namespace Operator {
 		/// member-information request and stays pending until that reply.
 		/// </summary>
 		private void ParseProfile(DataReader dr) {
-			Int32 Cookie = dr.ReadInt32();		
-			ProfileCookie cook = ((ProfileCookie)this.Cookies[Cookie]);
+			Int32 cookieId = dr.ReadInt32();		
+			ProfileCookie cook = ((ProfileCookie)this.Cookies[cookieId]);
 			if (dr.ReadByte() != 0) {
 				Respond(cook.Requester, cook.CommandLocation, "Request failed for {0}.", cook.Username);
-				this.Cookies.Remove(Cookie);
+				this.Cookies.Remove(cookieId);
 				return;
 			}
 			String realName = dr.ReadCString();
@@ -240,12 +240,12 @@ namespace Operator {
 			Int32 clan = dr.ReadInt32();
 			if (clan == 0) {
 				Respond(cook.Requester, cook.CommandLocation, "{0} is not in a clan.", cook.Username);
-				this.Cookies.Remove(Cookie);
+				this.Cookies.Remove(cookieId);
 				return;
 			}
 			cook.Clan = clan;
 			DataBuffer buffer = new DataBuffer();
-			buffer.InsertInt32(Cookie);
+			buffer.InsertInt32(cookieId);
 			buffer.InsertInt32(clan);
 			buffer.InsertCString(cook.Username);
 			Bot.Client.SendBnetPacket(BattleNetPacketID.SID_CLANMEMBERINFORMATION, buffer);																									
