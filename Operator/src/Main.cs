@@ -501,11 +501,11 @@ namespace Operator {
 			// The short aliases k and b are sent as the server's /kick and /ban.
 			command = command == "K" ? "KICK" : command == "B" ? "BAN" : command;
 			if (String.IsNullOrEmpty(message)) return;
-			String[] inputConvert = message.Split(" ".ToCharArray(), 2);
-			if (inputConvert.Length != 2)
-				inputConvert = new[] { message, null };
+			String[] parts = message.Split(" ".ToCharArray(), 2);
+			if (parts.Length != 2)
+				parts = new[] { message, null };
 			if (cl == CommandLocation.InBot) {
-				DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.All, cl);
+				DoKickBan(user, command, parts[0], parts[1], DbFlags.All, cl);
 			} else {
 				// Callers with no exact database entry get no reply. Owners cannot act on other
 				// owners. Junior operators cannot act on owners or on Sanctuary users. Anyone else
@@ -514,9 +514,9 @@ namespace Operator {
 				if (caller == null)
 					return;
 				if (caller.HasFlag(DbFlags.OwnerAccess))
-					DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.OwnerAccess, cl);
+					DoKickBan(user, command, parts[0], parts[1], DbFlags.OwnerAccess, cl);
 				else if (caller.HasFlag(DbFlags.JuniorOperator))
-					DoKickBan(user, command, inputConvert[0], inputConvert[1], DbFlags.OwnerAccess | DbFlags.Sanctuary, cl);
+					DoKickBan(user, command, parts[0], parts[1], DbFlags.OwnerAccess | DbFlags.Sanctuary, cl);
 			}
 		}
 		/// <summary>
@@ -617,28 +617,28 @@ namespace Operator {
 		/// progressively wider blocked sets.
 		/// </summary>
 		private void HandleSet(String command, UserItem user, String message, CommandLocation cl) {
-			String[] inputConvert = message.Split(" ".ToCharArray());
+			String[] parts = message.Split(" ".ToCharArray());
 			if (cl == CommandLocation.InBot) {
-				if (inputConvert.Length != 2) {
+				if (parts.Length != 2) {
 					Respond(user, "Error invalid arguments supplied.", cl);
 					return;
 				}
 				// From the console the change is recorded as made by a fixed administrator
 				// identity.
-				SetAccess(new UserItem(new BattleNetFormatUser("Asgard 3", 0, BattleNetUserFlags.Battle_net_Administrator, new Byte[] {})), cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.All);
+				SetAccess(new UserItem(new BattleNetFormatUser("Asgard 3", 0, BattleNetUserFlags.Battle_net_Administrator, new Byte[] {})), cl, parts[0], Bot.UserDatabase.StringToFlags(parts[1]), DbFlags.All);
 			} else {
 				if (Bot.UserDatabase.FindUser(user.User.Name) == null && !CanDoCommand(user, DbFlags.OwnerAccess | DbFlags.OperatorAccess | DbFlags.JuniorOperator, cl))
 					return;
-				if (inputConvert.Length != 2) {
+				if (parts.Length != 2) {
 					Respond(user, "Error invalid arguments supplied.", cl);
 					return;
 				}
 				if (CanDoCommand(user, DbFlags.OwnerAccess, cl))
-					SetAccess(user, cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.All);
+					SetAccess(user, cl, parts[0], Bot.UserDatabase.StringToFlags(parts[1]), DbFlags.All);
 				else if (CanDoCommand(user, DbFlags.OperatorAccess, cl))
-					SetAccess(user, cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.PrefixAccess | DbFlags.AutoOp | DbFlags.DesignateAccess | DbFlags.OwnerAccess | DbFlags.Administrator | DbFlags.OperatorAccess);
+					SetAccess(user, cl, parts[0], Bot.UserDatabase.StringToFlags(parts[1]), DbFlags.PrefixAccess | DbFlags.AutoOp | DbFlags.DesignateAccess | DbFlags.OwnerAccess | DbFlags.Administrator | DbFlags.OperatorAccess);
 				else if (CanDoCommand(user, DbFlags.JuniorOperator, cl))
-					SetAccess(user, cl, inputConvert[0], Bot.UserDatabase.StringToFlags(inputConvert[1]), DbFlags.PrefixAccess | DbFlags.AutoOp | DbFlags.DesignateAccess | DbFlags.Sanctuary | DbFlags.CommandExploit | DbFlags.JuniorOperator | DbFlags.OwnerAccess | DbFlags.Administrator | DbFlags.CommandAccess | DbFlags.OperatorAccess | DbFlags.Program);
+					SetAccess(user, cl, parts[0], Bot.UserDatabase.StringToFlags(parts[1]), DbFlags.PrefixAccess | DbFlags.AutoOp | DbFlags.DesignateAccess | DbFlags.Sanctuary | DbFlags.CommandExploit | DbFlags.JuniorOperator | DbFlags.OwnerAccess | DbFlags.Administrator | DbFlags.CommandAccess | DbFlags.OperatorAccess | DbFlags.Program);
 			}
 		}
 		/// <summary>
@@ -814,9 +814,9 @@ namespace Operator {
 		private void HandleForce(String command, UserItem u, String message, CommandLocation from) {
 			if (from != CommandLocation.InBot) return;
 			if (message.Contains(" ")) {
-				String[] inputConvert = message.Split(" ".ToCharArray(), 2);
-				if (this.Bot.CommandDictionary.ContainsKey(inputConvert[0].ToUpper()))
-					this.Bot.CommandDictionary[inputConvert[0].ToUpper()].Invoke(inputConvert[0].ToUpper(), u, inputConvert[1], CommandLocation.Force);
+				String[] parts = message.Split(" ".ToCharArray(), 2);
+				if (this.Bot.CommandDictionary.ContainsKey(parts[0].ToUpper()))
+					this.Bot.CommandDictionary[parts[0].ToUpper()].Invoke(parts[0].ToUpper(), u, parts[1], CommandLocation.Force);
 			} else if (this.Bot.CommandDictionary.ContainsKey(message.ToUpper()))
 				this.Bot.CommandDictionary[message.ToUpper()].Invoke(message.ToUpper(), u, null, CommandLocation.Force);
 		}
