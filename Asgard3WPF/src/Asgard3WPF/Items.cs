@@ -25,7 +25,7 @@ namespace Asgard3WPF
         public BotProfileItems Items { get; set; }
 
         public BattleNetClient client {get;set;}
-        public ProfileDatabase set { get; set; }
+        public ProfileDatabase Profile { get; set; }
 
 
 
@@ -46,7 +46,7 @@ namespace Asgard3WPF
         public BotProfile(Window1 main, ProfileDatabase p)
         {
             Items = new BotProfileItems();
-            set = p;
+            Profile = p;
 
             Items.ChannelInfo = "Offline";
 
@@ -66,7 +66,7 @@ namespace Asgard3WPF
             // before events arrive.
             Reload();
 
-            if (set.BotSettings.AutoConnect)
+            if (Profile.BotSettings.AutoConnect)
                 Connect();
             
         }
@@ -88,11 +88,11 @@ namespace Asgard3WPF
             // III, Frozen Throne, StarCraft or Brood War and the warden type is Internal. Only
             // that combination keeps its handler across reconnects.
             if (sckEvent == SocketEvent.Disconnected && sck == ServiceType.BNET)
-                if(!( (set.ConnectionSettings.client == BattleNetGame.WAR3 ||
-                set.ConnectionSettings.client == BattleNetGame.W3XP ||
-                 set.ConnectionSettings.client == BattleNetGame.STAR ||
-                 set.ConnectionSettings.client == BattleNetGame.SEXP)&&
-                set.ConnectionSettings.warden == WardenType.Internal))
+                if(!( (Profile.ConnectionSettings.client == BattleNetGame.WAR3 ||
+                Profile.ConnectionSettings.client == BattleNetGame.W3XP ||
+                 Profile.ConnectionSettings.client == BattleNetGame.STAR ||
+                 Profile.ConnectionSettings.client == BattleNetGame.SEXP)&&
+                Profile.ConnectionSettings.warden == WardenType.Internal))
                     client.WardenHandler = null;
 
             Action a = () =>
@@ -107,34 +107,34 @@ namespace Asgard3WPF
         {
             // The server tags must be set before FormatUserName runs and before UserDatabaseList
             // is built, since both read them.
-            Server sv = ServerDatabase.Find(set.ConnectionSettings.bnet_server);
+            Server sv = ServerDatabase.Find(Profile.ConnectionSettings.bnet_server);
 
             //if no server is found, create a custom one
             if (sv == null)
-                sv = new Server(set.ConnectionSettings.bnet_server, set.ConnectionSettings.bnet_server, "@Custom", "@Custom3", "Server");
+                sv = new Server(Profile.ConnectionSettings.bnet_server, Profile.ConnectionSettings.bnet_server, "@Custom", "@Custom3", "Server");
 
             // WarCraft III clients treat the WAR3 tag as their own realm tag and all other clients
             // use the legacy tag. ServerTag1 is the tag Show_Realm_Always appends.
-            if (set.ConnectionSettings.client == BattleNetGame.WAR3 ||
-                set.ConnectionSettings.client == BattleNetGame.W3XP)
+            if (Profile.ConnectionSettings.client == BattleNetGame.WAR3 ||
+                Profile.ConnectionSettings.client == BattleNetGame.W3XP)
             {
-                set.ServerTag1 = sv.WAR3Tag;
-                set.ServerTag2 = sv.LegacyTag;
+                Profile.ServerTag1 = sv.WAR3Tag;
+                Profile.ServerTag2 = sv.LegacyTag;
 
-                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
+                Items.FormattedUsername = this.FormatUserName(Profile.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
             else
             {
-                set.ServerTag1 = sv.LegacyTag;
-                set.ServerTag2 = sv.WAR3Tag;
+                Profile.ServerTag1 = sv.LegacyTag;
+                Profile.ServerTag2 = sv.WAR3Tag;
 
-                Items.FormattedUsername = this.FormatUserName(set.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
+                Items.FormattedUsername = this.FormatUserName(Profile.ConnectionSettings.username, FormatUserNameType.Show_Realm_Always);
             }
 
             Chat.Add(new ChatItem() { message = "Bot Loaded... " + Items.FormattedUsername });
 
-            CurrentState = string.Format("{0}@{1}:{2}", Items.FormattedUsername, set.ConnectionSettings.bnet_server, set.ConnectionSettings.bnet_port);
-            UserDB = new UserDatabaseList(@"Databases\" + set.ConfigFile + ".xml", set.ServerTag1, set.ServerTag2);
+            CurrentState = string.Format("{0}@{1}:{2}", Items.FormattedUsername, Profile.ConnectionSettings.bnet_server, Profile.ConnectionSettings.bnet_port);
+            UserDB = new UserDatabaseList(@"Databases\" + Profile.ConfigFile + ".xml", Profile.ServerTag1, Profile.ServerTag2);
         }
 
         void Channel_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -158,7 +158,7 @@ namespace Asgard3WPF
                         // instead. Each add queues at most one RemoveAt(0). With LineLimit 100,
                         // the 101st line brings the count back to 100. The removal raises a Remove
                         // action, so it does not queue another trim.
-                        if (Chat.Count > set.BotSettings.LineLimit)
+                        if (Chat.Count > Profile.BotSettings.LineLimit)
                             Chat.RemoveAt(0);
                     };
                     Application.Current.Dispatcher.BeginInvoke(a);
@@ -264,9 +264,9 @@ namespace Asgard3WPF
                             // else is appended. An update removes the old entry first, so the user
                             // moves to the position that matches their current status.
                             if (user.User.IsOperator || user.User.IsRepresentative)
-                                Channel.Insert(0, new ChannelItem() { username = FormatUserName(user.User.Name, set.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
+                                Channel.Insert(0, new ChannelItem() { username = FormatUserName(user.User.Name, Profile.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
                             else
-                                Channel.Add(new ChannelItem() { username = FormatUserName(user.User.Name, set.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
+                                Channel.Add(new ChannelItem() { username = FormatUserName(user.User.Name, Profile.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
                         
 
                     break;
@@ -292,9 +292,9 @@ namespace Asgard3WPF
                             LastUser = user.User.Name;
 
                         if (user.User.IsOperator || user.User.IsRepresentative)
-                            Channel.Insert(0, new ChannelItem() { username = FormatUserName(user.User.Name, set.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client= user.User.Client, ping = user.User.Ping });
+                            Channel.Insert(0, new ChannelItem() { username = FormatUserName(user.User.Name, Profile.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client= user.User.Client, ping = user.User.Ping });
                         else
-                            Channel.Add(new ChannelItem() { username = FormatUserName(user.User.Name, set.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
+                            Channel.Add(new ChannelItem() { username = FormatUserName(user.User.Name, Profile.BotSettings.UserRealmFormat), name = user.User.Name, flags = user.User.Flags, client = user.User.Client, ping = user.User.Ping });
                         
                     break;
                     case BattleNetChatEventID.ChannelFull:
@@ -329,8 +329,8 @@ namespace Asgard3WPF
         public string FormatUserName(string username, FormatUserNameType format)
         {
             string lower = username.ToLower();
-            string lowerTag1 = set.ServerTag1.ToLower();
-            string lowerTag2 = set.ServerTag2.ToLower();
+            string lowerTag1 = Profile.ServerTag1.ToLower();
+            string lowerTag2 = Profile.ServerTag2.ToLower();
 
             switch (format)
             {
@@ -345,7 +345,7 @@ namespace Asgard3WPF
                 
                 case FormatUserNameType.Show_Realm_Always:
                     if (!lower.EndsWith(lowerTag1) && !lower.EndsWith(lowerTag2))
-                        return username + this.set.ServerTag1;
+                        return username + this.Profile.ServerTag1;
                     else
                         break;
     
