@@ -541,7 +541,8 @@ namespace Operator {
 				return;
 			}
 			// Commas, percent signs, quotes and stars are stripped from the formatted name before
-			// it is placed in the outgoing chat command.
+			// it is placed in the outgoing chat command. The ban list keeps the name as given.
+			String name = username;
 			username = Bot.UserDatabase.FormatUserName(username);
 			username = username.Replace(",", null);
 			username = username.Replace("%", null);
@@ -570,7 +571,7 @@ namespace Operator {
 			else
 				Bot.Client.EnqueueMessage("/" + command + " " + username + " " + message);
 			if (command == "BAN")
-				Bans.Add(username);
+				Bans.Add(name);
 		}
 		#endregion
 		#region HandleUnBan

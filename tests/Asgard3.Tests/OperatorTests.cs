@@ -98,6 +98,8 @@ namespace Asgard3.Tests
                 owner.WaitFor("InformationEvent : opwildone was banned by opbot.");
                 Assert.True(host.Bot.IsCommand("/unban opwildone"));
                 owner.WaitFor("InformationEvent : opwildone was unbanned by opbot.");
+                lock (owner.Lines)
+                    owner.Lines.Clear();
                 owner.Client.EnqueueMessage("/w opbot .bancount");
                 owner.WaitFor("Whisper opbot: Ban Count: 0");
 
@@ -106,6 +108,24 @@ namespace Asgard3.Tests
                 owner.Client.EnqueueMessage("/w opbot .op opowner");
                 owner.WaitFor("Whisper opbot: I have given operator status to opowner.");
                 Until(() => owner.Client.IsOperator, "opowner made operator by /designate and /rejoin");
+            }
+        }
+
+        [Fact]
+        public void AUserBannedByCommandIsBannedAgainWhereHeMeetsTheBotWithBanEvasionOn()
+        {
+            using (var host = Bot("opevade", "OpEvade", BattleNetGame.STAR, "opeowner:A"))
+            using (var owner = new ChatClient(server.Profile("opeowner", channel: "OpEvade")).Connect("OpEvade"))
+            using (var evader = new ChatClient(server.Profile("opevader", channel: "OpEvade")).Connect("OpEvade"))
+            {
+                owner.Client.EnqueueMessage("/w opevade .banevasion");
+                owner.WaitFor("Whisper opevade: Ban Evasion: True");
+                owner.Client.EnqueueMessage("/w opevade .ban opevader flooding");
+                evader.WaitFor("ChannelJoined : The Void");
+                host.Bot.Con.EnqueueMessage("/join OpElsewhere");
+                Until(() => host.Bot.Con.CurrentChannel == "OpElsewhere" && host.Bot.Con.IsOperator, "opevade in OpElsewhere");
+                evader.Client.EnqueueMessage("/join OpElsewhere");
+                evader.WaitFor("InformationEvent : opevader was banned by opevade (Evasion).");
             }
         }
 
