@@ -70,6 +70,10 @@ namespace Asgard3_CLI
 
         private void ConHandleCoreError(Exception ex) {
         }
+
+        private void ConHandleSaveEvent(BattleNetClient client) {
+            BotCore.SaveProfile(this.Pro);
+        }
         #endregion
 
         public Bot(ProfileDatabase set) {
@@ -94,6 +98,7 @@ namespace Asgard3_CLI
             this.Con.HandleMessageBox += new BattleNetClient.DelegateMessageBox(this.ConHandleMessageBox);
             this.Con.HandleNewsEvent += new BattleNetClient.DelegateHandleNewsEventArgs(this.ConHandleNewsEvent);
             this.Con.HandleUserFiltered += new BattleNetClient.DelegateBattleNetFilteredUser(this.ConHandleUserFiltered);
+            this.Con.HandleSaveEvent += new BattleNetClient.DelegateHandleSaveEvent(this.ConHandleSaveEvent);
 
             this.AddCommand("whisper", DbFlags.Whisper, this.HandleWhisper);
             this.AddCommand("aw", DbFlags.Whisper, this.HandleWhisper);

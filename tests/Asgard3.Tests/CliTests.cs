@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using Asgard3.Core;
 using Asgard3.Core.BattleNetClient;
+using Asgard3.Core.XML;
 using Xunit;
 
 namespace Asgard3.Tests
@@ -56,6 +57,35 @@ namespace Asgard3.Tests
                 Assert.True(SpinWait.SpinUntil(() => host.Bot.Con.CurrentChannel == "CliClans", 10000), "the bot in its channel");
                 chief.Client.EnqueueMessage("/w cliclan .createclan clichief climate;CLI;Cli Clan");
                 Assert.True(SpinWait.SpinUntil(() => host.Bot.Con.CurrentClan == "CLI", 10000), "the clan founded");
+            }
+        }
+
+        [Fact]
+        public void APasswordChangedAtLogonIsSavedToTheProfile()
+        {
+            using (new ChatClient(server.Profile("clipass")).Connect())
+            {
+            }
+            var profile = server.Profile("clipass");
+            profile.ChangePassword = true;
+            profile.NewPassword = "changed";
+            using (var host = new ConsoleHost(profile, new string[0]))
+            {
+                Func<ProfileDatabase> saved = () =>
+                {
+                    try
+                    {
+                        using (var reader = new StreamReader(Path.Combine(host.Folder, "Profiles", "clipass.xml")))
+                            return (ProfileDatabase)Functions.XmlBotProfile.Deserialize(reader);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        return null;
+                    }
+                };
+                host.Bot.Con.Connect();
+                Assert.True(SpinWait.SpinUntil(() => saved()?.ConnectionSettings.password == "changed", 10000), "the new password saved");
+                Assert.False(saved().ConnectionSettings.ChangePassword);
             }
         }
 
