@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Asgard3.Core.BattleNetClient;
+using MBNCSUtil;
 using Xunit;
 
 namespace Asgard3.Tests
@@ -94,6 +96,26 @@ namespace Asgard3.Tests
                     op.WaitFor("Join pete: RATS");
                     Assert.Equal("Home", bot.Client.CurrentChannel);
                 }
+            }
+        }
+
+        [Fact]
+        public void ABotWithAutoRejoinStaysInAChannelItJoinsByTheJoinPacket()
+        {
+            var profile = server.Profile("rita", channel: "Home");
+            profile.AutoRejoin = true;
+            using (var bot = new ChatClient(profile).Connect("Home"))
+            {
+                var join = new DataBuffer();
+                join.InsertInt32(2);
+                join.InsertCString("Far");
+                bot.Client.EnqueueBnetPacket(BattleNetPacketID.SID_JOINCHANNEL, join);
+                bot.WaitFor("ChannelJoined : Far");
+                // Far's user list is read after a rejoin would have been sent, so a /whoami sent
+                // then is answered where the bot stays.
+                Assert.True(SpinWait.SpinUntil(() => { lock (bot.Lines) return bot.Lines.SkipWhile(l => l != "ChannelJoined : Far").Any(l => l.StartsWith("ShowUser rita")); }, 10000));
+                bot.Client.EnqueueMessage("/whoami");
+                bot.WaitFor("InformationEvent : You are rita, using Starcraft in the channel Far.");
             }
         }
 

@@ -286,10 +286,17 @@ namespace Asgard3.Core.BattleNetClient
         }
 
         /// <summary>
-        /// Goes through the queue, like chat, when a plugin has set one.
+        /// Goes through the queue, like chat, when a plugin has set one. A join records its
+        /// channel as the one asked for, as a typed /join does.
         /// </summary>
         public void EnqueueBnetPacket(BattleNetPacketID id, DataBuffer data)
         {
+            if (id == BattleNetPacketID.SID_JOINCHANNEL)
+            {
+                var reader = new DataReader(data.GetData());
+                reader.Seek(4);
+                RequestedChannel = reader.ReadCString();
+            }
             if (_queue != null)
                 _queue.EnqueuePacket(BuildPacket(id, data));
             else
