@@ -283,6 +283,11 @@ namespace Asgard3.Tests
             Assert.Equal(1, Requests(Site + "updatefiles.xml"));
             tick.Invoke(_form, new object[] {null, EventArgs.Empty});
             Pump(() => Requests(Site + "updatefiles.xml") == 2 && !BotCore.IsDownloading, "the periodic check runs");
+
+            // Not Now closes the question until the next check from the menu, which asks again.
+            Application.OpenForms.OfType<UpdateForm>().Single().CancelButton.PerformClick();
+            Click("Check For Bot Updates");
+            Pump(() => Application.OpenForms.OfType<UpdateForm>().Any() && !BotCore.IsDownloading, "the bot check from the menu asks again");
         }
 
         /// <summary>

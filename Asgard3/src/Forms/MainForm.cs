@@ -1049,6 +1049,7 @@ namespace Asgard3.Forms
                 return;
             }
 
+            BotCore.ShowUpdates = true;
             BotCore.Main.Focus();
             if (!tabControl1.TabPages.Contains(UpdateTab))
             {
